@@ -1,0 +1,25 @@
+using UnityEngine; 
+
+
+
+/// <summary>
+/// Spawns the prefab ob at the mouse position when CreateFx is called.
+/// </summary>
+public class CreateObjectOnMouse : MonoBehaviour { 
+
+	public GameObject ob;  
+
+	void Start () { 
+
+	} 
+
+	void Update () { 
+
+	} 
+
+	public void CreateFx() { 
+		Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition); 
+		Instantiate(ob,pos,Quaternion.identity); 
+	} 
+
+} 

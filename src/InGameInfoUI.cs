@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows a server notice and clears it after its duration.
+/// </summary>
+public class InGameInfoUI : GameNetBehaviour
+{
+    public override void OnInfoSync(GameMessages.RpcInfoSync msg)
+    {
+        GetComponent<Text>().text = msg.info;
+        // An earlier pending Cancel is not cancelled, so it can clear a newer notice early.
+        Invoke("Cancel", msg.durationSec);
+        Debug.Log("OnInfoSync");
+    }
+
+    void Cancel()
+    {
+        GetComponent<Text>().text = string.Empty;
+    }
+}

@@ -1,0 +1,163 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections.Generic;
+
+using DG.Tweening;
+
+/// <summary>
+/// Minimap with a marker per synced snake and one for the local player, plus a flashing marker
+/// where the local player died.
+/// </summary>
+public class InGameMiniMap : GameNetBehaviour
+{
+    public static InGameMiniMap Inst;
+
+    public GameObject m_MiniPlayer;
+    public GameObject m_MiniDeadPlayer;
+    RectTransform mRectTrans;
+
+    public GameObject m_MiniOtherTemplate;
+
+    public float m_DeadRemainTime = 5.0f;     // 5秒后直接隐藏
+    public float m_DeadFadeTime = 2.0f;       // 2秒后消融
+    public float m_TwinkleTime = 0.5f;        // 闪烁的时间
+
+    public Color m_RankFirstColor;
+    public Color m_RankOtherColor;
+
+    //对象池
+    List<GameObject> mPlayer = new List<GameObject>();
+
+    void Awake()
+    {
+        Inst = this;
+        mRectTrans = this.GetComponent<RectTransform>();
+        this.m_MiniOtherTemplate.SetActive(false);
+        this.m_MiniDeadPlayer.SetActive(false);
+
+        base.Awake();
+    }
+
+    public override void OnMiniMapSync(GameMessages.RpcMiniMapSync msg)
+    {
+        // Skips updates until the area scale is set, since positions divide by it.
+        if (InGameScene.Inst.scaleRate < 0.01f)
+        {
+            return;
+        }
+
+        //补上对象池数量
+        if (msg.slithers.Length > mPlayer.Count)
+        {
+            int count = msg.slithers.Length - mPlayer.Count;
+            for (int i = 0; i < count; i++)
+            {
+                GameObject go = GameObject.Instantiate(m_MiniOtherTemplate);
+                go.SetActive(true);
+                go.transform.SetParent(this.transform, false);
+
+                mPlayer.Add(go);
+                go.SetActive(false);
+            }
+        }
+
+        for (int i = 0; i < msg.slithers.Length && i < mPlayer.Count; i++)
+        {
+            var mini = mPlayer[i];
+            // The local player has its own marker updated each frame, so its synced entry is
+            // hidden.
+            if (msg.slithers[i].id == InGameScene.Inst.localRoleId)
+            {
+                mini.SetActive(false);
+                continue;
+            }
+
+            mini.SetActive(true);
+
+            Vector2 mapCenter = (InGameScene.Inst.areaCenter - InGameScene.Inst.scaleRate * Vector2.one); // 地图左下角
+            // Normalises to 0..1 across the area; with centre (0,0) and scaleRate 100, head
+            // (50,-50) gives (0.75,0.25).
+            Vector2 newPos = (msg.slithers[i].head - mapCenter) / (InGameScene.Inst.scaleRate * 2); // 缩放的像素点位置
+
+            Vector3 lt = mini.transform.localPosition;
+            lt.x = newPos.x * mRectTrans.sizeDelta.x;
+            // The y value is negated, placing markers downward from the top.
+            lt.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
+            mini.transform.localPosition = lt;
+
+            // 最大优先，其余蓝色
+            if (GameRuntimeMP.TeamMode)
+            {
+                mini.GetComponent<Image>().color = m_RankOtherColor;
+            }
+            else if (i == 0)
+            {
+                mini.GetComponent<Image>().color = m_RankFirstColor;
+            }
+            else
+            {
+                mini.GetComponent<Image>().color = m_RankOtherColor;
+            }
+        }
+
+        for (int i = msg.slithers.Length; i < mPlayer.Count; i++)
+        {
+            mPlayer[i].SetActive(false);
+        }
+
+    }
+
+    void Update()
+    {
+
+        if (InGameScene.Inst.scaleRate < 0.01f)
+        {
+            return;
+        }
+
+        if (null == InGameScene.Inst.localPlayer)
+        {
+            m_MiniPlayer.gameObject.SetActive(false);
+            return;
+        }
+
+        m_MiniPlayer.gameObject.SetActive(true);
+
+        Vector2 lpPos = (Vector2)InGameScene.Inst.localPlayer.m_SlitherNative.m_Head.position;
+        Vector2 mapCenter = (InGameScene.Inst.areaCenter - InGameScene.Inst.scaleRate * Vector2.one); // 地图左下角
+
+        Vector2 newPos = (lpPos - mapCenter) / (InGameScene.Inst.scaleRate * 2); // 缩放的像素点位置
+        Vector3 localPlayerTransform = m_MiniPlayer.transform.localPosition;
+        localPlayerTransform.x = newPos.x * mRectTrans.sizeDelta.x;
+        localPlayerTransform.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
+        m_MiniPlayer.transform.localPosition = localPlayerTransform;
+    }
+
+    public override void OnRpcKiller(GameMessages.RpcKiller killer)
+    {
+        var dp = m_MiniDeadPlayer.GetComponent<CanvasGroup>();
+        dp.alpha = 1;
+        // Stops the previous fade loop before a new death restarts the flashing.
+        dp.DOKill();
+        this.m_MiniDeadPlayer.SetActive(true);
+        this.m_MiniDeadPlayer.transform.localPosition = this.m_MiniPlayer.transform.localPosition;
+
+        // 闪呀闪呀闪
+        dp.DOFade(0, m_TwinkleTime).SetLoops(-1, LoopType.Yoyo);
+
+        CancelInvoke("ResetMiniDeadPlayer");
+        // After m_DeadRemainTime seconds the flashing stops and the marker fades out over
+        // m_DeadFadeTime.
+        this.Invoke("ResetMiniDeadPlayer", m_DeadRemainTime);
+    }
+
+    void ResetMiniDeadPlayer()
+    {
+        var dp = m_MiniDeadPlayer.GetComponent<CanvasGroup>();
+        dp.DOKill();
+        dp.DOFade(0, m_DeadFadeTime).OnComplete(() =>
+        {
+            this.m_MiniDeadPlayer.SetActive(false);
+        });
+    }
+}

@@ -1,0 +1,373 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Collections.Generic;
+
+namespace LightNet
+{
+	public class LightTcpClient : LightClient
+	{
+		/// <summary>
+		/// Header layout: protocol id as a ushort at 0, total length including the header as an int
+		/// at 2, and a 4-byte word at 6.
+		/// </summary>
+		const        int                    cPacketHeaderLength = 10;
+		public       Delegates.VoidCallback OnConnected;
+		public       Delegates.VoidCallback OnClosed;
+		public       Delegates.VoidCallback OnReConnected;
+		TcpClient                np;
+		byte[]                   receiveBuffer;
+		IPAddress                m_Ip;
+		int                      m_Port;
+		bool                     ResetNetwork =false;
+		long                     LastreConnectTime;
+		bool                     m_ReConnecting;
+		bool                     m_ReConnectError;
+		byte                     m_SendCounter;
+		byte[]                   m_Header = new byte[cPacketHeaderLength];
+		Queue<EventType>         m_Events    = new Queue<EventType>();
+
+
+		public LightTcpClient()
+		{
+		}
+
+		public override void Initialize(int receiveBufferSize, int maxPacketSize,int simulate)
+		{
+			receiveBuffer = new byte[receiveBufferSize];
+			m_SendCounter = 0;
+			base.Initialize(receiveBufferSize, maxPacketSize, simulate);
+		}
+
+		private TcpClient CreateClient(AddressFamily family)
+		{
+			return new TcpClient(family)
+			       {
+				       NoDelay           = true, 
+				       ReceiveBufferSize = receiveBuffer.Length, 
+				       SendBufferSize    = receiveBuffer.Length
+			       };
+		}
+
+		private BinaryWriterCache.Writer CreateBuffer(BinaryPacket packet)
+		{
+			byte[]               msg    = packet.data;
+			int                  length = packet.Length + cPacketHeaderLength;
+			BinaryWriterCache.Writer   writer = BinaryWriterCache.Acquire(length);
+			writer.writer.Write(packet.protocalID);
+			writer.writer.Write(length);
+			// The checksum is seeded with the send counter, so both sides must count packets from
+			// 0 on each connection; TryReConnect resets it.
+			uint crc32 = CRC.crc32(msg, packet.Length, true, m_SendCounter);
+			writer.writer.Write(crc32);
+			m_SendCounter++;
+			writer.writer.Write(msg, 0, packet.Length);
+
+			return writer;
+		}
+
+		protected void AssemblePacket(byte[] buffer, int size)
+		{
+			m_CycleReadBuffer.WriteBytes(buffer, size);
+
+			while (true)
+			{
+				if (m_CycleReadBuffer.GetBufferLength() < cPacketHeaderLength)
+				{
+					break;
+				}
+				m_CycleReadBuffer.AccessBytes(m_Header, cPacketHeaderLength);
+				
+				// The length field counts the header; e.g. a field of 110 gives a 100-byte
+				// payload.
+				int packetSize = BitConverter.ToInt32(m_Header, 2) - cPacketHeaderLength;
+				
+				// An impossible length means the stream is out of sync, so all buffered bytes are
+				// thrown away.
+				if (packetSize < 0 || packetSize > maxDataLength)
+				{
+					LogUtility.LogWarning(string.Format("Reset buffer, dataLen {0} invalid", packetSize));
+					m_CycleReadBuffer.ResetBuffer();
+					break;
+				}
+				// A partial packet stays buffered until more bytes arrive.
+				if (m_CycleReadBuffer.GetBufferLength() < cPacketHeaderLength + packetSize)
+				{
+					break;
+				}
+
+				BinaryPacket packet = new BinaryPacket();
+				packet.protocalID = BitConverter.ToUInt16(m_Header, 0);
+
+				m_CycleReadBuffer.SkipBytes(cPacketHeaderLength);
+				
+				packet.data = new byte[packetSize];
+				packet.Length = packetSize;
+				m_CycleReadBuffer.ReadBytes(packet.data, packetSize);
+				
+				PushMessage(packet);
+			}
+			
+			m_CycleReadBuffer.CompactBuffer();
+		}
+
+		public void Close(bool b = true)
+		{
+			CloseInternal();
+
+			if (b && OnClosed != null)
+			{
+				OnClosed();
+			}
+
+			m_Ip = null;
+			m_Port = 0;
+			m_ReConnecting = false;
+			m_ReConnectError = false;
+		}
+
+		private void CloseInternal()
+		{
+			if (np !=null)
+			{
+				np.Close();
+				np = null;
+				// Makes a pending read callback on the old socket return without touching buffers.
+				ResetNetwork =true;
+			}
+		}
+
+		public override void Run()
+		{
+			// Reconnect attempts are throttled to one per 1000 ticks of the base clock.
+			TryReConnect();
+			
+			base.Run();
+
+			// Network callbacks only enqueue events; they are invoked here on the caller's thread.
+			lock (m_Events)
+			{
+				while (m_Events.Count > 0)
+				{
+					InvokeEvent(m_Events.Dequeue());
+				}
+			}
+		}
+
+		public bool IsConnected
+		{
+			get { return np != null && np.Connected; }
+		}
+
+		public override void Connect(IPAddress ip, int port)
+		{
+			m_Ip = ip;
+			m_Port = port;
+			 np = CreateClient(ip.AddressFamily);
+			 np.BeginConnect(ip, port, new AsyncCallback(ConnectCallback), np);
+		}
+
+		private void ConnectCallback(IAsyncResult ar)
+		{
+			try
+			{
+				TcpClient client = ar.AsyncState as TcpClient;
+				client.EndConnect(ar);
+				ResetNetwork =false;
+				LogUtility.Log("=========================TCP Local===================\n" + np.Client.LocalEndPoint);
+				LogUtility.Log("=========================TCP Remote===================\n" + np.Client.RemoteEndPoint);
+				PushEvent(EventType.OnConnected);
+				ReceiveAsync(client);
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+				PushEvent(EventType.OnClose);
+			}
+			
+		}
+
+		private void TryReConnect()
+		{
+			lock (this)
+			{
+				// Only retries after a receive error and never while an attempt is still pending.
+				if (!m_ReConnectError || m_ReConnecting)
+				{
+					return;
+				}
+				if (null == m_Ip)
+				{
+					return;
+				}
+				if (tick - LastreConnectTime < 1000)
+				{
+					return;
+				}
+
+				LastreConnectTime = tick;
+				m_ReConnecting = true;
+				// The peer's checksum sequence restarts on a new connection, so the counter must
+				// restart too.
+				m_SendCounter = 0;
+				ResetBuffer();
+				CloseInternal();
+
+				np = CreateClient(m_Ip.AddressFamily);
+				np.BeginConnect(m_Ip, m_Port, new AsyncCallback(ReConnectCallback), np);
+				
+				LogUtility.LogWarning("TryReConnecting");
+			}
+		}
+
+		private void ReConnectCallback(IAsyncResult ar)
+		{
+			lock (this)
+			{
+				try
+				{
+					TcpClient client = ar.AsyncState as TcpClient;
+					client.EndConnect(ar);
+					ResetNetwork = false;
+					PushEvent(EventType.OnReConnected);
+					m_ReConnecting = false;
+					m_ReConnectError = false;
+					ReceiveAsync(client);
+				}
+				catch (Exception e)
+				{
+					LogException(e);
+					m_ReConnecting = false;
+					m_ReConnectError = true;
+				}
+			}
+		}
+
+		public override void Send(BinaryPacket packet)
+		{
+			try
+			{
+				// While reconnecting, sends are dropped rather than queued.
+				if (!m_ReConnectError)
+				{
+					BinaryWriterCache.Writer buffer = CreateBuffer(packet);
+					np.GetStream().Write(buffer.data, 0, buffer.length);
+					AddSendCounter(buffer.length);
+					BinaryWriterCache.Release(buffer);
+				}
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+			}
+		}
+
+		public override void SendRaw(byte[] buffer)
+		{
+			try
+			{
+				if (!m_ReConnectError)
+				{
+					np.GetStream().Write(buffer, 0, buffer.Length);
+					AddSendCounter(buffer.Length);
+				}
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+			}
+		}
+
+		private void ReceiveAsync(TcpClient tcpClient)
+		{
+			try
+			{
+				if (!m_ReConnectError)
+				{
+					int receiveSize = receiveBuffer.Length;
+					tcpClient.GetStream().BeginRead(receiveBuffer, 0, receiveSize, new AsyncCallback(ReceiveCallback), tcpClient);
+				}
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+				m_ReConnectError = true;
+			}
+		}
+
+		private void ReceiveCallback(IAsyncResult ar)
+		{
+			try
+			{
+				if (ResetNetwork)
+					return;
+				TcpClient client = ar.AsyncState as TcpClient;
+				int size = client.GetStream().EndRead(ar);
+				
+				if (size > 0)
+				{
+					// The next read is started only after this chunk is assembled, because both
+					// share receiveBuffer.
+					AssemblePacket(receiveBuffer, size);
+					ReceiveAsync(client);
+					AddRecvCounter(size);
+				}
+				else
+				{
+					// A zero-byte read means the server closed the stream; Close runs later on the
+					// main thread.
+					PushEvent(EventType.OnClose);
+				}
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+				// Any receive failure switches to automatic reconnecting instead of closing.
+				m_ReConnectError = true;
+			}
+		}
+
+		private void PushEvent(EventType type)
+		{
+			lock (m_Events)
+			{
+				m_Events.Enqueue(type);
+			}
+		}
+
+		private void InvokeEvent(EventType type)
+		{
+			switch (type)
+			{
+				case EventType.OnConnected:
+				{
+					if (OnConnected != null)
+					{
+						OnConnected();
+					}
+				}
+				break;
+				case EventType.OnReConnected:
+				{
+					if (OnReConnected != null)
+					{
+						OnReConnected();
+					}
+				}
+				break;
+				case EventType.OnClose:
+				{
+					Close();
+				}
+				break;
+			}
+		}
+		
+		private enum EventType
+		{
+			OnConnected,
+			OnClose,
+			OnReConnected
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// One sensitive word entry, holding only the text.
+/// </summary>
+public class SensitiveWordInfo
+{
+    public string Name;
+}
