@@ -19,7 +19,7 @@ public class DynamicTextAsset {
     public string m_Name;
     public TextAsset m_Initial;
 
-    public string text
+    public string Text
     {
         get
         {

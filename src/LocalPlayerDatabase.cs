@@ -318,7 +318,7 @@ public static class LocalPlayerDatabase
 		Delegates.VoidCallback onSuccess = null, 
 		Delegates.VoidCallback onFailure = null)
 	{
-		return Login(VirtualUniqueDeviceID.ID, string.Empty, GameMessages.PlatformID.Tourist, onSuccess, onFailure);
+		return Login(VirtualUniqueDeviceID.current, string.Empty, GameMessages.PlatformID.Tourist, onSuccess, onFailure);
 	}
 
     /// <summary>
@@ -335,7 +335,7 @@ public static class LocalPlayerDatabase
     public static GameMessages.HttpAsyncCallback RefreshTopOne(Delegates.VoidCallback onSuccess = null, Delegates.VoidCallback onFailure = null)
     {
 		var request = new GameMessages.HttpRequestRanks ();
-		request.rankType = GameMessages.RankType.Level;
+		request.rankType = (int)GameMessages.RankType.Level;
 		request.startID = 0;
 		request.endID = 0;
         return GameHttpManager.Inst.Send<GameMessages.HttpResponseRanks>(request, OnHttpTopOneInfo, onSuccess, onFailure);
@@ -809,7 +809,7 @@ public static class LocalPlayerDatabase
 		UtcTimeStamp.ServerTimeStamp = rsp.serverTimeStamp;
         // A tourist's history key is the device ID, matching the openID that TouristLogin sends.
         // Every other platform stores the key from the platform login response.
-        string loginKey = LoginPlatformID == GameMessages.PlatformID.Tourist ? VirtualUniqueDeviceID.ID : PlatformLoginInfo.loginKey;
+        string loginKey = LoginPlatformID == GameMessages.PlatformID.Tourist ? VirtualUniqueDeviceID.current : PlatformLoginInfo.loginKey;
         UpdateHistoryAccounts(rsp.accountName, loginKey, LoginPlatformID);
         Invoke(OnLoginInfoChanged);
         Debug.Log("OnHttpLogin:roleID=" + LoginInfo.roleID);
@@ -845,7 +845,7 @@ public static class LocalPlayerDatabase
             int firstUntreatedIconID = -1;
             for (int i = 0; i < rsp.iconURL.Length; ++i)
             {
-                if (rsp.reviewState[i] == (int)GameMessages.PhotoReviewState.Passed)
+                if (rsp.reviewState[i] == (int)GameMessages.PhotoReviewState.REVIEW_STATE_SUCCESSFUL)
                 {
                     firstUntreatedIconID = rsp.id[i];
                     break;

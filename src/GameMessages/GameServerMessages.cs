@@ -25,7 +25,7 @@ namespace GameMessages {
         /// </summary>
         public int RemainingTime {
             get {
-                return expiredTimeStamp < 0 ? -1 : Math.Max(0, expiredTimeStamp - UtcTimeStamp.current);
+                return expiredTimeStamp < 0 ? -1 : Math.Max(0, expiredTimeStamp - UtcTimeStamp.Seconds);
             }
         }
     }

@@ -192,7 +192,7 @@ namespace LightNet
                     y = ReadFloat(bytes, ref offset, attributes)
                 };
             }
-            else if (t == typeof(Vector2[]))
+            else if (t == typeof(Vector2[]) || t == typeof(System.Collections.Generic.IList<Vector2>))
             {
                 obj = ReadVector2Array(bytes, ref offset, attributes);
             }
@@ -242,9 +242,8 @@ namespace LightNet
         }
         
         /// <summary>
-        /// A FixedSizeString reads exactly size bytes, so any zero padding the encoder added stays
-        /// in the returned string. Other strings end at the first zero byte, and that byte is
-        /// consumed too.
+        /// A FixedSizeString reads exactly size bytes and drops the zero padding the encoder added.
+        /// Other strings end at the first zero byte, and that byte is consumed too.
         /// </summary>
         static string ReadString(byte[] bytes, ref int offset, object[] attributes)
         {
@@ -253,7 +252,7 @@ namespace LightNet
                 FixedSizeString fixedStr = (FixedSizeString)LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
                 if (fixedStr != null)
                 {
-                    var fixedStrValue = Encoding.UTF8.GetString(bytes, offset, fixedStr.size);
+                    var fixedStrValue = Encoding.UTF8.GetString(bytes, offset, fixedStr.size).TrimEnd('\0');
                     offset += fixedStr.size;
                     return fixedStrValue;
                 }

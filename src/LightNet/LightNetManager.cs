@@ -75,24 +75,24 @@ namespace LightNet
 
 		private int GetSendRate(LightClient client)
 		{
-			return client == null ? 0 : client.SendRate;
+			return client == null ? 0 : client.sendSpeed;
 		}
 
 		private int GetRecvRate(LightClient client)
 		{
-			return client == null ? 0 : client.RecvRate;
+			return client == null ? 0 : client.recvSpeed;
 		}
 
 		private string GetStateFlow(LightClient client)
 		{
-			return client == null ? string.Empty : client.StateFlow;
+			return client == null ? string.Empty : client.logFlow;
 		}
 
 		private void SetStateFlow(LightClient client, bool value)
 		{
 			if (client != null)
 			{
-				client.EnableStatFlow = value;
+				client.isLoggingPacketFlow = value;
 			}
 		}
 

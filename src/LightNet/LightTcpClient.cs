@@ -139,7 +139,7 @@ namespace LightNet
 
 		public override void Run()
 		{
-			// Reconnect attempts are throttled to one per 1000 ticks of the base clock.
+			// Reconnect attempts are throttled to one per second (1000 ms of systemTime).
 			TryReConnect();
 			
 			base.Run();
@@ -200,12 +200,12 @@ namespace LightNet
 				{
 					return;
 				}
-				if (tick - LastreConnectTime < 1000)
+				if (systemTime - LastreConnectTime < 1000)
 				{
 					return;
 				}
 
-				LastreConnectTime = tick;
+				LastreConnectTime = systemTime;
 				m_ReConnecting = true;
 				// The peer's checksum sequence restarts on a new connection, so the counter must
 				// restart too.

@@ -1,0 +1,31 @@
+// The start: stands in for the engine's player (settings, scene builders, paced player loop, text console).
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Program
+    {
+        /// <summary>The game server to use (--server URL); null for the built-in one.</summary>
+        public static string ServerUrl;
+
+        public static int Main(string[] args)
+        {
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--server" && i + 1 < args.Length) ServerUrl = args[++i];
+                else if (args[i] == "--data" && i + 1 < args.Length) Application.dataFolder = Path.GetFullPath(args[++i]);
+                else { Console.Error.WriteLine("usage: host [--server URL] [--data DIR]"); return 2; }
+            }
+            PlayerLoop.Paced = true;
+            SceneBuilders.RegisterAll();
+            var console = new GameConsole(Console.Out);
+            if (SceneBuilders.StartScene != null) console.Execute("scene " + SceneBuilders.StartScene);
+            string line;
+            while (!Application.quitRequested && (line = Console.ReadLine()) != null && console.Execute(line)) { }
+            PlayerPrefs.Save();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Steering input; the value indexes SwipeController.m_Configs.
+/// </summary>
+public enum SwiperInputType
+{
+    Arrow,
+    Swiper,
+}

@@ -1,0 +1,38 @@
+// Stand-in for UnityEngine.Resources: loads assets from the folder "Resources" beside the running program.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly string[] ms_TextExtensions = { ".csv", ".txt", ".bytes" };
+
+        public static Object Load(string path)
+        {
+            return Load(path, typeof(Object));
+        }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return Load(path, typeof(T)) as T;
+        }
+
+        /// <summary>
+        /// A file "path.csv", ".txt" or ".bytes" loads as a TextAsset; null when there is none or
+        /// the type asked for is another.
+        /// </summary>
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+                return null;
+            foreach (string extension in ms_TextExtensions)
+            {
+                string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + extension);
+                if (File.Exists(file))
+                    return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
+            }
+            return null;
+        }
+    }
+}
