@@ -9,6 +9,7 @@ namespace Host
     {
         /// <summary>The game server to use (--server URL); null for the built-in one.</summary>
         public static string ServerUrl;
+        const int ServerPort = 18480;
 
         public static int Main(string[] args)
         {
@@ -18,6 +19,14 @@ namespace Host
                 else if (args[i] == "--data" && i + 1 < args.Length) Application.dataFolder = Path.GetFullPath(args[++i]);
                 else { Console.Error.WriteLine("usage: host [--server URL] [--data DIR]"); return 2; }
             }
+            GameServer.LobbyServer server = null;
+            if (ServerUrl == null)
+            {
+                // The built-in server keeps one port, so the history accounts (kept per server URL) stay valid between runs.
+                server = new GameServer.LobbyServer(ServerPort);
+                server.Start();
+                ServerUrl = server.URL;
+            }
             PlayerLoop.Paced = true;
             SceneBuilders.RegisterAll();
             var console = new GameConsole(Console.Out);
@@ -25,6 +34,7 @@ namespace Host
             string line;
             while (!Application.quitRequested && (line = Console.ReadLine()) != null && console.Execute(line)) { }
             PlayerPrefs.Save();
+            if (server != null) server.Stop();
             return 0;
         }
     }

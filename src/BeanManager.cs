@@ -74,10 +74,10 @@ public class BeanManager : MonoBehaviour
         {
             // A radius near zero means the arena size is unknown, so the grid falls back to a huge
             // fixed box; otherwise it spans a square twice the radius.
-            if (InGameScene.Inst.m_Radius <= 0.01f)
+            if (InGameScene.Inst.MapRadius <= 0.01f)
                 m_SpatialBeans.Initialize(-Vector2.one * 1e6f, Vector2.one * 1e6f, 8, 8);
             else
-                m_SpatialBeans.Initialize(Vector2.zero, Vector2.one * InGameScene.Inst.m_Radius * 2f, 8, 8);
+                m_SpatialBeans.Initialize(Vector2.zero, Vector2.one * InGameScene.Inst.MapRadius * 2f, 8, 8);
         }
     }
 
@@ -210,7 +210,7 @@ public class BeanManager : MonoBehaviour
 
     void Update()
     {
-        var range = PlayerCamera.Inst.CurrentRange;
+        var range = PlayerCamera.Inst.WorldAABB;
         // Widened by a pellet diameter plus one unit so quads partly off screen are still drawn.
         range.Enlarge(1f + m_BeanRadius * 2f);
 
@@ -306,7 +306,7 @@ public class BeanManager : MonoBehaviour
         float product = Mathf.Max(Vector2.Dot(dir, body.m_Head.up), 0f);
         float movedTime = Time.time - bean.devouredTime;
         var curve = bean.kill ? m_DevouredSpeedKill : m_DevouredSpeed;
-        var moveSpeed = (curve.Evaluate(movedTime) + body.xi.magnitude * 0.5f) * dir + body.xi * product;
+        var moveSpeed = (curve.Evaluate(movedTime) + body.TargetSpeed.magnitude * 0.5f) * dir + body.TargetSpeed * product;
         bean.pos += moveSpeed * Time.deltaTime;
         // Finishing when within two frames of travel avoids overshooting and oscillating around
         // the center.

@@ -20,7 +20,7 @@ public class InGameCountdown : MonoBehaviour
 
     void FlushTimer()
     {
-        int seconds = (int)(InGameScene.Inst.passedTimeSec);
+        int seconds = (int)(InGameScene.Inst.GameTime);
         // A negative value clears the text and stops both repeating calls.
         if (seconds >= 0)
         {

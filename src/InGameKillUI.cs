@@ -15,16 +15,16 @@ public class InGameKillUI : MonoBehaviour
 
     void Update()
     {
-        if (InGameScene.Inst.localPlayer != null)
+        if (InGameScene.Inst.LocalSlither != null)
         {
-            int continuousKill = InGameScene.Inst.localPlayer.continousKillCount;
+            int continuousKill = InGameScene.Inst.LocalSlither.KillCount;
             if (continuousKill != m_CachedContinousKill)
             {
                 m_ContinuousKill.text = string.Format(Localization.ContinuousKill, continuousKill);
                 m_CachedContinousKill = continuousKill;
             }
 
-            int totalKill = InGameScene.Inst.localPlayer.totalKillCount;
+            int totalKill = InGameScene.Inst.LocalSlither.GetTotalKill;
             if (totalKill != m_CachedTotalKill)
             {
                 m_TotalKill.text = string.Format(Localization.TotalKill, totalKill);

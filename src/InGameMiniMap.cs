@@ -41,7 +41,7 @@ public class InGameMiniMap : GameNetBehaviour
     public override void OnMiniMapSync(GameMessages.RpcMiniMapSync msg)
     {
         // Skips updates until the area scale is set, since positions divide by it.
-        if (InGameScene.Inst.scaleRate < 0.01f)
+        if (InGameScene.Inst.MapRadius < 0.01f)
         {
             return;
         }
@@ -66,7 +66,7 @@ public class InGameMiniMap : GameNetBehaviour
             var mini = mPlayer[i];
             // The local player has its own marker updated each frame, so its synced entry is
             // hidden.
-            if (msg.slithers[i].id == InGameScene.Inst.localRoleId)
+            if (msg.slithers[i].id == InGameScene.Inst.LocalSlitherId)
             {
                 mini.SetActive(false);
                 continue;
@@ -74,10 +74,10 @@ public class InGameMiniMap : GameNetBehaviour
 
             mini.SetActive(true);
 
-            Vector2 mapCenter = (InGameScene.Inst.areaCenter - InGameScene.Inst.scaleRate * Vector2.one); // 地图左下角
-            // Normalises to 0..1 across the area; with centre (0,0) and scaleRate 100, head
+            Vector2 mapCenter = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
+            // Normalises to 0..1 across the area; with centre (0,0) and MapRadius 100, head
             // (50,-50) gives (0.75,0.25).
-            Vector2 newPos = (msg.slithers[i].head - mapCenter) / (InGameScene.Inst.scaleRate * 2); // 缩放的像素点位置
+            Vector2 newPos = (msg.slithers[i].head - mapCenter) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
 
             Vector3 lt = mini.transform.localPosition;
             lt.x = newPos.x * mRectTrans.sizeDelta.x;
@@ -110,12 +110,12 @@ public class InGameMiniMap : GameNetBehaviour
     void Update()
     {
 
-        if (InGameScene.Inst.scaleRate < 0.01f)
+        if (InGameScene.Inst.MapRadius < 0.01f)
         {
             return;
         }
 
-        if (null == InGameScene.Inst.localPlayer)
+        if (null == InGameScene.Inst.LocalSlither)
         {
             m_MiniPlayer.gameObject.SetActive(false);
             return;
@@ -123,10 +123,10 @@ public class InGameMiniMap : GameNetBehaviour
 
         m_MiniPlayer.gameObject.SetActive(true);
 
-        Vector2 lpPos = (Vector2)InGameScene.Inst.localPlayer.m_SlitherNative.m_Head.position;
-        Vector2 mapCenter = (InGameScene.Inst.areaCenter - InGameScene.Inst.scaleRate * Vector2.one); // 地图左下角
+        Vector2 lpPos = (Vector2)InGameScene.Inst.LocalSlither.Body.m_Head.position;
+        Vector2 mapCenter = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
 
-        Vector2 newPos = (lpPos - mapCenter) / (InGameScene.Inst.scaleRate * 2); // 缩放的像素点位置
+        Vector2 newPos = (lpPos - mapCenter) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
         Vector3 localPlayerTransform = m_MiniPlayer.transform.localPosition;
         localPlayerTransform.x = newPos.x * mRectTrans.sizeDelta.x;
         localPlayerTransform.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;

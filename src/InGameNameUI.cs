@@ -102,7 +102,7 @@ public class InGameNameUI : GameNetBehaviour
 
     void Update()
     {
-        var slitherArray = InGameScene.Inst.allSlithers;
+        var slitherArray = InGameScene.Inst.Slithers;
         // Tags of snakes no longer listed return to the free queue before new ones are taken.
         ValidateCache(slitherArray);
         Rect r = mRectTrans.rect;
@@ -110,22 +110,22 @@ public class InGameNameUI : GameNetBehaviour
         {
             Slither sp = slitherArray[i];
             // Snakes with an inactive head get no tag update this frame.
-            if (!sp.m_SlitherNative.m_Head.gameObject.activeSelf)
+            if (!sp.Body.m_Head.gameObject.activeSelf)
             {
                 continue;
             }
             InGameNameItem item = AcquireItem(sp);
             // The tag sits below the head by half the current width plus the offset.
-            Vector2 headPos = (Vector2)sp.m_SlitherNative.m_Head.position + m_Offset.normalized * sp.currentWidth * 0.5f + m_Offset;
+            Vector2 headPos = (Vector2)sp.Body.m_Head.position + m_Offset.normalized * sp.Width * 0.5f + m_Offset;
             headPos = Camera.main.WorldToViewportPoint(headPos);
 
             var canvasGroup = item.GetComponent<CanvasGroup>();
-            item.SetName(sp.playerName);
-            item.SetLevel(sp.levelRank);
+            item.SetName(sp.Name);
+            item.SetLevel(sp.GetLevel);
 
             // The area line is set once and only from level rank 2; a two-part area keeps only its
             // second part.
-            if (sp.levelRank >= 2 && !item.hasArea && !string.IsNullOrEmpty(sp.playerArea))
+            if (sp.GetLevel >= 2 && !item.hasArea && !string.IsNullOrEmpty(sp.playerArea))
             {
                 var si = string.Empty;
                 var ss = sp.playerArea.Split(' ');
@@ -140,11 +140,11 @@ public class InGameNameUI : GameNetBehaviour
                 item.SetArea(si);      //处理OverseaServer中省市信息过长的问题
             }
 
-            if (sp.playerId == InGameScene.Inst.localRoleId) // 本地玩家缓存一下
+            if (sp.Id == InGameScene.Inst.LocalSlitherId) // 本地玩家缓存一下
             {
-                if (curLocalSlither != InGameScene.Inst.localPlayer)
+                if (curLocalSlither != InGameScene.Inst.LocalSlither)
                 {
-                    curLocalSlither = InGameScene.Inst.localPlayer;
+                    curLocalSlither = InGameScene.Inst.LocalSlither;
                 }
             }
             else

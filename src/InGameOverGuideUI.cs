@@ -91,9 +91,9 @@ public class InGameOverGuideUI : MonoBehaviour
 
         // Self rank is filled in only for the grade guide and only when the local slither still
         // exists.
-        if (GameRuntimeMP.GuideID == m_GradeGuideID && InGameScene.Inst.MySlither != null && m_SelfRankText != null)
+        if (GameRuntimeMP.GuideID == m_GradeGuideID && InGameScene.Inst.LocalSlither != null && m_SelfRankText != null)
         {
-            m_SelfRankText.text = string.Format(Localization.RankFormat, InGameScene.Inst.MySlither.m_Rank);
+            m_SelfRankText.text = string.Format(Localization.RankFormat, InGameScene.Inst.LocalSlither.Rank);
         }
     }
 

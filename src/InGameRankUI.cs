@@ -40,7 +40,7 @@ public class InGameRankUI : GameNetBehaviour
 			item.gameObject.SetActive(true);
 			item.transform.SetParent(transform, false);
 
-			item.m_Rank.rank = string.Empty;
+			item.m_Rank.current = string.Empty;
 			item.m_Score.text = string.Empty;
 			item.m_SlitherName.text = string.Empty;
 			UIRankText rankText = item.m_Rank;
@@ -56,7 +56,7 @@ public class InGameRankUI : GameNetBehaviour
 		item.gameObject.SetActive(true);
 		item.transform.SetParent(m_MyRank.transform, false);
 
-		item.m_Rank.rank = string.Empty;
+		item.m_Rank.current = string.Empty;
 		item.m_Score.text = string.Empty;
 		item.m_SlitherName.text = string.Empty;
 		UIRankText myRankText = item.m_Rank;
@@ -71,15 +71,15 @@ public class InGameRankUI : GameNetBehaviour
 	void Update()
 	{
 		// A rank of 0 is treated as not yet ranked, like dead or absent.
-		if (InGameScene.Inst.MySlither == null || InGameScene.Inst.MySlither.m_State.m_Dead || InGameScene.Inst.MySlither.m_Rank == 0)
+		if (InGameScene.Inst.LocalSlither == null || InGameScene.Inst.LocalSlither.Body.IsDead || InGameScene.Inst.LocalSlither.Rank == 0)
 		{
 			m_MyItem.m_Score.text = "-";
-			m_MyItem.m_Rank.rank = "-";
+			m_MyItem.m_Rank.current = "-";
 		}
 		else
 		{
-			int score = Mathf.FloorToInt(InGameScene.Inst.MySlither.m_Score);
-			int rank = InGameScene.Inst.MySlither.m_Rank;
+			int score = Mathf.FloorToInt(InGameScene.Inst.LocalSlither.IntScore);
+			int rank = InGameScene.Inst.LocalSlither.Rank;
 			// After match end, the final server rank and length override live values.
 			if (GameRuntimeMP.GameOverSelfRank != null)
 			{
@@ -99,14 +99,14 @@ public class InGameRankUI : GameNetBehaviour
 			if (rank != m_CurrRank)
 			{
 				m_CurrRank = rank;
-				m_MyItem.m_Rank.rank = rank.ToString();
+				m_MyItem.m_Rank.current = rank.ToString();
 			}
 		}
 
 		// The name is set once, the first frame the local slither exists.
-		if(InGameScene.Inst.MySlither != null && m_MyItem.m_SlitherName.text.Length == 0)
+		if(InGameScene.Inst.LocalSlither != null && m_MyItem.m_SlitherName.text.Length == 0)
 		{
-			m_MyItem.m_SlitherName.text = InGameScene.Inst.MySlither.m_Name;
+			m_MyItem.m_SlitherName.text = InGameScene.Inst.LocalSlither.Name;
 		}
 	}
 
@@ -118,7 +118,7 @@ public class InGameRankUI : GameNetBehaviour
 		{
 			if (i < MaxItem)
 			{
-				m_Items[i].m_Rank.rank = (i + 1).ToString();
+				m_Items[i].m_Rank.current = (i + 1).ToString();
 				m_Items[i].m_Score.text = Mathf.FloorToInt(msg.topRanks[i].score).ToString();
 				// In team mode the id is a team index, and the label shows the team name with its
 				// member count.
@@ -134,13 +134,13 @@ public class InGameRankUI : GameNetBehaviour
 				else
 				{
 					Slither slither = InGameScene.Inst.FindSlither(msg.topRanks[i].id);
-					m_Items[i].m_SlitherName.text = slither != null ? slither.m_Name : string.Empty;
+					m_Items[i].m_SlitherName.text = slither != null ? slither.Name : string.Empty;
 				}
 
 				InGameRankItem mItem = m_Items[i];
 				// Own entry is shown in green; others are reset to white because rows are reused
 				// on each sync.
-				if (msg.topRanks[i].id == InGameScene.Inst.MySlitherId)
+				if (msg.topRanks[i].id == InGameScene.Inst.LocalSlitherId)
 				{
 					Color color = Color.green;
 					mItem.m_Rank.outsideColor = color;
@@ -164,7 +164,7 @@ public class InGameRankUI : GameNetBehaviour
 		{
 			for (int i = msg.topRanks.Length; i < MaxItem; ++i)
 			{
-				m_Items[i].m_Rank.rank = string.Empty;
+				m_Items[i].m_Rank.current = string.Empty;
 				m_Items[i].m_Score.text = string.Empty;
 				m_Items[i].m_SlitherName.text = string.Empty;
 			}

@@ -45,14 +45,14 @@ public class InGameReSpawnUI : GameNetBehaviour
 	{
 		// Hidden while the local slither is alive or during reconnect; spectators with no slither
 		// show it once the screen is black.
-		if ((InGameScene.Inst.MySlither != null && !InGameScene.Inst.MySlither.m_State.m_Dead) || InGameScene.Inst.m_ReConnecting)
+		if ((InGameScene.Inst.LocalSlither != null && !InGameScene.Inst.LocalSlither.Body.IsDead) || InGameScene.Inst.m_ReConnecting)
 		{
 			m_Container.SetActive(false);
 			m_IsShowing = false;
 		}
 		else if(GameRuntimeMP.WitnessMode)
 		{
-			if (InGameScene.Inst.MySlither == null && InGameScene.Inst.m_ReConnecting == false)
+			if (InGameScene.Inst.LocalSlither == null && InGameScene.Inst.m_ReConnecting == false)
 			{
 				if (InGameUI.Inst.IsBlack())
 				{
@@ -92,10 +92,10 @@ public class InGameReSpawnUI : GameNetBehaviour
 		{
 			m_CanvasGroup.DOFade(1f, m_ShowDuration).SetDelay(m_ShowDelayTime);
 		}
-		if (InGameScene.Inst.MySlither != null)
+		if (InGameScene.Inst.LocalSlither != null)
 		{
-			m_Length.text = Mathf.FloorToInt(InGameScene.Inst.MySlither.m_Score).ToString();
-			m_Kill.text = InGameScene.Inst.MySlither.m_KillCount.ToString();
+			m_Length.text = Mathf.FloorToInt(InGameScene.Inst.LocalSlither.IntScore).ToString();
+			m_Kill.text = InGameScene.Inst.LocalSlither.KillCount.ToString();
 		}
 
 		m_IsShowing = true;
@@ -144,7 +144,7 @@ public class InGameReSpawnUI : GameNetBehaviour
 			Slither slither = InGameScene.Inst.FindSlither(killerId);
 			if (slither != null)
 			{
-				m_KillerTips.text = string.Format(Localization.HitSomeOneTip, slither.m_Name);
+				m_KillerTips.text = string.Format(Localization.HitSomeOneTip, slither.Name);
 			}
 			else
 			{

@@ -38,6 +38,8 @@ public abstract class InGameScene : GameNetBehaviour
 
     protected bool m_GameOver = false;
 
+    public bool m_IsShowTitle;
+
     float m_ViewSizeCache;
 
     public static InGameScene Inst;
@@ -178,4 +180,6 @@ public abstract class InGameScene : GameNetBehaviour
     }
 
     public bool IsGameOver { get { return m_GameOver; } }
+
+    public virtual bool m_ReConnecting { get { return false; } }
 }

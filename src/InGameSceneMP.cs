@@ -58,7 +58,7 @@ public class InGameSceneMP : InGameScene
         }
     }
 
-    public override List<Slither> slithers
+    public override List<Slither> Slithers
     {
         get
         {
@@ -66,7 +66,7 @@ public class InGameSceneMP : InGameScene
         }
     }
     
-    public override float timeLeft
+    public override float GameTime
     {
         get
         {
@@ -78,7 +78,7 @@ public class InGameSceneMP : InGameScene
         }
     }
 
-    public override float boundScale
+    public override float MapRadius
     {
         get
         {
@@ -87,7 +87,7 @@ public class InGameSceneMP : InGameScene
     }
 
 
-    public override uint playerID
+    public override uint LocalSlitherId
     {
         get
         {
@@ -95,7 +95,7 @@ public class InGameSceneMP : InGameScene
         }
     }
 
-    public override Vector2 boundPos
+    public override Vector2 MapCenter
     {
         get
         {
@@ -103,11 +103,19 @@ public class InGameSceneMP : InGameScene
         }
     }
 
-    public override Slither playerSlither
+    public override Slither LocalSlither
     {
         get
         {
             return m_PlayerMP;
+        }
+    }
+
+    public override bool m_ReConnecting
+    {
+        get
+        {
+            return GameNetManager.Inst.ReConnecting;
         }
     }
     #endregion
@@ -245,7 +253,7 @@ public class InGameSceneMP : InGameScene
             // beanIDs and slitherIDs are read with the same index, so both arrays must be at least
             // as long as beanIDs.
             var slither = FindSlither(msg.slitherIDs[i]);
-            BeanManager.Inst.DevoureBean(msg.beanIDs[i], slither != null ? slither.xf : null, msg.kill);
+            BeanManager.Inst.DevoureBean(msg.beanIDs[i], slither != null ? slither.Body : null, msg.kill);
         }
     }
 
@@ -273,15 +281,15 @@ public class InGameSceneMP : InGameScene
         // Remove outdated slithers
         for (int index = 0; index < m_SlitherList.Count; )
         {
-            var id = m_SlitherList[index].id;
+            var id = m_SlitherList[index].Id;
             // The local player is never removed here even if it is missing from the message;
             // OnRpcKiller handles it.
             if (id != m_PlayerId && !ContainesSlitherID(msg.slithers, id))
             {
                 var slither = m_SlitherList[index];
                 // Destroy is delayed so the death animation from Die can play first.
-                Destroy(slither.gameObject, slither.xf.m_DieDestroyDelay);
-                slither.xf.Die();
+                Destroy(slither.gameObject, slither.Body.m_DieDestroyDelay);
+                slither.Body.Die();
                 m_SlitherList.RemoveAt(index);
             }
             else
@@ -321,8 +329,8 @@ public class InGameSceneMP : InGameScene
     {
         if (m_PlayerMP != null)
         {
-            Destroy(m_PlayerMP.gameObject, m_PlayerMP.xf.m_DieDestroyDelay);
-			m_PlayerMP.xf.Die();
+            Destroy(m_PlayerMP.gameObject, m_PlayerMP.Body.m_DieDestroyDelay);
+			m_PlayerMP.Body.Die();
             // Removed from the list at once so collision checks skip it during the delayed
             // destroy.
             m_SlitherList.Remove(m_PlayerMP);
@@ -377,7 +385,7 @@ public class InGameSceneMP : InGameScene
         // sync.
         for (int index = 0; index < m_SlitherList.Count; index++)
         {
-            SetSlitherNameAndArea(m_SlitherList[index], m_SlitherList[index].id);
+            SetSlitherNameAndArea(m_SlitherList[index], m_SlitherList[index].Id);
         }
     }
 
@@ -388,14 +396,14 @@ public class InGameSceneMP : InGameScene
         {
             if (!GameRuntimeMP.TeamMode)
             {
-                slither.name = m_NamesFromServer[id].name;
+                slither.Name = m_NamesFromServer[id].name;
             }
             else
             {
-                slither.name = string.Format("[{0}]{1}", m_NamesFromServer[id].teamName, m_NamesFromServer[id].name);
+                slither.Name = string.Format("[{0}]{1}", m_NamesFromServer[id].teamName, m_NamesFromServer[id].name);
             }
             
-            slither.area = m_NamesFromServer[id].publicInfo.area;
+            slither.playerArea = m_NamesFromServer[id].publicInfo.area;
         }
     }
 
@@ -411,18 +419,18 @@ public class InGameSceneMP : InGameScene
 
         for (int i = 0; i < m_SlitherList.Count; i++)
         {
-            var other = m_SlitherList[i].xf;
-            if (other == bodyToCheck || other.isDieing)
+            var other = m_SlitherList[i].Body;
+            if (other == bodyToCheck || other.IsDead)
                 continue;
             // A cheap bounds test first, so the per-point scan only runs for nearby snakes.
-            var bounds = other.boundsWorld;
+            var bounds = other.Bounds;
             if (bounds.Contains(headWorldPos))
             {
                 // Squared so it can be compared with sqrMagnitude without a root. E.g. widths 2
                 // and 2 at threshold 1 give 2, which squares to 4.
-                float collisionDis = (other.width + bodyToCheck.width) * 0.5f * m_CollisionThreshold;
+                float collisionDis = (other.Width + bodyToCheck.Width) * 0.5f * m_CollisionThreshold;
                 collisionDis *= collisionDis;
-                List<Vector2> bodyPoints = other.positions;
+                List<Vector2> bodyPoints = other.Points;
                 // Points near the other snake's head and tail are skipped; counts come from
                 // distances divided by this body's point spacing.
                 int headIndex = (int)(GameRuntimeMP.SceneInitialize.collisionDistanceHead / bodyToCheck.m_DensityInterval);
@@ -432,7 +440,7 @@ public class InGameSceneMP : InGameScene
                     float sqrDis = (bodyPoints[index] - headWorldPos).sqrMagnitude;
                     if (sqrDis < collisionDis)
                     {
-                        return m_SlitherList[i].id;
+                        return m_SlitherList[i].Id;
                     }
                 }
             }
@@ -447,7 +455,7 @@ public class InGameSceneMP : InGameScene
         Vector2 centerWorldPos = bodyToCheck.m_Head.position + bodyToCheck.m_Head.up * distanceFromBodyHead;
         // The body width sticks out past the center. With a threshold of 1 it adds half the width,
         // so the head touches the edge exactly at the radius.
-        float distance = Vector3.Distance(centerWorldPos, m_Border.transform.position) + bodyToCheck.width * (m_CollisionThreshold - 0.5f);
+        float distance = Vector3.Distance(centerWorldPos, m_Border.transform.position) + bodyToCheck.Width * (m_CollisionThreshold - 0.5f);
 
         if (distance >= GameRuntimeMP.SceneInitialize.sceneRadius)
             return true;
@@ -521,7 +529,7 @@ public class InGameSceneMP : InGameScene
     {
         for (int i = 0; i < m_SlitherList.Count; i++)
         {
-            if (m_SlitherList[i].id == id)
+            if (m_SlitherList[i].Id == id)
                 return m_SlitherList[i];
         }
         return null;

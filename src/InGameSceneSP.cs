@@ -80,7 +80,7 @@ public class InGameSceneSP : InGameScene
     // this order to send the top entries.
     m_SlitherList.Sort((a, b) =>
     {
-      return b.m_HeadScore.CompareTo(a.m_HeadScore);
+      return b.IntScore.CompareTo(a.IntScore);
     });
 
     for (int i = 0; i < m_SlitherList.Count; i++)
@@ -101,8 +101,8 @@ public class InGameSceneSP : InGameScene
 
     for (int i = 0; i < rankSize; i++)
     {
-      mRankInfo.topRanks[i].id = m_SlitherList[i].m_ID;
-      mRankInfo.topRanks[i].score = m_SlitherList[i].m_HeadScore;
+      mRankInfo.topRanks[i].id = m_SlitherList[i].Id;
+      mRankInfo.topRanks[i].score = m_SlitherList[i].IntScore;
     }
 
     GameNetManager.Inst.LocalRpc(mRankInfo);
@@ -119,8 +119,8 @@ public class InGameSceneSP : InGameScene
 
     for (int i = 0; i < size; i++)
     {
-      mMiniMapInfo.slithers[i].id = m_SlitherList[i].m_ID;
-      mMiniMapInfo.slithers[i].head = m_SlitherList[i].points[0];
+      mMiniMapInfo.slithers[i].id = m_SlitherList[i].Id;
+      mMiniMapInfo.slithers[i].head = m_SlitherList[i].HeadPoints[0];
     }
 
     GameNetManager.Inst.LocalRpc(mMiniMapInfo);
@@ -156,25 +156,25 @@ public class InGameSceneSP : InGameScene
     {
       var body = m_SlitherList[i].Body;
 
-      if (body == aTester || body.m_IsDead)
+      if (body == aTester || body.IsDead)
       {
         continue;
       }
 
       // A cheap bounding-box check skips bodies that the probe cannot reach before the per-point
       // distance test.
-      var closetTest = body.AABBPoints.Contains(headPos);
+      var closetTest = body.Bounds.Contains(headPos);
 
       if (!closetTest)
       {
         continue;
       }
 
-      var overlap = OverlapSlitherBody(headPos, aTester.m_Width, body);
+      var overlap = OverlapSlitherBody(headPos, aTester.Width, body);
 
       if (overlap)
       {
-        return m_SlitherList[i].m_ID;
+        return m_SlitherList[i].Id;
       }
     }
     // Zero means no hit, so slither IDs must be non-zero.
@@ -192,7 +192,7 @@ public class InGameSceneSP : InGameScene
 
     // The head's width is added in proportion to the collision threshold minus half. With a
     // threshold of 0.5, only the centre counts.
-    var dist = Vector3.Distance(headPos, m_Border.transform.position) + aTester.m_Width * (m_CollisionThreshold - 0.5f);
+    var dist = Vector3.Distance(headPos, m_Border.transform.position) + aTester.Width * (m_CollisionThreshold - 0.5f);
     if (dist >= m_Radius)
     {
       return true;
@@ -202,9 +202,9 @@ public class InGameSceneSP : InGameScene
 
   private bool OverlapSlitherBody(Vector2 headPos, float headWidth, SlitherBody aTestBody)
   {
-    var aveWidth = (aTestBody.m_Width + headWidth) * 0.5f * m_CollisionThreshold;
+    var aveWidth = (aTestBody.Width + headWidth) * 0.5f * m_CollisionThreshold;
     var ssWidth = aveWidth * aveWidth;
-    var points = aTestBody.points;
+    var points = aTestBody.HeadPoints;
 
     // The last m_HeadTestEnd points are never tested. The check uses squared distances against the
     // squared average width.
@@ -218,7 +218,7 @@ public class InGameSceneSP : InGameScene
         // narrower snake dies from it.
         if (i < m_HeadTestStart)
         {
-          return headWidth < aTestBody.m_Width;
+          return headWidth < aTestBody.Width;
         }
         return true;
       }
@@ -264,7 +264,7 @@ public class InGameSceneSP : InGameScene
 
       if (useHeadPos)
       {
-        var tran = PlayerController.Inst.m_Body.m_Head;
+        var tran = PlayerController.Inst.Body.m_Head;
         pos = tran.position + pos.x * tran.right + pos.y * tran.up + pos.z * tran.forward;
       }
 
@@ -289,14 +289,14 @@ public class InGameSceneSP : InGameScene
   {
     // Pellet count scales with width times point count. For example, width 1, 40 points and ratio
     // 2.5 give 100 pellets, or 2.5 per point.
-    int count = (int)(slither.m_HeadWidth * slither.points.Count * m_DieScoreCountRatio);
-    float step = (float)count / slither.points.Count;
+    int count = (int)(slither.Width * slither.HeadPoints.Count * m_DieScoreCountRatio);
+    float step = (float)count / slither.HeadPoints.Count;
     // The dropped total, base plus a share of the score, is split evenly and then jittered per
     // pellet by a random factor.
-    float value = (m_DieScoreBase + slither.m_HeadScore * m_DieScorePercent) / (count * m_ScoreScale);
+    float value = (m_DieScoreBase + slither.IntScore * m_DieScorePercent) / (count * m_ScoreScale);
     float step1 = 0;
 
-    for (int i = 0; i < slither.points.Count; i++)
+    for (int i = 0; i < slither.HeadPoints.Count; i++)
     {
       var num = step + step1;
       var intNum = (int)num;
@@ -306,12 +306,12 @@ public class InGameSceneSP : InGameScene
 
       for (int j = 0; j < intNum; j++)
       {
-        var offset = UnityEngine.Random.insideUnitCircle * slither.m_HeadWidth * 0.5f * m_DieScoreRandOffset;
+        var offset = UnityEngine.Random.insideUnitCircle * slither.Width * 0.5f * m_DieScoreRandOffset;
         var factor = UnityEngine.Random.Range(m_DieScoreRandValueMin, m_DieScoreRandValueMax);
 
         // The visible pellet size follows the dead snake's width. Its real value is stored
         // separately, by ID, in the dictionary.
-        var id = GenerateBean(slither.points[i] + offset, m_DieScoreVisualScale * slither.m_HeadWidth);
+        var id = GenerateBean(slither.HeadPoints[i] + offset, m_DieScoreVisualScale * slither.Width);
         m_BeanIDMapFromSlitherValueDict[id] = value * factor;
 
         SetBeanFromSlither(id, slither.Body.m_SkinID);
@@ -350,7 +350,7 @@ public class InGameSceneSP : InGameScene
   public int GetTotalKill(uint id)
   {
     // Kills are tracked only for the local player. Any other ID returns -1.
-    if (id != PlayerID)
+    if (id != LocalSlitherId)
     {
       return -1;
     }
@@ -360,13 +360,13 @@ public class InGameSceneSP : InGameScene
 
   public void IncrementTotalKill(uint id)
   {
-    if (id == PlayerID)
+    if (id == LocalSlitherId)
     {
       m_TotalKillCount++;
     }
   }
 
-  public override List<Slither> SlitherList
+  public override List<Slither> Slithers
   {
     get
     {
@@ -378,7 +378,7 @@ public class InGameSceneSP : InGameScene
   {
     for (int i = 0; i < m_SlitherList.Count; i++)
     {
-      if (m_SlitherList[i].m_Name == name)
+      if (m_SlitherList[i].Name == name)
       {
         return m_SlitherList[i];
       }
@@ -390,7 +390,7 @@ public class InGameSceneSP : InGameScene
   {
     for (int i = 0; i < m_SlitherList.Count; i++)
     {
-      if (m_SlitherList[i].m_ID == id)
+      if (m_SlitherList[i].Id == id)
       {
         return m_SlitherList[i];
       }
@@ -415,7 +415,7 @@ public class InGameSceneSP : InGameScene
     }
   }
 
-  public override float Radius
+  public override float MapRadius
   {
     get
     {
@@ -423,7 +423,7 @@ public class InGameSceneSP : InGameScene
     }
   }
 
-  public override float TimeCounter
+  public override float GameTime
   {
     get
     {
@@ -433,7 +433,7 @@ public class InGameSceneSP : InGameScene
     }
   }
 
-  public override Vector2 WorldBoundsCenter
+  public override Vector2 MapCenter
   {
     get
     {
@@ -441,25 +441,25 @@ public class InGameSceneSP : InGameScene
     }
   }
 
-  public override uint PlayerID
+  public override uint LocalSlitherId
   {
     get
     {
       if (PlayerController.Inst != null)
       {
-        return PlayerController.Inst.m_Controller.m_ID;
+        return PlayerController.Inst.Slither.Id;
       }
       return 0;
     }
   }
 
-  public override Slither PlayerSlither
+  public override Slither LocalSlither
   {
     get
     {
       if (PlayerController.Inst != null)
       {
-        return PlayerController.Inst.m_Controller;
+        return PlayerController.Inst.Slither;
       }
       return null;
     }

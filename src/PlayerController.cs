@@ -25,7 +25,7 @@ public abstract class PlayerController : SlitherController
 
   private void LateUpdate()
   {
-    if (m_Body.m_IsDead)
+    if (m_Body.IsDead)
     {
       InvokeDead();
     }

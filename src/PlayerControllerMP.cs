@@ -34,11 +34,11 @@ public class PlayerControllerMP : PlayerController
     void Update()
     {
         // Sends twice as often while speeding up: every 0.05s instead of every 0.1s.
-        float sendInterval = body.accelarating ? m_SendIntervalFast : m_SendIntervalNormal;
+        float sendInterval = Body.IsAccelarating ? m_SendIntervalFast : m_SendIntervalNormal;
 
         // When the server drives the snake, only input is sent; otherwise the local sim runs and
         // its body is sent.
-        if (m_SlitherPlayerMP.m_ForceSyncFromServer || m_SlitherPlayerMP.syncState != SlitherPlayerMP.SyncStateType.FromLocal)
+        if (m_SlitherPlayerMP.m_ForceSyncFromServer || m_SlitherPlayerMP.m_SyncStatePublic != SlitherPlayerMP.SyncStateType.FromLocal)
         {
             if (InGameSceneMP.Inst.Time - m_SendTimeLeft > sendInterval)
             {
@@ -64,13 +64,13 @@ public class PlayerControllerMP : PlayerController
 
     void SendSelf()
     {
-        SlitherBody body = this.body;
+        SlitherBody body = this.Body;
 
-        syncCmd.accelarating = body.accelarating;
-        syncCmd.speed = body.speed;
-        syncCmd.width = body.width;
-        syncCmd.length = body.length;
-        syncCmd.points = body.points;
+        syncCmd.accelarating = body.IsAccelarating;
+        syncCmd.speed = body.TargetSpeed;
+        syncCmd.width = body.Width;
+        syncCmd.length = body.Length;
+        syncCmd.points = body.HeadPoints;
         GameNetManager.Inst.Send(syncCmd);
     }
 
@@ -89,7 +89,7 @@ public class PlayerControllerMP : PlayerController
         // new controller.
         if (!m_LocalDie)
         {
-            SlitherBody body = this.body;
+            SlitherBody body = this.Body;
             if (InGameSceneMP.Inst.OverlapBorder(body))
             {
                 // Killer 0 means the player hit the border.
@@ -111,7 +111,7 @@ public class PlayerControllerMP : PlayerController
         CmdDie die = new CmdDie();
         die.killer = killer;
         GameNetManager.Inst.Send(die);
-        body.Die();
+        Body.Die();
         m_LocalDie = true;
         Debug.Log("Die");
     }
@@ -120,6 +120,6 @@ public class PlayerControllerMP : PlayerController
     {
         // Speeding up is only allowed while the scaled score is above the base score, so the boost
         // cannot spend the snake below it.
-        return slither.score / InGameSceneMP.Inst.m_ScoreScale > m_SlitherPlayerMP.m_BaseScore && base.GetAccelarating();
+        return Slither.IntScore / InGameSceneMP.Inst.m_ScoreScale > m_SlitherPlayerMP.m_BaseScore && base.GetAccelarating();
     }
 }

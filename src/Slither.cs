@@ -12,6 +12,7 @@ public abstract class Slither : MonoBehaviour
     public abstract uint Id { get; }
     public abstract int GetLevel { get; }
     public string CurrentUISlither { get; set; }
+    public string playerArea { get; set; }
 
     protected string m_SlitherName = string.Empty;
 

@@ -24,6 +24,8 @@ public class SlitherBody : MonoBehaviour
     public float m_ShadowOpacity = 1f;
     public float m_Opacity = 1f;
     public float m_DieDestroyDelay = 1f;
+    public float MoveGain = 1f;
+    public bool m_IsPlayer;
     #endregion
 
     #region Private Fields
@@ -85,6 +87,8 @@ public class SlitherBody : MonoBehaviour
 	public float Length { get { return mLength; } }
 
     public bool IsDead { get { return mDie; } }
+
+    public bool SkipFrameUpdate { get; set; }
     
 	public bool InArea
 	{
@@ -117,6 +121,20 @@ public class SlitherBody : MonoBehaviour
         if (mAnimator != null)
         {
             mAnimator.SetBool("Accelarate", mAccelarating);
+        }
+
+        // Draws the points that were set, as they are.
+        if (SkipFrameUpdate)
+        {
+            if (mTargetPoints != null && mTargetPoints.Count >= 2)
+            {
+                mPoints.Clear();
+                mPoints.AddRange(mTargetPoints);
+                UpdateTransform();
+                UpdateMeshes(mMesh, mGlowMesh);
+                m_Head.gameObject.SetActive(true);
+            }
+            return;
         }
 
         if (InView())

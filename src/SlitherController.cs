@@ -13,7 +13,7 @@ public class SlitherController : MonoBehaviour {
     public AnimationCurve m_RotationFactorFast;
 
     Slither m_Slither;
-    SlitherBody m_Body;
+    protected SlitherBody m_Body;
     Vector2 m_TargetDirection;
     bool m_Accelarating;
     float m_Speed;
@@ -24,11 +24,11 @@ public class SlitherController : MonoBehaviour {
     }
 
     protected void Start() {
-        m_TargetDirection = m_Body.LinearVelocity.normalized;
+        m_TargetDirection = m_Body.TargetSpeed.normalized;
     }
 
     protected void Update() {
-        if (m_Body.Dead) { return; }
+        if (m_Body.IsDead) { return; }
         UpdateSpeed();
     }
 
@@ -42,7 +42,7 @@ public class SlitherController : MonoBehaviour {
         // decays back to normal speed and never below it.
         m_Speed = Mathf.Clamp(m_Speed, m_LinearSpeedNormal, m_LinearSpeedFast);
 
-        float score = m_Slither.Score / InGameScene.Inst.m_ScoreScale;
+        float score = m_Slither.IntScore / InGameScene.Inst.m_ScoreScale;
         // Maps speed to 0..1 for the lerp below; e.g. normal 2, fast 5, speed 3.5 gives 0.5. Equal
         // normal and fast speeds divide by zero.
         float normlizedSpeed = (m_Speed - m_LinearSpeedNormal) / (m_LinearSpeedFast - m_LinearSpeedNormal);
@@ -50,14 +50,14 @@ public class SlitherController : MonoBehaviour {
 
         // Dividing by MoveGain makes the turn rate shrink as MoveGain grows.
         float angSpeed = angVel / m_Body.MoveGain;
-        Vector2 currentDir = m_Body.LinearVelocity.normalized;
+        Vector2 currentDir = m_Body.TargetSpeed.normalized;
 
         // A max magnitude delta of 0 rotates the direction without changing its length, so speed
         // comes only from m_Speed.
         Vector3 newDir = Vector3.RotateTowards(currentDir, GetTargetDirection(), angSpeed * Time.deltaTime, 0.0f);
-        m_Body.LinearVelocity = newDir * m_Speed;
+        m_Body.TargetSpeed = newDir * m_Speed;
 
-        m_Body.Accelerating = GetAccelarating();
+        m_Body.IsAccelarating = GetAccelarating();
     }
 
     public virtual void SetTargetDirection(Vector2 targetDirection) {

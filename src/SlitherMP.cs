@@ -21,7 +21,7 @@ public class SlitherMP : Slither
         // default until names arrive.
         var playerSkin = InGameSceneMP.Inst.GetSkinID(data.id);
         m_HeadInfo = data;
-        m_Body.SetHead(data.width, data.length, data.head, data.speed, playerSkin, data.leftSkin, data.rightSkin);
+        m_Body.SetHead(data.width, data.length, data.head, data.speed, playerSkin, data.accelarating, data.turbo);
     }
 
     public virtual void Sync(SlitherBodyInfo data)
@@ -32,7 +32,7 @@ public class SlitherMP : Slither
 
     #region Getter
 
-    public override float width
+    public override float Width
     {
         get
         {
@@ -40,7 +40,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override float length
+    public override float Length
     {
         get
         {
@@ -48,7 +48,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override float score
+    public override float IntScore
     {
         get
         {
@@ -58,7 +58,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override int bodySegCount
+    public override int Rank
     {
         get
         {
@@ -66,7 +66,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override int kill
+    public override int GetTotalKill
     {
         get
         {
@@ -74,7 +74,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override int continuousKill
+    public override int KillCount
     {
         get
         {
@@ -82,7 +82,7 @@ public class SlitherMP : Slither
         }
     }
 
-    public override uint id
+    public override uint Id
     {
         get
         {
@@ -90,7 +90,7 @@ public class SlitherMP : Slither
             return m_HeadInfo != null ? m_HeadInfo.id : 0;
         }
     }
-    public override int level
+    public override int GetLevel
     {
         get
         {

@@ -79,9 +79,9 @@ public class SlitherNodeBody : SlitherBody {
         m_ShadowPositions.Clear();
         m_GlowUVs.Clear();
         m_ShadowTriangles.Clear();
-        AABB area = PlayerCamera.Inst.ViewRect;
-        float quadTexHalfSize = 0.5f * HeadWidth;
-        List<Vector2> coreNodes = CoreNodes;
+        AABB area = PlayerCamera.Inst.WorldAABB;
+        float quadTexHalfSize = 0.5f * Width;
+        List<Vector2> coreNodes = Points;
         // Opacity is kept below 1 because it is added to an integer light level in PackLight; a
         // value of 1 would carry into the integer part.
         float mainOpacity = Mathf.Clamp(m_Opacity, 0.0f, 0.999f);
@@ -110,7 +110,7 @@ public class SlitherNodeBody : SlitherBody {
             Vector2 pos3 = coreNodes[index] + perpDistOffset * quadTexHalfSize - dir * quadTexHalfSize;
             Vector2 pos4 = coreNodes[index] - perpDistOffset * quadTexHalfSize - dir * quadTexHalfSize;
             int vertexOffset = m_Vertices.Count;
-            float lightIndex = index * this.m_DensityInterval * HeadWidth;
+            float lightIndex = index * this.m_DensityInterval * Width;
             // The first quad of each node is an axis-aligned shadow square; z carries opacity
             // instead of depth.
             m_Vertices.Add(new Vector3(coreNode.x + shadowWidth, coreNode.y + shadowWidth, shadowOpacity));
@@ -121,7 +121,7 @@ public class SlitherNodeBody : SlitherBody {
             AddTriangle(m_Triangles, vertexOffset);
             // The front edge uses the light phase one head width further along, so shading varies
             // across the quad.
-            float ob1 = PackLight(m_LightParams, lightIndex + HeadWidth, mainOpacity);
+            float ob1 = PackLight(m_LightParams, lightIndex + Width, mainOpacity);
             float o0 = PackLight(m_LightParams, lightIndex, mainOpacity);
             m_Vertices.Add(MathUtility.ExpandZ(pos1, ob1));
             m_Vertices.Add(MathUtility.ExpandZ(pos2, ob1));
@@ -156,7 +156,7 @@ public class SlitherNodeBody : SlitherBody {
     void UpdateSkinArray() {
         m_SkinIndices.Clear();
         m_GlowIndices.Clear();
-        List<Vector2> temp = CoreNodes;
+        List<Vector2> temp = Points;
         var skinItem = LocalResources.SkinTable.Find(m_SkinID);
         if (skinItem == null) {
             // With no skin entry, every node uses index 0 for both skin and glow.

@@ -62,7 +62,7 @@ public class SlitherPlayerMP : SlitherMP
 
   private void Update()
   {
-    if (!m_Body.m_IsDead && !InGameScene.Inst.m_IsShowTitle)
+    if (!m_Body.IsDead && !InGameScene.Inst.m_IsShowTitle)
     {
       var duration = Time.realtimeSinceStartup - m_LastReceivedTime;
 
@@ -124,7 +124,7 @@ public class SlitherPlayerMP : SlitherMP
   {
     bool updateCollision = false;
 
-    var velocity = m_Body.m_Velocity;
+    var velocity = m_Body.TargetSpeed;
     var delta = Time.time - m_LastUpdateTime;
     // One step takes the time to travel m_PhysicsTimeStep at normal speed. For example, 0.1 * 4 /
     // 8 = 0.05 s at twice normal speed. A zero velocity makes this infinite, so no step runs.
@@ -153,7 +153,7 @@ public class SlitherPlayerMP : SlitherMP
     {
       UpdateServerPoints();
 
-      m_Body.SetHead(m_Width, m_Length, m_ServerPoints[0], velocity, m_Body.m_SkinID, m_Body.m_AngularSpeed, m_HeadInfo.headSkin);
+      m_Body.SetHead(m_Width, m_Length, m_ServerPoints[0], velocity, m_Body.m_SkinID, m_Body.IsAccelarating, m_HeadInfo.turbo);
       m_Body.SetBody(m_ServerPoints);
     }
   }
@@ -198,7 +198,7 @@ public class SlitherPlayerMP : SlitherMP
     UpdatePointCount(m_ReceivedPlayerInfo.score / InGameSceneMP.Inst.m_ScoreScale);
     UpdateServerPoints();
 
-    m_Body.SetHead(m_Width, m_Length, m_ServerPoints[0], m_HeadInfo.speed, m_ReceivedPlayerInfo.skinID, m_HeadInfo.headRotation, m_HeadInfo.headSkin);
+    m_Body.SetHead(m_Width, m_Length, m_ServerPoints[0], m_HeadInfo.speed, m_ReceivedPlayerInfo.skinID, m_HeadInfo.accelarating, m_HeadInfo.turbo);
     m_Body.SetBody(m_ServerPoints);
   }
 
@@ -329,11 +329,11 @@ public class SlitherPlayerMP : SlitherMP
 
   public SyncStateType m_SyncStatePublic { get { return m_SyncState; } }
 
-  public override float m_HeadWidth { get { return m_Width; } }
+  public override float Width { get { return m_Width; } }
 
-  public override float m_HeadLength { get { return m_Length; } }
+  public override float Length { get { return m_Length; } }
 
-  public override float m_HeadScore
+  public override float IntScore
   {
     get
     {
@@ -345,7 +345,7 @@ public class SlitherPlayerMP : SlitherMP
     }
   }
 
-  public override int m_HeadRank
+  public override int Rank
   {
     get
     {
@@ -357,7 +357,7 @@ public class SlitherPlayerMP : SlitherMP
     }
   }
 
-  public override int m_HeadContinueKillCount
+  public override int KillCount
   {
     get
     {
@@ -369,7 +369,7 @@ public class SlitherPlayerMP : SlitherMP
     }
   }
 
-  public override int m_HeadTotalKillCount
+  public override int GetTotalKill
   {
     get
     {

@@ -303,7 +303,7 @@ public class SlitherSP : Slither
     private void LocalRpcKill(uint killer)
     {
         // Only the local player's death is reported through the local RPC.
-        if (mId == InGameSceneSP.Inst.PlayerId)
+        if (mId == InGameSceneSP.Inst.LocalSlitherId)
         {
             var rpcKiller = new GameMessages.RpcKiller();
             rpcKiller.killer = killer;

@@ -213,7 +213,7 @@ public class SwipeController : UIPointerBehaviour {
     float HeadNormalizedRadiusInView() {
         if (PlayerController.Inst != null && Camera.main != null) {
             var viewWidth = Camera.main.aspect * Camera.main.orthographicSize * 2;
-            return PlayerController.Inst.Body.HeadWidth * 0.5f / viewWidth;
+            return PlayerController.Inst.Body.Width * 0.5f / viewWidth;
         }
         return 0;
     }

@@ -5,4 +5,11 @@ using UnityEngine;
 /// </summary>
 public class UIPopup : MonoBehaviour
 {
+    /// <summary>
+    /// Closes this popup, showing what was beneath it.
+    /// </summary>
+    public void GoBack()
+    {
+        UILobby.Current.ClosePopup(this);
+    }
 }

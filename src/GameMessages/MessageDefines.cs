@@ -50,11 +50,13 @@ namespace GameMessages
 
 
         /// <summary>
-        /// state is a bit field: bit 0 flags a tail change, bit 1 a length change; both may be set,
-        /// e.g. state 3.
+        /// state is a bit field: bit 0 flags a tail change, bit 1 a length change, bit 2 boosting,
+        /// bit 3 turbo; several may be set, e.g. state 3.
         /// </summary>
         public bool tailChanged { get { return (state & (0x01)) != 0; } }//尾巴有变化
         public bool lengthChanged { get { return (state & (0x02)) != 0; } }//长度有变化
+        public bool accelarating { get { return (state & (0x04)) != 0; } }
+        public bool turbo { get { return (state & (0x08)) != 0; } }
     }
 
     [Serializable]

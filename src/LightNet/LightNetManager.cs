@@ -143,6 +143,11 @@ namespace LightNet
 			get { return m_TcpClient != null && m_TcpClient.IsConnected; }
 		}
 
+		public bool ReConnecting
+		{
+			get { return m_TcpClient != null && m_TcpClient.ReConnecting; }
+		}
+
 		public string Host
 		{
 			get { return m_Host; }

@@ -159,6 +159,14 @@ namespace LightNet
 			get { return np != null && np.Connected; }
 		}
 
+		/// <summary>
+		/// From a receive error until a reconnect attempt succeeds.
+		/// </summary>
+		public bool ReConnecting
+		{
+			get { return m_ReConnecting || m_ReConnectError; }
+		}
+
 		public override void Connect(IPAddress ip, int port)
 		{
 			m_Ip = ip;
