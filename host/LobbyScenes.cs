@@ -37,6 +37,7 @@ namespace Host
             var lobby = main.AddComponent<GameLobbyUI>();
             lobby.m_NameField = Child(main, "Name").AddComponent<InputField>();
             lobby.m_Gold = Child(main, "Gold").AddComponent<Text>();
+            StoreScene.AddToLobby(ui);
             var notice = Child(ui.gameObject, "Notice", false);
             lobby.m_Notice = notice.AddComponent<UIPopup>();
             notice.AddComponent<UITweenAlpha>();
@@ -48,6 +49,8 @@ namespace Host
             var share = Root<ShareSDK>("ShareManager").gameObject.AddComponent<ShareManager>();
             share.m_DefaultTitle = "Snake arena";
             share.m_DefaultMsgText = "Come and play with me!";
+            SocialScene.AddToLobby(ui, main);
+            MultiPlayerScene.AddToLobby(ui, lobby.m_NameField);
             Activate();
         }
 

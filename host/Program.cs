@@ -23,7 +23,10 @@ namespace Host
             if (ServerUrl == null)
             {
                 // The built-in server keeps one port, so the history accounts (kept per server URL) stay valid between runs.
-                server = new GameServer.LobbyServer(ServerPort);
+                var match = new GameServer.MatchServer();
+                server = new GameServer.LobbyServer(ServerPort, match.Port, match.UdpPort) { StateFile = Path.Combine(Application.persistentDataPath, "server.json") };
+                match.CheckAuthKey = key => server.FindByGameAuthKey(key) != null;
+                match.Start();
                 server.Start();
                 ServerUrl = server.URL;
             }

@@ -7,7 +7,13 @@ namespace Host
 {
     public static class SceneBuilders
     {
-        static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
+        static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>
+        {
+            { "Loading", LobbyScenes.BuildLoading },
+            { "Lobby", LobbyScenes.BuildLobby },
+            { "Guide1", () => GuideScene.Build(1) },
+            { MultiPlayerScene.Name, MultiPlayerScene.Build },
+        };
 
         /// <summary>The scene loaded at start ("Loading" once it is registered).</summary>
         public static string StartScene { get { return s_Builders.ContainsKey("Loading") ? "Loading" : null; } }

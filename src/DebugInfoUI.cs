@@ -43,14 +43,14 @@ public class DebugInfoUI : MonoBehaviour
 
         // The network manager's debug mode follows the overlay flag every frame, so toggling show
         // also toggles it.
-        GameNetManager.Inst.debugMode = show;
+        GameNetManager.Inst.EnableStatFlow = show;
         if (show)
         {
             // Resetting Length reuses the builder's buffer instead of allocating a new one each
             // frame.
             m_DisplayInfo.Length = 0;
-            m_DisplayInfo.Append(string.Format("RoleID:{0}\n", InGameSceneMP.Inst.localRoleId));
-            m_DisplayInfo.Append(string.Format("ServerIP/Port:{0}/{1}\n", GameNetManager.Inst.remoteIP, GameNetManager.Inst.remotePort));
+            m_DisplayInfo.Append(string.Format("RoleID:{0}\n", InGameSceneMP.Inst.LocalSlitherId));
+            m_DisplayInfo.Append(string.Format("ServerIP/Port:{0}/{1}\n", GameNetManager.Inst.Host, GameNetManager.Inst.Port));
             m_DisplayInfo.Append(string.Format("Screen:{0},{1}", Screen.width, Screen.height));
             // Assumes the main camera renders to a target texture; the overlay reads its size
             // here.
@@ -58,21 +58,21 @@ public class DebugInfoUI : MonoBehaviour
             m_DisplayInfo.Append("\nFPS:");
             m_DisplayInfo.Append((int)m_FPS);
             m_DisplayInfo.Append("\nBeans:");
-            m_DisplayInfo.Append(BeanManager.Inst.beanCount);
+            m_DisplayInfo.Append(BeanManager.Inst.Count);
             m_DisplayInfo.Append("\nWidth:");
             m_DisplayInfo.Append(this.GetSlitherWidth().ToString("N2"));
             m_DisplayInfo.Append("\nLength:");
             m_DisplayInfo.Append(this.GetSlitherLength().ToString("N2"));
             m_DisplayInfo.Append("\nPingGame:");
-            m_DisplayInfo.Append(InGameReport.Inst.pingGame + "ms");
+            m_DisplayInfo.Append(InGameReport.Inst.PingLength + "ms");
             m_DisplayInfo.Append("\nPing:");
-            m_DisplayInfo.Append(InGameReport.Inst.ping + "ms");
+            m_DisplayInfo.Append(InGameReport.Inst.SystemPingLength + "ms");
             m_DisplayInfo.Append("\nSend:");
-            m_DisplayInfo.Append((GameNetManager.Inst.m_TotalSentBytes / 1024.0f).ToString("N1") + "KB/s");
+            m_DisplayInfo.Append((GameNetManager.Inst.TotalSendBytes / 1024.0f).ToString("N1") + "KB/s");
             m_DisplayInfo.Append("\nRecv:");
-            m_DisplayInfo.Append((GameNetManager.Inst.m_TotalReceivedBytes / 1024.0f).ToString("N1") + "KB/s");
+            m_DisplayInfo.Append((GameNetManager.Inst.TotalRecvBytes / 1024.0f).ToString("N1") + "KB/s");
             m_DisplayInfo.Append("\n");
-            m_DisplayInfo.Append(GameNetManager.Inst.m_ConnectStatus);
+            m_DisplayInfo.Append(GameNetManager.Inst.TotalStateFlow);
 
             UpdateText(m_DisplayInfo.ToString());
 
@@ -102,9 +102,9 @@ public class DebugInfoUI : MonoBehaviour
 
     private float GetSlitherLength()
     {
-        if (InGameScene.Inst.localPlayer != null)
+        if (InGameScene.Inst.LocalSlither != null)
         {
-            return InGameScene.Inst.localPlayer.currentLength;
+            return InGameScene.Inst.LocalSlither.Length;
         }
         else
         {
@@ -114,9 +114,9 @@ public class DebugInfoUI : MonoBehaviour
 
     private float GetSlitherWidth()
     {
-        if (InGameScene.Inst.localPlayer != null)
+        if (InGameScene.Inst.LocalSlither != null)
         {
-            return InGameScene.Inst.localPlayer.currentWidth;
+            return InGameScene.Inst.LocalSlither.Width;
         }
         else
         {

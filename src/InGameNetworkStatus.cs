@@ -37,7 +37,7 @@ public class InGameNetworkStatus : GameNetBehaviour
 			m_NetworkImg.enabled = true;
 
 			int netIndex = 0;
-			int currLatency = InGameReport.Inst.m_CurrLatency;
+			int currLatency = InGameReport.Inst.PingLength;
 			netIndex = 0;
 			// Finds the first threshold above the latency; if none, netIndex equals
 			// m_Threshold.Length, so both sprite arrays need one more entry than m_Threshold.

@@ -26,7 +26,7 @@ public class InGameOtherResultItem : MonoBehaviour
 	{
 		if (m_Rank != null)
 		{
-			m_Rank.rank = rank.ToString();
+			m_Rank.current = rank.ToString();
 		}
 
 		// NPCs cannot be followed, so the follow control is hidden for them below.
@@ -37,7 +37,7 @@ public class InGameOtherResultItem : MonoBehaviour
 		m_MaxLength.text = Mathf.FloorToInt(info.maxLength).ToString();
 		m_Kill.text = info.totalKillCount.ToString();
 		m_AccountName.text = nameInfo.publicInfo.accountName;
-		m_Sex.state = nameInfo.publicInfo.sex;
+		m_Sex.StateIndex = nameInfo.publicInfo.sex;
 		m_HeadIcon.SetTexture(nameInfo.publicInfo.iconURL, null);
 		m_FollowStatus.SetFollowInfo(slitherId, nameInfo.publicInfo.accountName);
 

@@ -100,8 +100,7 @@ public class InGameReSpawnUI : GameNetBehaviour
 
 		m_IsShowing = true;
 
-		// The container is activated here only in spectator mode.
-		m_Container.SetActive(GameRuntimeMP.WitnessMode);
+		m_Container.SetActive(true);
 
 		m_WitnessMode.SetActive(GameRuntimeMP.WitnessMode);
 		// The respawn button is hidden whenever the spectator panel is shown.

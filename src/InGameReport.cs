@@ -108,7 +108,7 @@ public class InGameReport : GameNetBehaviour
             if (roundedValue > 1000) roundedValue = 1000;
             // Each sample is sent both to a general event and to one keyed by the server address.
             DCEvent.onEvent("NetDelay(PingGame)", roundedValue.ToString());
-            DCEvent.onEvent("NetDelay(PingGame)_" + GameNetManager.Inst.ipAddress_, roundedValue.ToString());
+            DCEvent.onEvent("NetDelay(PingGame)_" + GameNetManager.Inst.Host, roundedValue.ToString());
             if (reachability == NetworkReachability.ReachableViaLocalAreaNetwork)
             {
                 DCEvent.onEvent("NetDelay_Wifi(PingGame)", roundedValue.ToString());
@@ -133,7 +133,7 @@ public class InGameReport : GameNetBehaviour
     Ping systemPing_;
     void RecordSystemPing()
     {
-        systemPing_ = new Ping(GameNetManager.Inst.ipAddress_);
+        systemPing_ = new Ping(GameNetManager.Inst.Host);
         // Gives the ICMP ping three seconds to finish; if not done by then, -1 is reported.
         Invoke("ReportSystemPing", 3f);
     }
@@ -160,7 +160,7 @@ public class InGameReport : GameNetBehaviour
         }
 
         DCEvent.onEvent("NetDelay", p.ToString());
-        DCEvent.onEvent("NetDelay_" + GameNetManager.Inst.ipAddress_, p.ToString());
+        DCEvent.onEvent("NetDelay_" + GameNetManager.Inst.Host, p.ToString());
         NetworkReachability reachability = Application.internetReachability;
         if (reachability == NetworkReachability.ReachableViaLocalAreaNetwork)
         {
@@ -176,7 +176,7 @@ public class InGameReport : GameNetBehaviour
     void SystemPingTimer()
     {
         // System ping only runs while the debug info panel is shown and a server address is known.
-        if (GameNetManager.Inst.ipAddress_ == null || GameNetManager.Inst.ipAddress_.Length == 0 || !DebugInfoUI.show)
+        if (GameNetManager.Inst.Host == null || GameNetManager.Inst.Host.Length == 0 || !DebugInfoUI.show)
             return;
         // Reads the previous ping's result before replacing it; an unfinished ping yields -1.
         if (systemPing_ != null && systemPing_.isDone)
@@ -188,7 +188,7 @@ public class InGameReport : GameNetBehaviour
             systemPingLength_ = -1;
         }
 
-        systemPing_ = new Ping(GameNetManager.Inst.ipAddress_);
+        systemPing_ = new Ping(GameNetManager.Inst.Host);
     }
 
     int PingLenght_ = 0;

@@ -23,7 +23,7 @@ public class InGameSummaryUI : MonoBehaviour
 		InGameSceneMP.Inst.gameObject.SetActive(false);
 		m_ResultItemTemplate.gameObject.SetActive(false);
 
-		uint playerId = InGameSceneMP.Inst.MySlitherId;
+		uint playerId = InGameSceneMP.Inst.LocalSlitherId;
 		GameMessages.NameInfo nameInfo = InGameSceneMP.Inst.GetNameInfo(playerId);
 		// Without name info for the local player the summary cannot be built, so it returns to the
 		// lobby.
@@ -37,7 +37,7 @@ public class InGameSummaryUI : MonoBehaviour
 
 		m_MyName.text = nameInfo.name;
 		// Own stats show the waiting text until a self-rank result is filled in below.
-		m_MyRank.rank = m_Waiting;
+		m_MyRank.current = m_Waiting;
 		m_MyLength.text = m_Waiting;
 		m_MyMaxLength.text = m_Waiting;
 		m_MyKill.text = m_Waiting;
@@ -79,7 +79,7 @@ public class InGameSummaryUI : MonoBehaviour
 		if (GameRuntimeMP.GameOverSelfRank != null)
 		{
 			GameMessages.PlayerSummaryInfo selfInfo = GameRuntimeMP.GameOverSelfRank.rank;
-			m_MyRank.rank = string.Format(Localization.RankFormat, selfInfo.rank);
+			m_MyRank.current = string.Format(Localization.RankFormat, selfInfo.rank);
 			m_MyLength.text = Mathf.FloorToInt(selfInfo.length).ToString();
 			m_MyMaxLength.text = Mathf.FloorToInt(selfInfo.maxLength).ToString();
 			m_MyKill.text = selfInfo.totalKillCount.ToString();

@@ -6,6 +6,11 @@ using UnityEngine;
 public static class MathUtility
 {
     /// <summary>
+    /// A monotonic clock in milliseconds.
+    /// </summary>
+    public static long timestamp { get { return System.Environment.TickCount64; } }
+
+    /// <summary>
     /// Lower-case hex SHA-1 of the UTF-8 text.
     /// </summary>
     public static string SHA1Encode(string text)

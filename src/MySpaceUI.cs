@@ -118,7 +118,7 @@ public class MySpaceUI : MonoBehaviour
                 m_RedPointAccount.gameObject.SetActive(false);
                 // The account red point depends on the local player's login and grade, even when
                 // viewing someone else.
-                if (LocalPlayerDatabase.LoginPlatformID == GameMessages.LoginPlatform.Device &&
+                if (LocalPlayerDatabase.LoginPlatformID == GameMessages.PlatformID.Tourist &&
                     LocalPlayerDatabase.PlayerInfo.publicInfo.grade >= LocalPlayerDatabase.Settings.redPointAccountGradeLimit)
                 {
                     m_RedPointAccount.gameObject.SetActive(true);

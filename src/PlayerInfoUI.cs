@@ -68,7 +68,7 @@ public class PlayerInfoUI : MonoBehaviour
         if (m_SexImage != null)
         {
             // The image state uses the raw sex value as its index.
-            m_SexImage.state = playerInfo.sex;
+            m_SexImage.StateIndex = playerInfo.sex;
         }
         if (m_AgeText != null)
         {

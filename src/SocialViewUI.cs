@@ -81,9 +81,8 @@ public class SocialViewUI : UIEventListener
             var contentTop = m_ContentRect.rect.height - m_ViewportRect.rect.height * (1.0f + m_PullThreshold);
             if (m_ContentRect.anchoredPosition.y > contentTop)
             {
-                // This range starts at the current count, so it is 0-based, unlike the paged
-                // request.
-                RequestPageContent(m_Items.Count, m_Items.Count + m_PullCount);
+                // The next m_PullCount rows, 1-based like the paged request.
+                RequestPageContent(m_Items.Count + 1, m_Items.Count + m_PullCount);
             }
         }
     }

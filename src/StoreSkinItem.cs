@@ -128,7 +128,7 @@ public class StoreSkinItem : MonoBehaviour
         {
             if (skins[i].skinID == m_Info.skinID)
             {
-                return skins[i].expiredTime;
+                return skins[i].RemainingTime;
             }
         }
         return m_Info.expiredTime;

@@ -1,9 +1,12 @@
 // Stands in for the game's server: accounts (tourists keyed by device id, password and phone accounts),
-// phone codes, the platform gateway logins and the game login that hands out the session's authKey.
+// phone codes, the platform gateway logins and the game login that hands out the session's authKey;
+// the accounts are kept in StateFile when one is set.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using GameMessages;
+using Newtonsoft.Json;
 
 namespace GameServer
 {
@@ -33,6 +36,33 @@ namespace GameServer
         readonly Dictionary<string, string> m_PhoneCodes = new Dictionary<string, string>();
         readonly Random m_Random = new Random();
         uint m_NextRole = 10001;
+        /// <summary>When set, the accounts are read from this JSON file on Start and written to it after each request.</summary>
+        public string StateFile;
+
+        class State
+        {
+            public uint nextRole;
+            public List<Account> accounts;
+        }
+
+        static readonly JsonSerializerSettings StateJson = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
+
+        void LoadState()
+        {
+            if (StateFile == null || !File.Exists(StateFile))
+                return;
+            State s = JsonConvert.DeserializeObject<State>(File.ReadAllText(StateFile), StateJson);
+            m_Roles.Clear();
+            foreach (Account a in s.accounts)
+                m_Roles[a.roleID] = a;
+            m_NextRole = s.nextRole;
+        }
+
+        void SaveState()
+        {
+            if (StateFile != null)
+                File.WriteAllText(StateFile, JsonConvert.SerializeObject(new State { nextRole = m_NextRole, accounts = m_Roles.Values.ToList() }));
+        }
 
         /// <summary>The code last sent to this phone and not yet used (null if none).</summary>
         public string GetPhoneCode(string phone)
@@ -149,10 +179,10 @@ namespace GameServer
             return Platform(a);
         }
 
-        /// <summary>Binds the account of openID to a phone and password (sent hashed); a tourist stops being one.</summary>
+        /// <summary>Binds the account of openID (a tourist's is its device id) to a phone and password (sent hashed); a tourist stops being one.</summary>
         object Handle(PlatformRequestBind r)
         {
-            Account a = Find(x => x.openID == r.openID);
+            Account a = Find(x => x.openID == r.openID || x.deviceID == r.openID);
             if (a == null)
                 throw new LobbyError(Err.UnknownAccount, "no account with openID " + r.openID);
             if (Find(x => x.phone == r.phone && x != a) != null)

@@ -48,6 +48,7 @@ namespace GameServer
 
         public void Start()
         {
+            lock (m_Lock) LoadState();
             m_Listener.Start();
             new Thread(Serve) { IsBackground = true, Name = "LobbyServer" }.Start();
             Write("listening at " + URL);
@@ -161,6 +162,10 @@ namespace GameServer
                 {
                     Write(type.Name + ": error " + e.Code + " " + e.Message);
                     return Error(e.Code, e.Message);
+                }
+                finally
+                {
+                    SaveState();
                 }
             }
         }

@@ -23,6 +23,8 @@ namespace GameServer
         const int MaxPhotos = 8;
         readonly Dictionary<int, Photo> m_Photos = new Dictionary<int, Photo>();
         int m_NextPhoto = 1;
+        /// <summary>False hands out upload tickets without a sign.</summary>
+        public bool SignUploads = true;
 
         /// <summary>Another player sees only the photos that passed review.</summary>
         List<Photo> Photos(Account a, bool all)
@@ -54,7 +56,7 @@ namespace GameServer
         {
             if (Photos(me, true).Count >= MaxPhotos)
                 throw new LobbyError(Err.PhotoLimit, "too many photos");
-            var p = new Photo { id = m_NextPhoto++, owner = me.roleID, sign = Token() };
+            var p = new Photo { id = m_NextPhoto++, owner = me.roleID, sign = SignUploads ? Token() : null };
             m_Photos[p.id] = p;
             return new HttpResponseStartUploadPhoto { id = p.id, uploadIconURL = URL + "upload/" + p.id + "/icon", uploadFullURL = URL + "upload/" + p.id + "/full", sign = p.sign };
         }
