@@ -34,7 +34,7 @@ namespace Host
 
     public static class GuideScene
     {
-        public const float Radius = 40f;
+        public const float Radius = 60f;
         public static readonly Vector2 Center = new Vector2(Radius, Radius);
         public const float TimeLimit = 120f;
         const int AICount = 4;
@@ -46,10 +46,9 @@ namespace Host
         {
             Root<GameNetManager>("GameNetManager");
             var ui = Root<InGameUI>("UI", true);
-            var lobby = AddUILobby(ui.gameObject);
+            AddUILobby(ui.gameObject);
             var hud = BuildHud(ui);
             var scene = Root<InGameSceneSP>("Scene");
-            scene.m_Radius = Radius;
             scene.m_Border = new GameObject("Border").transform;
             scene.m_Border.SetParent(scene.transform, false);
             scene.m_Border.gameObject.AddComponent<SpriteRenderer>();
@@ -128,7 +127,7 @@ namespace Host
         }
 
         /// <summary>A snake as its prefab holds it (body with head, body and glow meshes, SlitherSP, a controller; an AI's machine), woken, then set going.</summary>
-        public static SlitherSP SpawnSnake(bool player, int skin, Vector2 position, Vector2 heading)
+        static SlitherSP SpawnSnake(bool player, int skin, Vector2 position, Vector2 heading)
         {
             var go = new GameObject(player ? "Player" : "AI");
             go.SetActive(false);
@@ -307,18 +306,22 @@ namespace Host
         }
 
         /// <summary>
-        /// What the lobby needs to start a guide: EnterMainGame (its wait sign and black cover) and, beside the name field, a
-        /// Guide button whose machine runs StartGuide for the first guide with the name field's text when it is clicked.
+        /// What the lobby needs to start a guide: EnterMainGame (its wait sign and black cover; shared with the match start when
+        /// that made it) and, beside the name field, a Guide button whose machine runs StartGuide for the first guide with the
+        /// name field's text when it is clicked.
         /// </summary>
         public static void AddToLobby(UILobby ui, InputField nameField)
         {
-            var enter = Child(ui.gameObject, "EnterMainGame").AddComponent<EnterMainGame>();
-            enter.m_GameScene = "MultiPlayer";
-            enter.m_Wait = Child(ui.gameObject, "GameWait", false).AddComponent<UIWait>();
-            var black = Stretch(Child(ui.gameObject, "GameBlack", false));
-            black.AddComponent<UITweenAlpha>();
-            black.AddComponent<Image>().color = Color.black;
-            enter.m_Black = black.AddComponent<UIPopup>();
+            if (ui.GetComponentInChildren<EnterMainGame>(true) == null)
+            {
+                var enter = Child(ui.gameObject, "EnterMainGame").AddComponent<EnterMainGame>();
+                enter.m_GameScene = "MultiPlayer";
+                enter.m_Wait = Child(ui.gameObject, "GameWait", false).AddComponent<UIWait>();
+                var black = Stretch(Child(ui.gameObject, "GameBlack", false));
+                black.AddComponent<UITweenAlpha>();
+                black.AddComponent<Image>().color = Color.black;
+                enter.m_Black = black.AddComponent<UIPopup>();
+            }
             var button = Child(nameField.transform.parent.gameObject, "Guide");
             button.AddComponent<Image>();
             button.AddComponent<Button>();

@@ -16,22 +16,26 @@ namespace Host
         /// <summary>The lobby's part: EnterMainGame (shared with the guide button when that made it), a Start button beside the name field, GameNetManager.</summary>
         public static void AddToLobby(UILobby ui, InputField nameField)
         {
-            var enter = ui.GetComponentInChildren<EnterMainGame>(true);
-            if (enter == null)
-            {
-                enter = Child(ui.gameObject, "EnterMainGame").AddComponent<EnterMainGame>();
-                enter.m_Wait = Child(ui.gameObject, "GameWait", false).AddComponent<UIWait>();
-                var black = Stretch(Child(ui.gameObject, "GameBlack", false));
-                black.AddComponent<UITweenAlpha>();
-                black.AddComponent<Image>().color = Color.black;
-                enter.m_Black = black.AddComponent<UIPopup>();
-            }
+            var enter = ui.GetComponentInChildren<EnterMainGame>(true) ?? Enter(ui.gameObject);
             enter.m_GameScene = Name;
             Btn(nameField.transform.parent.gameObject, "Start", () => enter.StartGame(nameField.text));
             var net = new GameObject("GameNetManager");
             net.SetActive(false);
             net.AddComponent<GameNetManager>();
             net.SetActive(true);
+        }
+
+        /// <summary>EnterMainGame with its wait sign and black cover; the match scene has one too, to log in again after a reconnect.</summary>
+        static EnterMainGame Enter(GameObject ui)
+        {
+            var enter = Child(ui, "EnterMainGame").AddComponent<EnterMainGame>();
+            enter.m_GameScene = Name;
+            enter.m_Wait = Child(ui, "GameWait", false).AddComponent<UIWait>();
+            var black = Stretch(Child(ui, "GameBlack", false));
+            black.AddComponent<UITweenAlpha>();
+            black.AddComponent<Image>().color = Color.black;
+            enter.m_Black = black.AddComponent<UIPopup>();
+            return enter;
         }
 
         public static void Build()
@@ -68,6 +72,7 @@ namespace Host
             beans.m_DevouredSpeed = beans.m_DevouredSpeedKill = Linear(0f, 4f, 1f, 12f);
             beans.m_DevouredScale = beans.m_DevouredScaleKill = Linear(0f, 0.2f, 1f, 1f);
             Root<InGameReport>("InGameReport");
+            Enter(root);
 
             var status = Child(root, "NetworkStatus").AddComponent<InGameNetworkStatus>();
             status.m_NetworkImg = status.gameObject.AddComponent<Image>();

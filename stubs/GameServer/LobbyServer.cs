@@ -91,6 +91,7 @@ namespace GameServer
             HttpListenerResponse rsp = ctx.Response;
             string type = "application/json; charset=utf-8";
             byte[] body;
+            int status = 200;
             try
             {
                 byte[] data;
@@ -102,7 +103,7 @@ namespace GameServer
                 {
                     body = PhotoFile(path.Substring(7));
                     type = "image/jpeg";
-                    if (body == null) { rsp.StatusCode = 404; body = new byte[0]; }
+                    if (body == null) { status = 404; body = new byte[0]; }
                 }
                 else if (path == "ipRegion")
                 {
@@ -115,11 +116,12 @@ namespace GameServer
             catch (Exception e)
             {
                 Write(e.ToString());
-                rsp.StatusCode = 500;
+                status = 500;
                 body = Utf8(e.Message);
             }
             try
             {
+                rsp.StatusCode = status;
                 rsp.ContentType = type;
                 rsp.ContentLength64 = body.Length;
                 rsp.OutputStream.Write(body, 0, body.Length);

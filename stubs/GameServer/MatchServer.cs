@@ -125,7 +125,8 @@ namespace GameServer
 
         static void Go(ThreadStart run, string name)
         {
-            new Thread(run) { IsBackground = true, Name = name }.Start();
+            // An error ends only its own thread: the process (the host or a test run) goes on.
+            new Thread(() => { try { run(); } catch (Exception e) { Console.Error.WriteLine(e); } }) { IsBackground = true, Name = name }.Start();
         }
 
         float Now

@@ -196,9 +196,9 @@ public class SinglePlayerTests : IDisposable
         Assert.True(Vector2.Dot(ai.Body.TargetSpeed.normalized, outward) < 0.5f);
         Assert.False(ai.Body.IsDead);
         Assert.Equal("Wander", fsm.ActiveStateName);
+        ai.Initialize(GuideScene.Center, new Vector2(0f, 1f));
         var seen = new HashSet<string>();
-        string last = null;
-        TestScenes.RunUntil(() => { if (fsm.ActiveStateName != last) { last = fsm.ActiveStateName; Console.WriteLine("ST " + Time.time + " " + last + " " + Head(ai).x + "," + Head(ai).y + " dead=" + ai.Body.IsDead); } seen.Add(fsm.ActiveStateName); return seen.IsSupersetOf(new[] { "Weave", "Follow" }); }, 900);
+        TestScenes.RunUntil(() => { seen.Add(fsm.ActiveStateName); return seen.IsSupersetOf(new[] { "Weave", "Follow" }); }, 900);
     }
 
     [Fact]

@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using GameMessages;
 using Host;
@@ -10,57 +9,33 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScenes;
 
 public class SocialTests : IDisposable
 {
     readonly GameConsole m_Console = new GameConsole(TextWriter.Null);
     readonly GameServer.LobbyServer m_Server = new GameServer.LobbyServer(0) { Log = TextWriter.Null };
-    readonly string m_DataFolder = Application.dataFolder;
+    readonly string m_DataFolder = Application.dataFolder, m_ServerUrl = Program.ServerUrl;
     GameServer.Account m_Me;
 
     public SocialTests()
     {
-        Application.logMessageReceived += (c, st, t) => { if (Environment.GetEnvironmentVariable("SOCIALLOG") != null) Console.WriteLine(t + ": " + c + " " + st); };
-        Application.dataFolder = Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N"));
+        // A fresh engine and managers: a kept GameHttpManager still busy with the last test's server would hold this login.
+        Reset(Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N")));
+        Application.logMessageReceived += (c, st, t) => { if (Environment.GetEnvironmentVariable("SOCIALLOG") != null) Console.WriteLine(t + ": " + c); };
         m_Server.Start();
-        SceneBuilders.RegisterAll();
-        SceneManager.RegisterBuilder("Empty", () => { });
-        Program.ServerUrl = m_Server.URL;
-        SceneManager.LoadScene("Loading");
-        for (int k = 0; k < 3000 && !(SceneManager.GetActiveScene().name == "Lobby" && Find("Lobby/Main").activeSelf && LocalPlayerDatabase.Settings != null); k++) { PlayerLoop.RunFrame(); Thread.Sleep(1); }
-        Console.WriteLine("DIAG scene=" + SceneManager.GetActiveScene().name + " roots=" + string.Join(",", PlayerLoop.Roots.Select(r => r.name + (r.activeSelf ? "" : "(off)"))) + " settings=" + (LocalPlayerDatabase.Settings != null) + " login=" + (LocalPlayerDatabase.LoginInfo != null));
-        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby" && Find("Lobby/Main").activeSelf && LocalPlayerDatabase.Settings != null, 3000);
+        StartGame(m_Server);
         m_Me = m_Server.FindAccount(LocalPlayerDatabase.LoginInfo.accountName);
     }
 
     public void Dispose()
     {
-        SceneManager.LoadScene("Empty");
-        PlayerLoop.RunFrame();
+        string folder = Application.dataFolder;
+        Reset(m_DataFolder);
         m_Server.Stop();
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
         AndroidImagePicker.ImageFolder = null;
-        Application.dataFolder = m_DataFolder;
-    }
-
-    static GameObject Find(string path)
-    {
-        var parts = path.Split('/');
-        var go = PlayerLoop.Roots.First(r => r.name == parts[0]);
-        for (int i = 1; i < parts.Length; i++)
-            go = Enumerable.Range(0, go.transform.childCount).Select(c => go.transform.GetChild(c).gameObject).First(c => c.name == parts[i]);
-        return go;
-    }
-
-    static string TextOf(string path) { return Find(path).GetComponent<Text>().text; }
-
-    static void RunUntil(Func<bool> done, int maxFrames = 600)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(1);
-        }
-        Assert.True(done());
+        Program.ServerUrl = m_ServerUrl;
     }
 
     void Click(string path) { m_Console.Execute("click " + path); PlayerLoop.RunFrame(); }
@@ -139,14 +114,12 @@ public class SocialTests : IDisposable
         Click("Lobby/MyPhotos/Back");
         Click("Lobby/MySpace/Container/PhotoButton");
         RunUntil(() => Find("Lobby/MyPhotos/NotEmpty/ActiveIcon").activeSelf);
-        var photo = m_Server.Received<HttpRequestEndUploadPhoto>().Single();
-        var icon = new Texture2D(2, 2);
-        var full = new Texture2D(2, 2);
-        Assert.True(icon.LoadImage(new WebClient().DownloadData(LocalPlayerDatabase.PhotoList.iconURL[0])));
-        Assert.True(full.LoadImage(new WebClient().DownloadData(LocalPlayerDatabase.PhotoList.fullURL[0])));
-        Assert.Equal(new[] { 100, 100, 800, 800 }, new[] { icon.width, icon.height, full.width, full.height });
+        Assert.Single(m_Server.Received<HttpRequestEndUploadPhoto>());
         Assert.Equal(LocalPlayerDatabase.PhotoList.iconURL[0], LocalPlayerDatabase.PlayerInfo.publicInfo.iconURL);
-        RunUntil(() => Find("Lobby/MyPhotos/NotEmpty/Photo").GetComponent<RawImage>().texture != null && Find("Lobby/MyPhotos/NotEmpty/Photo").GetComponent<RawImage>().texture.width == 800);
+        // The uploaded files come back square: a 100 icon in the list, the 800 photo shown large.
+        Func<GameObject, Texture> shown = go => go.GetComponentInChildren<RawImage>().texture;
+        RunUntil(() => shown(Find("Lobby/MyPhotos/Items").transform.GetChild(0).gameObject)?.height == 100 && shown(Find("Lobby/MyPhotos/NotEmpty/Photo"))?.height == 800);
+        Assert.Equal(new[] { 100, 800 }, new[] { shown(Find("Lobby/MyPhotos/Items").transform.GetChild(0).gameObject).width, shown(Find("Lobby/MyPhotos/NotEmpty/Photo")).width });
 
         Click("Lobby/MyPhotos/Add");
         RunUntil(() => TextOf("Lobby/MyPhotos/NotEmpty/Num") == "1/2");

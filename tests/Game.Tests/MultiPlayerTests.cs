@@ -1,0 +1,221 @@
+// Issue 7: the multiplayer match from the lobby through the host's scenes against a lobby and match server stand-in of its own.
+using System;
+using System.IO;
+using System.Linq;
+using GameMessages;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MultiPlayerTests : IDisposable
+{
+    readonly GameServer.MatchServer m_Match = new GameServer.MatchServer(0, 0, 60f) { Log = TextWriter.Null };
+    readonly GameServer.LobbyServer m_Lobby;
+    readonly GameConsole m_Console = new GameConsole(TextWriter.Null);
+
+    public MultiPlayerTests()
+    {
+        TestScenes.Reset();
+        m_Lobby = new GameServer.LobbyServer(0, m_Match.Port, m_Match.UdpPort) { Log = TextWriter.Null };
+        m_Match.CheckAuthKey = key => m_Lobby.FindByGameAuthKey(key) != null;
+    }
+
+    public void Dispose()
+    {
+        TestScenes.Reset();
+        m_Match.Stop();
+        m_Lobby.Stop();
+    }
+
+    /// <summary>Starts both servers, the game up to the lobby, then a match from the lobby's Start button.</summary>
+    void EnterMatch()
+    {
+        m_Match.Start();
+        m_Lobby.Start();
+        TestScenes.StartGame(m_Lobby);
+        m_Console.Execute("click Lobby/Main/Start");
+        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+    }
+
+    [Fact]
+    public void Job1_StartsAMatchFromTheLobby()
+    {
+        m_Match.Start();
+        m_Lobby.Start();
+        TestScenes.StartGame(m_Lobby);
+        m_Console.Execute("type Lobby/Main/Name x");
+        m_Console.Execute("click Lobby/Main/Start");
+        Assert.True(TestScenes.Find("Lobby/Tips").activeSelf);
+        Assert.Equal(Localization.TipsNameTooShort, TestScenes.TextOf("Lobby/Tips"));
+        m_Console.Execute("type Lobby/Main/Name Racer");
+        m_Console.Execute("click Lobby/Main/Start");
+        m_Console.Execute("click Lobby/Main/Start");
+        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "MultiPlayer");
+        Assert.Single(m_Lobby.Received<HttpRequestStartGame>());
+        Assert.NotNull(GameRuntimeMP.SceneInitialize);
+        Assert.Equal("Racer", GameRuntimeMP.PlayerName);
+        Assert.True(GameNetManager.Inst.Connected);
+    }
+
+    [Fact]
+    public void Job2_PlaysWithOthersBeansNamesAndRanks()
+    {
+        EnterMatch();
+        TestScenes.RunUntil(() => InGameSceneMP.Inst.Slithers.Count > 1 && BeanManager.Inst.Count > 0);
+        var player = InGameSceneMP.Inst.LocalSlither;
+        Vector3 start = player.Body.m_Head.position;
+        m_Console.Execute("frames 60");
+        Assert.NotEqual(start, player.Body.m_Head.position);
+        var ranks = TestScenes.Find("UI/Rank");
+        TestScenes.RunUntil(() => Enumerable.Range(0, ranks.transform.childCount).Any(i => ranks.transform.GetChild(i).childCount == 3 && ranks.transform.GetChild(i).GetChild(2).GetComponent<Text>().text == player.Name));
+        Assert.Contains(InGameSceneMP.Inst.Slithers, s => s.Name.StartsWith("Wanderer"));
+        GameNetManager.Inst.LocalRpc(new RpcInfoSync { info = "Hello arena", durationSec = 1 });
+        m_Console.Execute("frames 1");
+        Assert.Equal("Hello arena", TestScenes.TextOf("UI/Info"));
+        TestScenes.RunUntil(() => TestScenes.TextOf("UI/Info") == "");
+    }
+
+    [Fact]
+    public void Job3_DiesAtTheBorderAndRespawns()
+    {
+        m_Match.Radius = 6f;
+        EnterMatch();
+        var first = InGameSceneMP.Inst.LocalSlither;
+        TestScenes.RunUntil(() => TestScenes.Find("UI/ReSpawn/Panel").activeSelf, 6000);
+        TestScenes.RunUntil(() => TestScenes.Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
+        m_Console.Execute("click UI/ReSpawn/Panel/ReSpawnButton");
+        TestScenes.RunUntil(() => InGameSceneMP.Inst.LocalSlither != null && InGameSceneMP.Inst.LocalSlither != first);
+    }
+
+    [Fact]
+    public void Job4_ReconnectsAfterADropAndClosedRoomGoesBack()
+    {
+        EnterMatch();
+        var log = new StringWriter();
+        m_Match.Log = TextWriter.Synchronized(log);
+        m_Match.Drop();
+        TestScenes.RunUntil(() => log.ToString().Contains("reconnected: ") && !GameNetManager.Inst.ReConnecting && GameNetManager.Inst.Connected);
+        Assert.Equal("MultiPlayer", SceneManager.GetActiveScene().name);
+        m_Match.Stop();
+        TestScenes.RunUntil(() => TestScenes.Find("UI/MessageBox").activeSelf, 6000);
+        Assert.Equal(Localization.MsgBoxRoomClosed, TestScenes.TextOf("UI/MessageBox/Content"));
+        m_Console.Execute("click UI/MessageBox/Yes");
+        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+    }
+
+    [Fact]
+    public void Job4_RemoteErrorsAndLongPausesLeaveWithABox()
+    {
+        EnterMatch();
+        InGameSceneMP.Inst.m_MaxPauseTime = 0.01f;
+        m_Console.Execute("pause");
+        System.Threading.Thread.Sleep(50);
+        m_Console.Execute("frames 2");
+        m_Console.Execute("resume");
+        Assert.Equal(Localization.MsgBoxLongLeaveGame, TestScenes.TextOf("UI/MessageBox/Content"));
+        m_Console.Execute("click UI/MessageBox/Yes");
+        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        m_Console.Execute("click Lobby/Main/Start");
+        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+        GameNetManager.Inst.LocalRpc(new RpcError { errorState = 2 });
+        Assert.Equal("The account does not exist", TestScenes.TextOf("UI/MessageBox/Content"));
+        m_Console.Execute("click UI/MessageBox/Yes");
+        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+    }
+
+    [Fact]
+    public void Job5_EndsInTheSummaryAndGoesBackToTheLobby()
+    {
+        m_Match.MatchSeconds = 3f;
+        EnterMatch();
+        TestScenes.RunUntil(() => TestScenes.Find("UI/GameOver").activeSelf, 20000);
+        Assert.NotNull(GameRuntimeMP.GameRewards);
+        for (int i = 0; i < 4 && !TestScenes.Find("UI/Summary").activeSelf; i++)
+        {
+            TestScenes.RunUntil(() => TestScenes.Find("UI/GameOver/Continue").activeSelf || TestScenes.Find("UI/Summary").activeSelf);
+            if (TestScenes.Find("UI/GameOver/Continue").activeInHierarchy) m_Console.Execute("click UI/GameOver/Continue");
+            TestScenes.RunUntil(() => !TestScenes.Find("UI/GameOver/Continue").activeInHierarchy || TestScenes.Find("UI/Summary").activeSelf, 600);
+        }
+        TestScenes.RunUntil(() => TestScenes.Find("UI/Summary").activeSelf && TestScenes.TextOf("UI/Summary/Name") == GameRuntimeMP.PlayerName);
+        Assert.True(TestScenes.Find("UI/Summary/Content").transform.childCount > 1);
+        m_Console.Execute("click UI/Summary/Back");
+        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+    }
+
+    [Fact]
+    public void Job6_WatchesAnotherSnakeWithTheWitnessPanelAndStackedFlowers()
+    {
+        m_Match.Start();
+        m_Lobby.Start();
+        TestScenes.StartGame(m_Lobby);
+        EnterMainGame.Inst.StartGame("Watcher", m_Lobby.FindAccount("Alice").roleID, false);
+        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+        Assert.True(GameRuntimeMP.WitnessMode);
+        Assert.IsNotType<SlitherPlayerMP>(InGameSceneMP.Inst.LocalSlither);
+        Assert.StartsWith("Wanderer", InGameSceneMP.Inst.LocalSlither.Name);
+        Assert.True(TestScenes.Find("UI/WitnessPanel").activeSelf);
+        Assert.False(TestScenes.Find("UI/BulletPanel").activeSelf);
+        for (int i = 0; i < 5; i++)
+            GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 3, name = "Rose", wordID = 0 });
+        m_Console.Execute("frames 2");
+        var flowers = TestScenes.Find("UI/WitnessPanel/Flowers").transform;
+        Assert.Equal(1, flowers.childCount);
+        Assert.True(flowers.GetChild(0).gameObject.activeSelf);
+        Assert.Equal("Rose", flowers.GetChild(0).GetChild(0).GetComponent<Text>().text);
+        Assert.Equal("5", flowers.GetChild(0).GetChild(1).GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void Job7_WitnessWordsScrollAcrossTheBulletScreen()
+    {
+        EnterMatch();
+        GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 7, name = "Fan", wordID = 1 });
+        var area = TestScenes.Find("UI/BulletPanel/BulletScreen").transform;
+        TestScenes.RunUntil(() => area.childCount > 1);
+        var item = (RectTransform)area.GetChild(area.childCount - 1);
+        Assert.Equal("Fan: Hello!", item.GetComponentInChildren<Text>().text);
+        float x = item.anchoredPosition.x;
+        m_Console.Execute("frames 5");
+        Assert.True(item.anchoredPosition.x < x);
+    }
+    [Fact]
+    public void SyncState_FollowsTheServerWhenHeadSyncsStop()
+    {
+        EnterMatch();
+        var player = (SlitherPlayerMP)InGameSceneMP.Inst.LocalSlither;
+        TestScenes.RunUntil(() => player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromLocal);
+        m_Match.Stop();
+        TestScenes.RunUntil(() => player == null || player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromServer);
+        Assert.NotNull(player);
+    }
+
+    [Fact]
+    public void AreaChoice_TakesTheLowestKnownPingElseTheFirst()
+    {
+        var areas = new[] { new AreaIP { areaID = 1 }, new AreaIP { areaID = 2 }, new AreaIP { areaID = 3 } };
+        GameRuntimeMP.AreaPings.Clear();
+        Assert.Same(areas[0], AreaPings.FindBestAreaIP(areas));
+        GameRuntimeMP.AreaPings[2] = 80;
+        GameRuntimeMP.AreaPings[3] = 40;
+        GameRuntimeMP.AreaPings[1] = -1;
+        Assert.Same(areas[2], AreaPings.FindBestAreaIP(areas));
+        GameRuntimeMP.AreaPings.Clear();
+    }
+
+    [Fact]
+    public void PingReport_TruncatesToTensOrHundredsAndCapsAt1000()
+    {
+        var net = new GameObject("GameNetManager").AddComponent<GameNetManager>();
+        var go = new GameObject("InGameReport");
+        go.SetActive(false);
+        var report = go.AddComponent<InGameReport>();
+        var samples = (System.Collections.Generic.List<int>)typeof(InGameReport).GetField("NetworkStatus_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(report);
+        samples.AddRange(new[] { 0, 47, 347, 1234 });
+        DCAgent.Records.Clear();
+        typeof(InGameReport).GetMethod("ReportNetworkStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(report, null);
+        Assert.Equal(new[] { "0", "40", "300", "1000" }, DCAgent.Records.Where(r => r.StartsWith("onEvent: NetDelay(PingGame),")).Select(r => r.Split(", ")[1]));
+        Assert.Empty(samples);
+    }
+}
