@@ -181,7 +181,7 @@ namespace Host
         }
 
         /// <summary>The in-game UI under ui; returns the boost button and the guide-over pages.</summary>
-        static GameObject[] BuildHud(InGameUI ui)
+        public static GameObject[] BuildHud(InGameUI ui)
         {
             var root = ui.gameObject;
             ((RectTransform)root.transform).sizeDelta = new Vector2(Screen.width, Screen.height);

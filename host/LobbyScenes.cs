@@ -51,6 +51,7 @@ namespace Host
             share.m_DefaultMsgText = "Come and play with me!";
             SocialScene.AddToLobby(ui, main);
             MultiPlayerScene.AddToLobby(ui, lobby.m_NameField);
+            GuideScene.AddToLobby(ui, lobby.m_NameField);
             Activate();
         }
 

@@ -1,7 +1,6 @@
 // The MultiPlayer scene (EnterMainGame.m_GameScene) and the lobby's match start, built as their scene files would be.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -43,7 +42,7 @@ namespace Host
             var ui = Root<InGameUI>("UI", true);
             GuideScene.AddUILobby(ui.gameObject);
             // The single-player HUD (its guide-over page stays hidden here).
-            typeof(GuideScene).GetMethod("BuildHud", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ui });
+            GuideScene.BuildHud(ui);
             var root = ui.gameObject;
             var scene = Root<InGameSceneMP>("Scene");
             scene.m_Border = new GameObject("Border", typeof(SpriteRenderer)).transform;

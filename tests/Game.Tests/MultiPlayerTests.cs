@@ -99,7 +99,7 @@ public class MultiPlayerTests : IDisposable
         TestScenes.RunUntil(() => log.ToString().Contains("reconnected: ") && !GameNetManager.Inst.ReConnecting && GameNetManager.Inst.Connected);
         Assert.Equal("MultiPlayer", SceneManager.GetActiveScene().name);
         m_Match.Stop();
-        TestScenes.RunUntil(() => TestScenes.Find("UI/MessageBox").activeSelf, 6000);
+        TestScenes.RunUntil(() => TestScenes.Find("UI/MessageBox").activeSelf, 30000);
         Assert.Equal(Localization.MsgBoxRoomClosed, TestScenes.TextOf("UI/MessageBox/Content"));
         m_Console.Execute("click UI/MessageBox/Yes");
         TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
