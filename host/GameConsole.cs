@@ -19,7 +19,7 @@ namespace Host
         public bool Execute(string line)
         {
             var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0 || parts[0].StartsWith("#")) return true;
+            if (parts.Length == 0) return true;
             string arg = parts.Length > 1 ? parts[1] : null;
             int n;
             float x, y;
@@ -31,8 +31,8 @@ namespace Host
                     for (int i = 0; i < n && !Application.quitRequested; i++) PlayerLoop.RunFrame();
                     break;
                 case "show":
-                    if (arg == null) Show(null, 0);
-                    else if (Find(arg) != null) Show(Find(arg), 0);
+                    var target = arg == null ? null : Find(arg);
+                    if (arg == null || target != null) Show(target, 0);
                     break;
                 case "click":
                 case "press":

@@ -5,6 +5,7 @@ using GameActions;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.SceneBuilders;
 
 namespace Host
 {
@@ -39,8 +40,6 @@ namespace Host
         public const float TimeLimit = 120f;
         const int AICount = 4;
 
-        static readonly List<GameObject> s_Roots = new List<GameObject>();
-
         /// <summary>The guide scene of the guide table row guideID (the scene file's own constant).</summary>
         public static void Build(int guideID)
         {
@@ -52,6 +51,16 @@ namespace Host
             scene.m_Border = new GameObject("Border").transform;
             scene.m_Border.SetParent(scene.transform, false);
             scene.m_Border.gameObject.AddComponent<SpriteRenderer>();
+            BuildArena(scene);
+            var anomaly = Root<InGameAnomalyCheck>("AnomalyCheck");
+            anomaly.m_MaxPlayerCreateDelayNormal = 6f;
+            BuildSceneMachine(scene, guideID, hud);
+            Activate();
+        }
+
+        /// <summary>A game scene's size curves, its camera and the beans (roots).</summary>
+        internal static void BuildArena(InGameScene scene)
+        {
             scene.m_ScoreToWidth = Linear(0f, 0.8f, 1f, 1.2f, 10f, 2.5f, 100f, 5f);
             scene.m_ScoreToLength = Linear(0f, 5f, 1f, 10f, 10f, 30f, 100f, 100f);
             scene.m_WidthToView = Linear(0.8f, 10f, 5f, 25f);
@@ -68,11 +77,6 @@ namespace Host
             beans.m_RandomCirclePeriod = Linear(0f, 1.5f, 1f, 3f);
             beans.m_DevouredSpeed = beans.m_DevouredSpeedKill = Linear(0f, 4f, 1f, 12f);
             beans.m_DevouredScale = beans.m_DevouredScaleKill = Linear(0f, 0.2f, 1f, 1f);
-            var anomaly = Root<InGameAnomalyCheck>("AnomalyCheck");
-            anomaly.m_MaxPlayerCreateDelayNormal = 6f;
-            BuildSceneMachine(scene, guideID, hud);
-            foreach (var go in s_Roots) go.SetActive(true);
-            s_Roots.Clear();
         }
 
         /// <summary>
@@ -131,6 +135,20 @@ namespace Host
         {
             var go = new GameObject(player ? "Player" : "AI");
             go.SetActive(false);
+            var body = AddBody(go, skin);
+            body.m_LinearInterpolation = body.m_AngularInterpolation = 0f;
+            var sp = go.AddComponent<SlitherSP>();
+            sp.m_FrameStepCurve = Linear(0f, 0.5f, 100f, 0.3f);
+            SetSpeeds(player ? go.AddComponent<PlayerControllerSP>() : go.AddComponent<SlitherController>());
+            if (!player) AddAI(go);
+            go.SetActive(true);
+            sp.Initialize(position, heading);
+            return sp;
+        }
+
+        /// <summary>A snake's body as its prefab holds it: a head with a sprite, body and glow meshes.</summary>
+        internal static SlitherNodeBody AddBody(GameObject go, int skin)
+        {
             var body = go.AddComponent<SlitherNodeBody>();
             body.m_Head = new GameObject("Head").transform;
             body.m_Head.SetParent(go.transform, false);
@@ -140,20 +158,17 @@ namespace Host
             body.m_BodyObject.transform.SetParent(go.transform, false);
             body.m_GlowObject.transform.SetParent(go.transform, false);
             body.m_SkinID = skin;
-            body.m_LinearInterpolation = body.m_AngularInterpolation = 0f;
             body.m_GlowOpacity = 0.5f;
-            var sp = go.AddComponent<SlitherSP>();
-            sp.m_FrameStepCurve = Linear(0f, 0.5f, 100f, 0.3f);
-            var controller = player ? go.AddComponent<PlayerControllerSP>() : go.AddComponent<SlitherController>();
+            return body;
+        }
+
+        internal static void SetSpeeds(SlitherController controller)
+        {
             controller.m_LinearSpeedNormal = 4f;
             controller.m_LinearSpeedFast = 9f;
             controller.m_LinearAccelartion = 10f;
             controller.m_RotationFactorNormal = Linear(0f, 4f, 100f, 2f);
             controller.m_RotationFactorFast = Linear(0f, 3f, 100f, 1.5f);
-            if (!player) AddAI(go);
-            go.SetActive(true);
-            sp.Initialize(position, heading);
-            return sp;
         }
 
         /// <summary>An AI snake's machine: wander, weave, follow the player in turn; turn away when a collision is ahead.</summary>
@@ -206,8 +221,7 @@ namespace Host
 
             var rank = Child(root, "Rank").AddComponent<InGameRankUI>();
             var item = Child(rank.gameObject, "Item").AddComponent<InGameRankItem>();
-            item.m_Rank = Child(item.gameObject, "Rank").AddComponent<UIRankText>();
-            item.m_Rank.m_Text = item.m_Rank.gameObject.AddComponent<Text>();
+            item.m_Rank = Rank(item.gameObject, "Rank");
             item.m_Score = Child(item.gameObject, "Score").AddComponent<Text>();
             item.m_SlitherName = Child(item.gameObject, "Name").AddComponent<Text>();
             rank.m_RankItemPrefab = item;
@@ -277,14 +291,6 @@ namespace Host
             return new[] { boost, over.gameObject };
         }
 
-        static GradeItem Grade(GameObject parent, string name)
-        {
-            var grade = Child(parent, name).AddComponent<GradeItem>();
-            grade.m_Icon = Child(grade.gameObject, "Icon").AddComponent<Image>();
-            grade.m_Name = Child(grade.gameObject, "Name").AddComponent<Text>();
-            return grade;
-        }
-
         /// <summary>A UILobby on go with its dimmer, tip dialog, message box (Yes/No) and tips, all hidden.</summary>
         public static UILobby AddUILobby(GameObject go)
         {
@@ -306,26 +312,13 @@ namespace Host
         }
 
         /// <summary>
-        /// What the lobby needs to start a guide: EnterMainGame (its wait sign and black cover; shared with the match start when
-        /// that made it) and, beside the name field, a Guide button whose machine runs StartGuide for the first guide with the
-        /// name field's text when it is clicked.
+        /// What the lobby needs to start a guide: EnterMainGame (shared with the match start) and, beside the name field, a Guide
+        /// button whose machine runs StartGuide for the first guide with the name field's text when it is clicked.
         /// </summary>
         public static void AddToLobby(UILobby ui, InputField nameField)
         {
-            if (ui.GetComponentInChildren<EnterMainGame>(true) == null)
-            {
-                var enter = Child(ui.gameObject, "EnterMainGame").AddComponent<EnterMainGame>();
-                enter.m_GameScene = "MultiPlayer";
-                enter.m_Wait = Child(ui.gameObject, "GameWait", false).AddComponent<UIWait>();
-                var black = Stretch(Child(ui.gameObject, "GameBlack", false));
-                black.AddComponent<UITweenAlpha>();
-                black.AddComponent<Image>().color = Color.black;
-                enter.m_Black = black.AddComponent<UIPopup>();
-            }
-            var button = Child(nameField.transform.parent.gameObject, "Guide");
-            button.AddComponent<Image>();
-            button.AddComponent<Button>();
-            Child(button, "Text").AddComponent<Text>().text = "Guide";
+            MultiPlayerScene.Enter(ui.gameObject);
+            var button = TextButton(nameField.transform.parent.gameObject, "Guide").gameObject;
             var playerName = new FsmString();
             button.AddComponent<PlayMakerFSM>().Fsm
                 .AddState("Idle", new UITriggerEvent { gameObject = new FsmGameObject { Value = button }, onPointerClick = new FsmEvent("CLICK") })
@@ -334,46 +327,10 @@ namespace Host
                 .AddTransition("Idle", "CLICK", "Start").AddTransition("Start", "FINISHED", "Idle");
         }
 
-        /// <summary>A curve through (time, value) pairs, straight between them.</summary>
-        static AnimationCurve Linear(params float[] pairs)
-        {
-            var keys = new Keyframe[pairs.Length / 2];
-            for (int i = 0; i < keys.Length; i++) keys[i] = new Keyframe(pairs[2 * i], pairs[2 * i + 1]);
-            for (int i = 0; i + 1 < keys.Length; i++)
-                keys[i].outTangent = keys[i + 1].inTangent = (keys[i + 1].value - keys[i].value) / (keys[i + 1].time - keys[i].time);
-            return new AnimationCurve(keys);
-        }
-
-        static T Root<T>(string name, bool ui = false) where T : Component
-        {
-            var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-            go.SetActive(false);
-            s_Roots.Add(go);
-            return go.AddComponent<T>();
-        }
-
-        static GameObject Child(GameObject parent, string name, bool active = true)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go;
-        }
-
         static RectTransform Rect(GameObject go, params Type[] components)
         {
             foreach (var t in components) go.AddComponent(t);
             return (RectTransform)go.transform;
-        }
-
-        /// <summary>Fills its parent.</summary>
-        static GameObject Stretch(GameObject go)
-        {
-            var rt = (RectTransform)go.transform;
-            rt.anchorMin = Vector2.zero;
-            rt.anchorMax = Vector2.one;
-            rt.sizeDelta = Vector2.zero;
-            return go;
         }
     }
 }

@@ -1,22 +1,18 @@
 // The MultiPlayer scene (EnterMainGame.m_GameScene) and the lobby's match start, built as their scene files would be.
-using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using static Host.SceneBuilders;
 
 namespace Host
 {
     public static class MultiPlayerScene
     {
         public const string Name = "MultiPlayer";
-        static readonly List<GameObject> s_Roots = new List<GameObject>();
 
-        /// <summary>The lobby's part: EnterMainGame (shared with the guide button when that made it), a Start button beside the name field, GameNetManager.</summary>
+        /// <summary>The lobby's part: EnterMainGame (shared with the guide button), a Start button beside the name field, GameNetManager.</summary>
         public static void AddToLobby(UILobby ui, InputField nameField)
         {
-            var enter = ui.GetComponentInChildren<EnterMainGame>(true) ?? Enter(ui.gameObject);
-            enter.m_GameScene = Name;
+            var enter = Enter(ui.gameObject);
             Btn(nameField.transform.parent.gameObject, "Start", () => enter.StartGame(nameField.text));
             var net = new GameObject("GameNetManager");
             net.SetActive(false);
@@ -24,10 +20,12 @@ namespace Host
             net.SetActive(true);
         }
 
-        /// <summary>EnterMainGame with its wait sign and black cover; the match scene has one too, to log in again after a reconnect.</summary>
-        static EnterMainGame Enter(GameObject ui)
+        /// <summary>The EnterMainGame under ui, else a new one with its wait sign and black cover; the match scene has one too, to log in again after a reconnect.</summary>
+        internal static EnterMainGame Enter(GameObject ui)
         {
-            var enter = Child(ui, "EnterMainGame").AddComponent<EnterMainGame>();
+            var enter = ui.GetComponentInChildren<EnterMainGame>(true);
+            if (enter != null) return enter;
+            enter = Child(ui, "EnterMainGame").AddComponent<EnterMainGame>();
             enter.m_GameScene = Name;
             enter.m_Wait = Child(ui, "GameWait", false).AddComponent<UIWait>();
             var black = Stretch(Child(ui, "GameBlack", false));
@@ -49,27 +47,12 @@ namespace Host
             scene.m_Border.SetParent(scene.transform, false);
             scene.m_SlitherContainer = new GameObject("Slithers").transform;
             scene.m_SlitherContainer.SetParent(scene.transform, false);
-            scene.m_ScoreToWidth = Linear(0f, 0.8f, 1f, 1.2f, 10f, 2.5f, 100f, 5f);
-            scene.m_ScoreToLength = Linear(0f, 5f, 1f, 10f, 10f, 30f, 100f, 100f);
-            scene.m_WidthToView = Linear(0.8f, 10f, 5f, 25f);
             scene.m_UI = root;
-            var camera = Root<Camera>("Camera");
-            camera.orthographic = true;
-            camera.orthographicSize = 10f;
-            camera.gameObject.AddComponent<PlayerCamera>();
-            scene.m_Camera = camera;
+            GuideScene.BuildArena(scene);
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             scene.m_PlayerPrefab = Snake(prefabs, true);
             scene.m_OtherPrefab = Snake(prefabs, false);
-            var beans = Root<BeanManager>("Beans");
-            beans.gameObject.AddComponent<MeshFilter>();
-            beans.gameObject.AddComponent<MeshRenderer>();
-            beans.m_ValueScale = Linear(0f, 0.8f, 1f, 2f);
-            beans.m_RandomCircleRadius = Linear(0f, 0f, 1f, 0.15f);
-            beans.m_RandomCirclePeriod = Linear(0f, 1.5f, 1f, 3f);
-            beans.m_DevouredSpeed = beans.m_DevouredSpeedKill = Linear(0f, 4f, 1f, 12f);
-            beans.m_DevouredScale = beans.m_DevouredScaleKill = Linear(0f, 0.2f, 1f, 1f);
             Root<InGameReport>("InGameReport");
             Enter(root);
 
@@ -145,8 +128,7 @@ namespace Host
             over.OnEnd.AddListener(() => { overPopup.GoBack(); UILobby.Current.Popup(summaryPopup); });
             scene.OnGameEnd.AddListener(() => UILobby.Current.Popup(overPopup));
 
-            foreach (var go in s_Roots) go.SetActive(true);
-            s_Roots.Clear();
+            Activate();
         }
 
         /// <summary>A snake prefab under the inactive holder: body, SlitherPlayerMP with PlayerControllerMP for the player, else SlitherMP.</summary>
@@ -154,25 +136,11 @@ namespace Host
         {
             var go = new GameObject(player ? "Player" : "Other");
             go.transform.SetParent(holder.transform, false);
-            var body = go.AddComponent<SlitherNodeBody>();
-            body.m_Head = new GameObject("Head").transform;
-            body.m_Head.SetParent(go.transform, false);
-            new GameObject("Sprite", typeof(SpriteRenderer)).transform.SetParent(body.m_Head, false);
-            body.m_BodyObject = new GameObject("Body", typeof(MeshFilter), typeof(MeshRenderer));
-            body.m_GlowObject = new GameObject("Glow", typeof(MeshFilter), typeof(MeshRenderer));
-            body.m_BodyObject.transform.SetParent(go.transform, false);
-            body.m_GlowObject.transform.SetParent(go.transform, false);
-            body.m_SkinID = 1;
-            body.m_GlowOpacity = 0.5f;
+            GuideScene.AddBody(go, 1);
             if (!player) return go.AddComponent<SlitherMP>();
             var mp = go.AddComponent<SlitherPlayerMP>();
             mp.m_FrameStepCurve = Linear(0f, 0.5f, 100f, 0.3f);
-            var controller = go.AddComponent<PlayerControllerMP>();
-            controller.m_LinearSpeedNormal = 4f;
-            controller.m_LinearSpeedFast = 9f;
-            controller.m_LinearAccelartion = 10f;
-            controller.m_RotationFactorNormal = Linear(0f, 4f, 100f, 2f);
-            controller.m_RotationFactorFast = Linear(0f, 3f, 100f, 1.5f);
+            GuideScene.SetSpeeds(go.AddComponent<PlayerControllerMP>());
             return mp;
         }
 
@@ -187,7 +155,7 @@ namespace Host
             item.m_Kill = Txt(go, "Kill");
             item.m_AccountName = Txt(go, "Account");
             item.m_FollowStatus = Follow(go);
-            item.m_HeadIcon = Icon(go);
+            item.m_HeadIcon = Remote(go, "Icon");
             var sex = Child(go, "Sex");
             sex.AddComponent<Image>();
             item.m_Sex = sex.AddComponent<UIStateImage>();
@@ -197,101 +165,11 @@ namespace Host
             return item;
         }
 
-        static PlayerInfoUI Info(GameObject parent)
-        {
-            var go = Child(parent, "PlayerInfo");
-            var info = go.AddComponent<PlayerInfoUI>();
-            info.m_AccountName = Txt(go, "AccountName");
-            info.m_AccountIcon = Icon(go);
-            info.m_Grade = Grade(go, "Grade");
-            info.m_SexText = Txt(go, "Sex");
-            var sex = Child(go, "SexImage");
-            sex.AddComponent<Image>();
-            info.m_SexImage = sex.AddComponent<UIStateImage>();
-            info.m_SexImage.m_States = new Sprite[2];
-            info.m_AgeText = Txt(go, "Age");
-            info.m_RegionText = Txt(go, "Region");
-            return info;
-        }
-
-        static FollowStateItem Follow(GameObject parent)
-        {
-            var follow = Child(parent, "FollowState").AddComponent<FollowStateItem>();
-            follow.m_Follow = Btn(follow.gameObject, "Follow", follow.OnClickFollow).gameObject;
-            follow.m_CancelFollow = Btn(follow.gameObject, "CancelFollow", follow.OnClickCancelFollow).gameObject;
-            return follow;
-        }
-
-        static RemoteTexture Icon(GameObject parent)
-        {
-            var icon = Child(parent, "Icon").AddComponent<RemoteTexture>();
-            icon.m_Image = icon.gameObject.AddComponent<RawImage>();
-            return icon;
-        }
-
-        static GradeItem Grade(GameObject parent, string name)
-        {
-            var grade = Child(parent, name).AddComponent<GradeItem>();
-            grade.m_Icon = Child(grade.gameObject, "Icon").AddComponent<Image>();
-            grade.m_Name = Txt(grade.gameObject, "Name");
-            return grade;
-        }
-
-        static UIRankText Rank(GameObject parent, string name)
-        {
-            var rank = Child(parent, name).AddComponent<UIRankText>();
-            rank.m_Text = rank.gameObject.AddComponent<Text>();
-            return rank;
-        }
-
         static Sprite[] Sprites(string name, int count)
         {
             var sprites = new Sprite[count];
             for (int i = 0; i < count; i++) sprites[i] = new Sprite { name = name + i };
             return sprites;
-        }
-
-        static Text Txt(GameObject parent, string name) { return Child(parent, name).AddComponent<Text>(); }
-
-        static Button Btn(GameObject parent, string name, UnityAction onClick)
-        {
-            var button = Child(parent, name).AddComponent<Button>();
-            button.onClick.AddListener(onClick);
-            return button;
-        }
-
-        static AnimationCurve Linear(params float[] pairs)
-        {
-            var keys = new Keyframe[pairs.Length / 2];
-            for (int i = 0; i < keys.Length; i++) keys[i] = new Keyframe(pairs[2 * i], pairs[2 * i + 1]);
-            for (int i = 0; i + 1 < keys.Length; i++)
-                keys[i].outTangent = keys[i + 1].inTangent = (keys[i + 1].value - keys[i].value) / (keys[i + 1].time - keys[i].time);
-            return new AnimationCurve(keys);
-        }
-
-        static T Root<T>(string name, bool ui = false) where T : Component
-        {
-            var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-            go.SetActive(false);
-            s_Roots.Add(go);
-            return go.AddComponent<T>();
-        }
-
-        static GameObject Child(GameObject parent, string name, bool active = true)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go;
-        }
-
-        static GameObject Stretch(GameObject go)
-        {
-            var rt = (RectTransform)go.transform;
-            rt.anchorMin = Vector2.zero;
-            rt.anchorMax = Vector2.one;
-            rt.sizeDelta = Vector2.zero;
-            return go;
         }
     }
 }

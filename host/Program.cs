@@ -33,7 +33,7 @@ namespace Host
             PlayerLoop.Paced = true;
             SceneBuilders.RegisterAll();
             var console = new GameConsole(Console.Out);
-            if (SceneBuilders.StartScene != null) console.Execute("scene " + SceneBuilders.StartScene);
+            console.Execute("scene Loading");
             string line;
             while (!Application.quitRequested && (line = Console.ReadLine()) != null && console.Execute(line)) { }
             PlayerPrefs.Save();

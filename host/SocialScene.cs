@@ -1,7 +1,7 @@
 // The lobby's player space, photo and social pages and their popups, built as the Lobby scene file would hold them.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using static Host.SceneBuilders;
 
 namespace Host
 {
@@ -11,20 +11,20 @@ namespace Host
         public static void AddToLobby(UILobby ui, GameObject main)
         {
             var root = ui.gameObject;
-            var gradeInfo = Go(root, "GradeInfo", false);
+            var gradeInfo = Child(root, "GradeInfo", false);
             var grade = gradeInfo.AddComponent<GradeInfoUI>();
-            grade.m_Grade = Grade(gradeInfo);
+            grade.m_Grade = Grade(gradeInfo, "Grade");
             grade.m_Rule = Txt(gradeInfo, "Rule");
-            var flowerRank = Go(root, "FlowerRank", false);
+            var flowerRank = Child(root, "FlowerRank", false);
             var flowers = flowerRank.AddComponent<FlowerRankUI>();
             flowers.m_Total = Txt(flowerRank, "Total");
-            flowers.m_Content = Go(flowerRank, "Items").transform;
+            flowers.m_Content = Child(flowerRank, "Items").transform;
             flowers.m_ItemTemplate = Txt(flowerRank, "ItemTemplate");
             foreach (var popup in new[] { gradeInfo, flowerRank })
                 Btn(popup, "Close", popup.AddComponent<UIPopup>().GoBack);
 
-            var mySpace = Go(root, "MySpace", false).AddComponent<UIPage>();
-            var otherSpace = Go(root, "OtherSpace", false).AddComponent<UIPage>();
+            var mySpace = Child(root, "MySpace", false).AddComponent<UIPage>();
+            var otherSpace = Child(root, "OtherSpace", false).AddComponent<UIPage>();
             var myPhotos = Photos(root, "MyPhotos", false);
             var otherPhotos = Photos(root, "OtherPhotos", true);
             Space(mySpace, myPhotos, gradeInfo, flowerRank, ui, main, false);
@@ -32,7 +32,7 @@ namespace Host
             Btn(myPhotos.gameObject, "Back", () => ui.GoToPage(mySpace));
             Btn(otherPhotos.gameObject, "Back", () => ui.GoToPage(otherSpace));
 
-            var social = Go(root, "Social", false);
+            var social = Child(root, "Social", false);
             var socialUI = social.AddComponent<SocialUI>();
             socialUI.m_Views = new[]
             {
@@ -50,7 +50,7 @@ namespace Host
             Btn(main, "MySpaceButton", () => ui.GoToPage(mySpace));
             Btn(main, "SocialButton", () => ui.GoToPage(socialPage));
 
-            var detail = Go(root, "PlayerDetail", false);
+            var detail = Child(root, "PlayerDetail", false);
             var detailUI = detail.AddComponent<PlayerDetailUI>();
             detailUI.m_PlayerInfo = Info(detail);
             detailUI.m_PlayerSpaceButton = SpaceButton(detail, mySpace, otherSpace);
@@ -64,7 +64,7 @@ namespace Host
         {
             var go = page.gameObject;
             var space = go.AddComponent<MySpaceUI>();
-            var c = space.m_Container = Go(go, "Container");
+            var c = space.m_Container = Child(go, "Container");
             space.m_Title = Txt(c, "Title");
             space.m_GradeRank = Rank(c, "GradeRank");
             space.m_TrophyCount = Txt(c, "TrophyCount");
@@ -89,14 +89,14 @@ namespace Host
             if (!other)
             {
                 space.m_AccountButton = Btn(c, "AccountButton", null).gameObject;
-                space.m_RedPointAccount = Go(space.m_AccountButton, "RedPoint");
+                space.m_RedPointAccount = Child(space.m_AccountButton, "RedPoint");
                 return;
             }
             space.m_FollowStatus = Follow(c);
             space.m_FlowerButton = Btn(c, "Flower", null).gameObject.AddComponent<FlowerButton>();
             space.m_FlowerButton.GetComponent<Button>().onClick.AddListener(space.m_FlowerButton.OnClickSendFlower);
-            var watch = Go(c, "WatchAndJoin").AddComponent<UIStateItem>();
-            var inGame = Go(watch.gameObject, "InGame");
+            var watch = Child(c, "WatchAndJoin").AddComponent<UIStateItem>();
+            var inGame = Child(watch.gameObject, "InGame");
             watch.m_States = new[] { Btn(watch.gameObject, "NotInGame", space.ShowNotInGameTips).gameObject, inGame };
             Btn(inGame, "Watch", space.OnClickWitness);
             Btn(inGame, "Join", space.OnClickJoinRoom);
@@ -105,22 +105,22 @@ namespace Host
         /// <summary>A photo page; a read-only one has no add, delete or set-as-icon buttons.</summary>
         static UIPage Photos(GameObject root, string name, bool readOnly)
         {
-            var go = Go(root, name, false);
+            var go = Child(root, name, false);
             var photo = go.AddComponent<MyPhotoUI>();
-            var template = Go(go, "ItemTemplate", false);
+            var template = Child(go, "ItemTemplate", false);
             photo.m_ItemParams.m_Template = template.AddComponent<UISelectableButton>();
-            photo.m_ItemParams.m_Template.m_Selected = Go(template, "Selected", false);
-            photo.m_ItemParams.m_Icon = Image(template, "Icon");
-            photo.m_ItemParams.m_StateInReview = Go(template, "InReview", false);
-            photo.m_ItemParams.m_StateReviewRejected = Go(template, "Rejected", false);
-            photo.m_ItemParams.m_StateActiveIcon = Go(template, "ActiveIcon", false);
-            photo.m_ItemContainer = Go(go, "Items").transform;
-            photo.m_Empty = Go(go, "Empty");
-            var shown = photo.m_NotEmpty = Go(go, "NotEmpty", false);
-            photo.m_Photo = Image(shown, "Photo");
-            photo.m_StateInReview = Go(shown, "InReview", false);
-            photo.m_StateReviewRejected = Go(shown, "Rejected", false);
-            photo.m_StateActiveIcon = Go(shown, "ActiveIcon", false);
+            photo.m_ItemParams.m_Template.m_Selected = Child(template, "Selected", false);
+            photo.m_ItemParams.m_Icon = Remote(template, "Icon");
+            photo.m_ItemParams.m_StateInReview = Child(template, "InReview", false);
+            photo.m_ItemParams.m_StateReviewRejected = Child(template, "Rejected", false);
+            photo.m_ItemParams.m_StateActiveIcon = Child(template, "ActiveIcon", false);
+            photo.m_ItemContainer = Child(go, "Items").transform;
+            photo.m_Empty = Child(go, "Empty");
+            var shown = photo.m_NotEmpty = Child(go, "NotEmpty", false);
+            photo.m_Photo = Remote(shown, "Photo");
+            photo.m_StateInReview = Child(shown, "InReview", false);
+            photo.m_StateReviewRejected = Child(shown, "Rejected", false);
+            photo.m_StateActiveIcon = Child(shown, "ActiveIcon", false);
             photo.m_NumText = Txt(shown, "Num");
             if (!readOnly)
             {
@@ -134,26 +134,26 @@ namespace Host
         /// <summary>A list in a 600-high viewport; a paged list has Previous/Next, a search list a name field and a Search button.</summary>
         static SocialViewUI View(GameObject social, string name, GameMessages.FollowType type, bool paged, bool search, UIPage mySpace, UIPage otherSpace)
         {
-            var go = Go(social, name, false);
+            var go = Child(social, name, false);
             var view = go.AddComponent<SocialViewUI>();
             view.m_FollowType = type;
-            var viewport = Go(go, "Viewport");
+            var viewport = Child(go, "Viewport");
             ((RectTransform)viewport.transform).sizeDelta = new Vector2(400f, 600f);
-            view.m_Content = Go(viewport, "Content").transform;
-            var template = view.m_ItemTemplate = Go(go, "ItemTemplate", false);
-            Go(template, "Background");
+            view.m_Content = Child(viewport, "Content").transform;
+            var template = view.m_ItemTemplate = Child(go, "ItemTemplate", false);
+            Child(template, "Background");
             var item = template.AddComponent<SocialItem>();
             item.m_Index = Txt(template, "Index");
             item.m_Name = Txt(template, "Name");
-            item.m_Icon = Image(template, "Icon");
-            item.m_Grade = Grade(template);
+            item.m_Icon = Remote(template, "Icon");
+            item.m_Grade = Grade(template, "Grade");
             item.m_Region = Txt(template, "Region");
-            item.m_Online = Go(template, "Online");
-            item.m_New = Go(template, "New");
+            item.m_Online = Child(template, "Online");
+            item.m_New = Child(template, "New");
             item.m_SpaceButton = SpaceButton(template, mySpace, otherSpace);
             if (paged)
             {
-                var selector = view.m_PageSelector = Go(go, "Pages").AddComponent<UIPageSelector>();
+                var selector = view.m_PageSelector = Child(go, "Pages").AddComponent<UIPageSelector>();
                 selector.m_PageText = Txt(selector.gameObject, "Num");
                 Btn(selector.gameObject, "Previous", selector.OnClickPrevious);
                 Btn(selector.gameObject, "Next", selector.OnClickNext);
@@ -161,36 +161,10 @@ namespace Host
             }
             if (search)
             {
-                view.m_SearchAccountName = Go(go, "Name").AddComponent<InputField>();
+                view.m_SearchAccountName = Child(go, "Name").AddComponent<InputField>();
                 Btn(go, "Search", view.OnClickSearch);
             }
             return view;
-        }
-
-        static PlayerInfoUI Info(GameObject parent)
-        {
-            var go = Go(parent, "PlayerInfo");
-            var info = go.AddComponent<PlayerInfoUI>();
-            info.m_AccountName = Txt(go, "AccountName");
-            info.m_AccountIcon = Image(go, "Icon");
-            info.m_Grade = Grade(go);
-            info.m_SexText = Txt(go, "Sex");
-            var sexImage = Go(go, "SexImage");
-            sexImage.AddComponent<Image>();
-            info.m_SexImage = sexImage.AddComponent<UIStateImage>();
-            info.m_SexImage.m_States = new Sprite[2];
-            info.m_AgeText = Txt(go, "Age");
-            info.m_RegionText = Txt(go, "Region");
-            return info;
-        }
-
-        static FollowStateItem Follow(GameObject parent)
-        {
-            var go = Go(parent, "FollowState");
-            var follow = go.AddComponent<FollowStateItem>();
-            follow.m_Follow = Btn(go, "Follow", follow.OnClickFollow).gameObject;
-            follow.m_CancelFollow = Btn(go, "CancelFollow", follow.OnClickCancelFollow).gameObject;
-            return follow;
         }
 
         static PlayerSpaceButton SpaceButton(GameObject parent, UIPage mySpace, UIPage otherSpace)
@@ -199,52 +173,6 @@ namespace Host
             button.m_MySpaceUI = mySpace;
             button.m_OtherSpaceUI = otherSpace;
             return button;
-        }
-
-        static GradeItem Grade(GameObject parent)
-        {
-            var go = Go(parent, "Grade");
-            var grade = go.AddComponent<GradeItem>();
-            grade.m_Icon = Go(go, "Icon").AddComponent<Image>();
-            grade.m_Name = Txt(go, "Name");
-            return grade;
-        }
-
-        static UIRankText Rank(GameObject parent, string name)
-        {
-            var text = Txt(parent, name);
-            var rank = text.gameObject.AddComponent<UIRankText>();
-            rank.m_Text = text;
-            return rank;
-        }
-
-        static RemoteTexture Image(GameObject parent, string name)
-        {
-            var go = Go(parent, name);
-            var remote = go.AddComponent<RemoteTexture>();
-            remote.m_Image = go.AddComponent<RawImage>();
-            return remote;
-        }
-
-        static Text Txt(GameObject parent, string name)
-        {
-            return Go(parent, name).AddComponent<Text>();
-        }
-
-        static Button Btn(GameObject parent, string name, UnityAction onClick)
-        {
-            var button = Go(parent, name).AddComponent<Button>();
-            if (onClick != null)
-                button.onClick.AddListener(onClick);
-            return button;
-        }
-
-        static GameObject Go(GameObject parent, string name, bool active = true)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go;
         }
     }
 }

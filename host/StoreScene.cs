@@ -1,6 +1,7 @@
 // The lobby's store page (balances, skin items, buy confirmation) and the skin preview, built as the Lobby scene file would.
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.SceneBuilders;
 
 namespace Host
 {
@@ -30,15 +31,15 @@ namespace Host
             store.m_CoinText = Child(page, "Coins").AddComponent<Text>();
             store.m_DiamondText = Child(page, "Diamonds").AddComponent<Text>();
             store.m_CouponText = Child(page, "Coupons").AddComponent<Text>();
-            Button(page, "Back").onClick.AddListener(() => ui.GoToPage(ui.m_StartPage));
-            Button(ui.m_StartPage.gameObject, "Store").onClick.AddListener(() => ui.GoToPage(pageUI));
+            TextButton(page, "Back").onClick.AddListener(() => ui.GoToPage(ui.m_StartPage));
+            TextButton(ui.m_StartPage.gameObject, "Store").onClick.AddListener(() => ui.GoToPage(pageUI));
 
             var popup = Child(ui.gameObject, "BuyConfirm", false);
             var confirm = popup.AddComponent<BuySkinConfirmUI>();
             confirm.m_SkinName = Child(popup, "Name").AddComponent<Text>();
             confirm.m_Cost = Cost(popup);
-            Button(popup, "Confirm").onClick.AddListener(confirm.OnConfirmClicked);
-            Button(popup, "Cancel").onClick.AddListener(popup.AddComponent<UIPopup>().GoBack);
+            TextButton(popup, "Confirm").onClick.AddListener(confirm.OnConfirmClicked);
+            TextButton(popup, "Cancel").onClick.AddListener(popup.AddComponent<UIPopup>().GoBack);
 
             var skins = Child(page, "Skins").AddComponent<StoreSkinUI>();
             skins.m_Content = Child(skins.gameObject, "Content").transform;
@@ -62,8 +63,8 @@ namespace Host
             item.AddComponent<UISelectableButton>().m_Selected = s.m_Hightlight;
             var calls = item.AddComponent<StoreItemCalls>();
             calls.m_Item = s;
-            calls.m_Buy = Button(s.m_BuyState, "Buy");
-            calls.m_Use = Button(s.m_OwnedState, "Use");
+            calls.m_Buy = TextButton(s.m_BuyState, "Buy");
+            calls.m_Use = TextButton(s.m_OwnedState, "Use");
 
             var preview = Child(ui.gameObject, "SkinPreview").AddComponent<SkinPreview>();
             preview.m_Camera = Child(preview.gameObject, "Camera").AddComponent<Camera>();
@@ -95,22 +96,6 @@ namespace Host
             icon.AddComponent<UIStateImage>().m_States = new[] { new Sprite { name = "Coin" }, new Sprite { name = "Diamond" }, new Sprite { name = "Coupon" } };
             Child(cost, "Num").AddComponent<Text>();
             return cost.AddComponent<StoreItemCost>();
-        }
-
-        static Button Button(GameObject parent, string name)
-        {
-            var go = Child(parent, name);
-            go.AddComponent<Image>();
-            Child(go, "Text").AddComponent<Text>().text = name;
-            return go.AddComponent<Button>();
-        }
-
-        static GameObject Child(GameObject parent, string name, bool active = true)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go;
         }
     }
 }

@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 public class GameStarter : MonoBehaviour
 {
     public string m_ServerURL;
-    public string m_LobbyScene = "Lobby";
 
     void Start()
     {
@@ -29,6 +28,6 @@ public class GameStarter : MonoBehaviour
 
     void EnterLobby()
     {
-        SceneManager.LoadScene(m_LobbyScene);
+        SceneManager.LoadScene("Lobby");
     }
 }

@@ -76,18 +76,13 @@ public class UILobby : MonoBehaviour
 
     public void ShowMessageBoxOK(string content, string ok, string title, VoidCallback onOK)
     {
-        ShowMessageBox(content, ok, null, title, onOK, null);
-    }
-
-    public void ShowMessageBoxYesNo(string content, string yes, string no, string title, VoidCallback onYes, VoidCallback onNo = null)
-    {
-        ShowMessageBox(content, yes, no, title, onYes, onNo);
+        ShowMessageBoxYesNo(content, ok, null, title, onOK);
     }
 
     /// <summary>
     /// A box still open is replaced, and its callbacks are dropped.
     /// </summary>
-    void ShowMessageBox(string content, string yes, string no, string title, VoidCallback onYes, VoidCallback onNo)
+    public void ShowMessageBoxYesNo(string content, string yes, string no, string title, VoidCallback onYes, VoidCallback onNo = null)
     {
         m_MessageBoxTitle.text = title;
         m_MessageBoxContent.text = content;

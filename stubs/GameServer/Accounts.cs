@@ -20,14 +20,13 @@ namespace GameServer
         public string ip = "0.0.0.0", area = "", iconURL = "";
         public int sex, age, grade = 1, gold = 500, diamonds = 50, coupons = 5, currentSkin = 1;
         public int trophyCount, historyScore, killCount, maxContinueKill, championCount;
-        public int changeNameTime, lastSeen, shareDay, shareToday, shareTotal;
+        public int changeNameTime, lastSeen;
         public bool pendingGame, gradeSummarySeen;
         public List<SkinInfo> skins = new List<SkinInfo> { new SkinInfo { skinID = 1, expiredTimeStamp = -1 } };
-        public HashSet<uint> follows = new HashSet<uint>(), newFans = new HashSet<uint>(), shareClaims = new HashSet<uint>();
+        public HashSet<uint> follows = new HashSet<uint>(), newFans = new HashSet<uint>();
         /// <summary>Flowers received, by sender.</summary>
         public Dictionary<uint, int> flowers = new Dictionary<uint, int>();
         public Dictionary<string, string> storage = new Dictionary<string, string>();
-        public HashSet<string> usedCodes = new HashSet<string>();
     }
 
     public partial class LobbyServer

@@ -7,15 +7,14 @@ namespace GameServer
     public partial class LobbyServer
     {
         /// <summary>IP prefix to region code (Id of src/Resources/Tables/RegionMap.csv); the longest prefix wins.</summary>
-        public Dictionary<string, string> Regions = new Dictionary<string, string>
+        static readonly Dictionary<string, string> Regions = new Dictionary<string, string>
         {
             { "127.", "440300" }, { "10.", "440100" }, { "192.168.", "310000" }, { "", "110000" }
         };
 
-        string Region(string ip)
+        static string Region(string ip)
         {
-            lock (m_Lock)
-                return Regions.Where(r => (ip ?? "").StartsWith(r.Key)).OrderByDescending(r => r.Key.Length).Select(r => r.Value).FirstOrDefault() ?? "";
+            return Regions.Where(r => (ip ?? "").StartsWith(r.Key)).OrderByDescending(r => r.Key.Length).First().Value;
         }
     }
 }

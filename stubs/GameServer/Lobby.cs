@@ -1,7 +1,5 @@
-// Stands in for the game's server: dynamic settings, notice, share rewards, per-account storage flags,
-// heartbeat, module status, voice chat and the reports the client sends (events, device info, IP and area, advice).
-using System;
-using System.Collections.Generic;
+// Stands in for the game's server: dynamic settings, notice, share info, per-account storage flags,
+// voice chat and the reports the client sends (events, device info, IP and area, advice).
 using System.Linq;
 using GameMessages;
 
@@ -9,8 +7,7 @@ namespace GameServer
 {
     public partial class LobbyServer
     {
-        const int ShareReward = 10, ShareRewardLimit = 50;
-        /// <summary>The settings reply (its areaIPs is AreaIPs when answered).</summary>
+        const int ShareRewardLimit = 50;
         public HttpResponseSettings Settings;
         public HttpResponseNotice Notice = new HttpResponseNotice
         {
@@ -19,7 +16,6 @@ namespace GameServer
 
         object Handle(HttpRequestSettings r, Account me)
         {
-            Settings.areaIPs = AreaIPs;
             return Settings;
         }
 
@@ -28,44 +24,10 @@ namespace GameServer
             return Notice;
         }
 
-        /// <summary>Modules 1 sharing, 2 exchange, 3 photos, 4 account: status 1 when on.</summary>
-        object Handle(HttpRequestModuleStatus r, Account me)
-        {
-            return new HttpResponseModuleStatus
-            {
-                module = new[] { 1, 2, 3, 4 },
-                status = new[] { Settings.enableSharing, Settings.enableExchange, !Settings.disablePhoto, !Settings.disableAccount }.Select(b => b ? 1 : 0).ToArray()
-            };
-        }
-
+        /// <summary>No share reward is ever claimed (the client sends no claim).</summary>
         object Handle(HttpRequestShareInfo r, Account me)
         {
-            return new HttpResponseShareInfo
-            {
-                todayGetShareReward = me.shareDay == Today ? me.shareToday : 0, allCanGetShareReward = ShareRewardLimit,
-                allGetShareReward = me.shareTotal, newDiamonds = me.diamonds
-            };
-        }
-
-        /// <summary>Diamonds for a player brought in by sharing, named by account and phone; once each, up to the limit.</summary>
-        object Handle(HttpRequestReGetShareReward r, Account me)
-        {
-            Account other = Find(a => a.accountName == r.otherAccount);
-            if (other == null || other == me)
-                throw new LobbyError(Err.UnknownAccount, "no other account " + r.otherAccount);
-            if (other.phone == null || other.phone != r.otherPhone)
-                throw new LobbyError(Err.BadPhone, "not that account's phone");
-            if (me.shareTotal + ShareReward > ShareRewardLimit || !me.shareClaims.Add(other.roleID))
-                throw new LobbyError(Err.Claimed, "share reward claimed");
-            if (me.shareDay != Today)
-            {
-                me.shareDay = Today;
-                me.shareToday = 0;
-            }
-            me.shareToday += ShareReward;
-            me.shareTotal += ShareReward;
-            me.diamonds += ShareReward;
-            return new HttpResponseReGetShareReward();
+            return new HttpResponseShareInfo { allCanGetShareReward = ShareRewardLimit, newDiamonds = me.diamonds };
         }
 
         object Handle(HttpRequestSetStorage r, Account me)
@@ -106,11 +68,6 @@ namespace GameServer
         }
 
         // Kept in Received<T>() only.
-        object Handle(HttpRequestHeartbeat r, Account me)
-        {
-            return new HttpResponseBase();
-        }
-
         object Handle(HttpRequestReportEvent r, Account me)
         {
             return new HttpResponseBase();

@@ -15,7 +15,6 @@ using System.Web;
 using GameMessages;
 using LightNet;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace GameServer
 {
@@ -31,9 +30,8 @@ namespace GameServer
         readonly Dictionary<Type, MethodInfo> m_Handlers = new Dictionary<Type, MethodInfo>();
         readonly List<object> m_Received = new List<object>();
         string m_IP;
-        static readonly JsonSerializerSettings Json = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
 
-        /// <summary>Port 0 picks a free one; the match ports go into the one loopback area of AreaIPs.</summary>
+        /// <summary>Port 0 picks a free one; the match ports go into the one loopback area handed out.</summary>
         public LobbyServer(int port = 0, int matchPort = 0, int matchUdpPort = 0)
         {
             Port = port != 0 ? port : FreePort();
@@ -42,7 +40,7 @@ namespace GameServer
             foreach (MethodInfo m in GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (m.Name == "Handle")
                     m_Handlers[m.GetParameters()[0].ParameterType] = m;
-            AreaIPs = new[] { new AreaIP { ip = "127.0.0.1", areaID = 1, port = matchPort, portUdp = matchUdpPort } };
+            m_AreaIPs = new[] { new AreaIP { ip = "127.0.0.1", areaID = 1, port = matchPort, portUdp = matchUdpPort } };
             Seed();
         }
 
@@ -111,7 +109,7 @@ namespace GameServer
                     type = "text/plain; charset=utf-8";
                 }
                 else
-                    body = Utf8(Message(Form(req.ContentType, data), req.RemoteEndPoint.Address.ToString()));
+                    body = Utf8(Message(Form(data), req.RemoteEndPoint.Address.ToString()));
             }
             catch (Exception e)
             {
@@ -144,7 +142,7 @@ namespace GameServer
             try
             {
                 if (form.TryGetValue(LightMessageRegister.MSG_CONTENT, out msg) && !string.IsNullOrEmpty(msg))
-                    JsonConvert.PopulateObject(msg, request, Json);
+                    JsonConvert.PopulateObject(msg, request);
             }
             catch (JsonException e)
             {
@@ -158,7 +156,7 @@ namespace GameServer
                 {
                     MethodInfo handler = m_Handlers[type];
                     object[] args = handler.GetParameters().Length == 1 ? new[] { request } : new[] { request, Authorize(request) };
-                    return JsonConvert.SerializeObject(handler.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null), Json);
+                    return JsonConvert.SerializeObject(handler.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null));
                 }
                 catch (LobbyError e)
                 {
@@ -174,18 +172,13 @@ namespace GameServer
 
         static string Error(int code, string message)
         {
-            return JsonConvert.SerializeObject(new HttpResponseBase { errorCode = code, errorMsg = message }, Json);
+            return JsonConvert.SerializeObject(new HttpResponseBase { errorCode = code, errorMsg = message });
         }
 
-        static Dictionary<string, string> Form(string contentType, byte[] data)
+        /// <summary>The client's WWWForm fields (URL-encoded).</summary>
+        static Dictionary<string, string> Form(byte[] data)
         {
             var form = new Dictionary<string, string>();
-            if (contentType != null && contentType.StartsWith("multipart/form-data"))
-            {
-                foreach (var p in Multipart(contentType, data))
-                    form[p.Key] = Encoding.UTF8.GetString(p.Value);
-                return form;
-            }
             var q = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(data));
             foreach (string key in q)
                 if (key != null)
@@ -245,15 +238,6 @@ namespace GameServer
         static string Token()
         {
             return Guid.NewGuid().ToString("N");
-        }
-
-        /// <summary>Public fields only, as the game's JsonUtility reads and writes them.</summary>
-        class FieldsOnly : DefaultContractResolver
-        {
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
-            {
-                return objectType.GetFields(BindingFlags.Public | BindingFlags.Instance).Cast<MemberInfo>().ToList();
-            }
         }
     }
 

@@ -12,8 +12,8 @@ namespace GameServer
     {
         /// <summary>Arena radius; at most 100, as positions travel packed into 0..200.</summary>
         public float Radius = 100f;
-        public int BotCount = 4, BeanCount = 80;
 
+        const int BotCount = 4, BeanCount = 80;
         const float SpeedNormal = 4f, SpeedFast = 9f, TurnRate = 4f, BaseScore = 20f, StartScore = 50f, BoostCost = 5f, LostSeconds = 10f;
         // Score / 100 to width and length, as the scenes' curves; levels from InGameLevelTable's UpScore.
         static readonly float[] Factors = { 0f, 1f, 10f, 100f }, Widths = { 0.8f, 1.2f, 2.5f, 5f }, Lengths = { 5f, 10f, 30f, 100f };
@@ -101,7 +101,7 @@ namespace GameServer
             var sn = new Snake { Id = id, Owner = owner };
             sn.Name = new NameInfo
             {
-                id = id, name = name ?? "", npc = owner == null, teamOrderID = 0, skinID = skin, teamName = "",
+                id = id, name = name ?? "", npc = owner == null, skinID = skin, teamName = "",
                 publicInfo = new PlayerPublicInfo { accountName = p.accountName ?? name ?? "", ip = p.ip ?? "", iconURL = p.iconURL ?? "", sex = p.sex, age = p.age, grade = p.grade, area = p.area ?? "" },
             };
             Place(sn);

@@ -338,8 +338,8 @@ namespace GameServer
             return new BinaryPacket { protocalID = protocal, data = m_Buffer.ToArray(), Length = (int)m_Buffer.Length };
         }
 
-        // The frame LightTcpClient/LightUdpClient write: protocol id, length with the header, then the TCP CRC seeded
-        // with the connection's send counter or the UDP send counter, then the payload.
+        // The frame LightTcpClient/LightUdpClient write (theirs is private and pooled with the game's thread): protocol id,
+        // length with the header, then the TCP CRC seeded with the connection's send counter or the UDP send counter, then the payload.
         static byte[] Frame(BinaryPacket p, uint word)
         {
             var frame = new byte[p.Length + 10];

@@ -12,11 +12,9 @@ namespace GameServer
     {
         const int MaxGrade = 4, GameRewardCoins = 20;
         /// <summary>Areas handed out by settings and StartGame: the match server's loopback ports.</summary>
-        public AreaIP[] AreaIPs;
+        readonly AreaIP[] m_AreaIPs;
         /// <summary>The skin store; expiredTime is the seconds a bought skin lasts, -1 for ever.</summary>
         public List<SkinStoreItemInfo> Store;
-        /// <summary>Exchange code to {coins, diamonds, coupons}; each account may use a code once.</summary>
-        public Dictionary<string, int[]> ExchangeCodes = new Dictionary<string, int[]> { { "GUIDE1", new[] { 100, 10, 0 } } };
 
         static readonly Func<Account, long> ByGrade = a => (long)a.grade << 32 | (uint)a.trophyCount;
         static readonly Func<Account, long> ByTrophies = a => a.trophyCount;
@@ -119,7 +117,7 @@ namespace GameServer
                 Role(r.followID);
             me.gameAuthKey = Token();
             me.pendingGame = r.followID == 0 || r.join;
-            return new HttpResponseStartGame { gameAuthKey = me.gameAuthKey, time = (uint)Now, followID = r.followID, areaIPs = AreaIPs };
+            return new HttpResponseStartGame { gameAuthKey = me.gameAuthKey, time = (uint)Now, followID = r.followID, areaIPs = m_AreaIPs };
         }
 
         /// <summary>Pays a played game once: coins and a trophy; every third trophy is a grade.</summary>
@@ -132,19 +130,6 @@ namespace GameServer
             me.trophyCount++;
             me.grade = Math.Max(me.grade, Math.Min(MaxGrade, 1 + me.trophyCount / 3));
             return new HttpResponseGameRewards { rewardCoins = GameRewardCoins, newGrade = me.grade };
-        }
-
-        object Handle(HttpRequestExchangeRewards r, Account me)
-        {
-            int[] reward;
-            if (r.exchangeCode == null || !ExchangeCodes.TryGetValue(r.exchangeCode, out reward))
-                throw new LobbyError(Err.BadExchangeCode, "unknown code " + r.exchangeCode);
-            if (!me.usedCodes.Add(r.exchangeCode))
-                throw new LobbyError(Err.Claimed, "code used");
-            me.gold += reward[0];
-            me.diamonds += reward[1];
-            me.coupons += reward[2];
-            return new HttpResponseExchangeRewards { rewardCoin = reward[0], rewardDiamond = reward[1], rewardCoupon = reward[2] };
         }
 
         /// <summary>The season summary is valid (and pays by trophy rank) once per account.</summary>

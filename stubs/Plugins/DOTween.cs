@@ -23,7 +23,7 @@ namespace DG.Tweening.Plugins.Options
 
 namespace DG.Tweening
 {
-    public enum Ease { Linear, InQuad, OutQuad, InOutQuad, InBack }
+    public enum Ease { OutQuad, InBack }
     public enum LoopType { Restart, Yoyo }
     public delegate void TweenCallback();
 
@@ -138,14 +138,7 @@ namespace DG.Tweening
 
         static float Evaluate(Ease ease, float p)
         {
-            switch (ease)
-            {
-                case Ease.Linear: return p;
-                case Ease.InQuad: return p * p;
-                case Ease.OutQuad: return -p * (p - 2f);
-                case Ease.InOutQuad: return p < 0.5f ? 2f * p * p : -2f * p * p + 4f * p - 1f;
-                default: return p * p * (2.70158f * p - 1.70158f);
-            }
+            return ease == Ease.OutQuad ? -p * (p - 2f) : p * p * (2.70158f * p - 1.70158f);
         }
     }
 

@@ -1,6 +1,5 @@
-// Stand-ins for the device bridges: ShareAdapter (the system share sheet: logged and recorded) and AndroidImagePicker/IOSImagePicker (the photo gallery: a folder).
+// Stand-ins for the device bridges: ShareAdapter (the system share sheet: logged) and AndroidImagePicker/IOSImagePicker (the photo gallery: a folder).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -8,12 +7,8 @@ public delegate void ImageLoadHandler(string path, Texture2D texture);
 
 public static class ShareAdapter
 {
-    /// <summary>Each share sent to the sheet, as "subject | title | text".</summary>
-    public static readonly List<string> Shared = new List<string>();
-
     public static void ShareBySystemAndroid(bool withImage, string subject, string title, string text)
     {
-        Shared.Add(subject + " | " + title + " | " + text);
         Debug.Log("ShareAdapter: system share '" + title + "'");
     }
 }

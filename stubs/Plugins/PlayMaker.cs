@@ -40,13 +40,7 @@ namespace HutongGames.PlayMaker
     public class FsmVector2 : NamedVariable { public Vector2 Value { get; set; } }
     public class FsmGameObject : NamedVariable { public GameObject Value { get; set; } }
 
-    public enum OwnerDefaultOption { UseOwner, SpecifyGameObject }
-
-    public class FsmOwnerDefault
-    {
-        public OwnerDefaultOption OwnerOption { get; set; }
-        public FsmGameObject GameObject { get; set; } = new FsmGameObject();
-    }
+    public class FsmOwnerDefault { }
 
     public class FsmEvent
     {
@@ -60,7 +54,6 @@ namespace HutongGames.PlayMaker
         protected FsmStateAction() { Reset(); }
 
         public Fsm Fsm { get; internal set; }
-        public GameObject Owner { get { return Fsm == null ? null : Fsm.GameObject; } }
         public bool Finished { get; internal set; }
 
         public void Finish() { Finished = true; }
@@ -91,38 +84,34 @@ namespace HutongGames.PlayMaker
         readonly Dictionary<string, string> m_Global = new Dictionary<string, string>();
         readonly PlayMakerFSM m_Owner;
         State m_Active;
+        string m_StartState;
         bool m_Started;
         int m_Depth;
 
         internal Fsm(PlayMakerFSM owner) { m_Owner = owner; }
 
-        public GameObject GameObject { get { return m_Owner.gameObject; } }
-        /// <summary>The state entered when the owner starts (default: the first state added).</summary>
-        public string StartState { get; set; }
         public string ActiveStateName { get { return m_Active == null ? null : m_Active.name; } }
 
-        /// <summary>Host: adds a state; the actions' unset variable fields get empty variables, as the editor's serializer gives them.</summary>
+        /// <summary>Host: adds a state (the first one added is entered on start); the actions' unset variable fields get empty variables, as the editor's serializer gives them.</summary>
         public Fsm AddState(string name, params FsmStateAction[] actions)
         {
             foreach (var a in actions)
             {
                 a.Fsm = this;
                 foreach (var f in a.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-                    if ((typeof(NamedVariable).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(FsmOwnerDefault)) && !f.FieldType.IsAbstract && f.GetValue(a) == null)
+                    if (typeof(NamedVariable).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(a) == null)
                         f.SetValue(a, Activator.CreateInstance(f.FieldType));
             }
             m_States[name] = new State { name = name, actions = actions };
-            if (StartState == null) StartState = name;
+            if (m_StartState == null) m_StartState = name;
             return this;
         }
 
         public Fsm AddTransition(string from, string eventName, string to) { m_States[from].transitions[eventName] = to; return this; }
         public Fsm AddGlobalTransition(string eventName, string to) { m_Global[eventName] = to; return this; }
 
-        public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault)
-        {
-            return ownerDefault == null || ownerDefault.OwnerOption == OwnerDefaultOption.UseOwner ? GameObject : ownerDefault.GameObject.Value;
-        }
+        /// <summary>Always the owner: nothing picks another object.</summary>
+        public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault) { return m_Owner.gameObject; }
 
         public void Event(FsmEvent fsmEvent) { if (fsmEvent != null) Event(fsmEvent.Name); }
 
@@ -135,9 +124,9 @@ namespace HutongGames.PlayMaker
 
         internal void Start()
         {
-            if (m_Started || StartState == null) return;
+            if (m_Started || m_StartState == null) return;
             m_Started = true;
-            Enter(StartState);
+            Enter(m_StartState);
         }
 
         internal void Stop()

@@ -6,8 +6,8 @@ using UnityEngine;
 
 namespace cn.sharesdk.unity3d
 {
-    public enum ContentType { Auto, Text, Image, Webpage }
-    public enum PlatformType { WeChat, WeChatMoments }
+    public enum ContentType { Webpage = 3 }
+    public enum PlatformType { WeChatMoments }
     public enum ResponseState { Success, Fail, Cancel }
 
     [Serializable]
@@ -49,8 +49,7 @@ namespace cn.sharesdk.unity3d
     {
         public delegate void EventHandler(int reqID, ResponseState state, PlatformType type, Hashtable result);
 
-        /// <summary>Test settings: the platform the user picks in the list and how the share ends (Fail also when that platform is disabled or has no AppId).</summary>
-        public static PlatformType Platform = PlatformType.WeChatMoments;
+        /// <summary>Test setting: how the share to WeChatMoments ends (Fail also when it is disabled or has no AppId).</summary>
         public static ResponseState Result = ResponseState.Success;
         /// <summary>The content of the last list shown.</summary>
         public static ShareContent LastContent;
@@ -65,15 +64,14 @@ namespace cn.sharesdk.unity3d
         public int ShowPlatformList(PlatformType[] platforms, ShareContent content, int x, int y)
         {
             int id = ++m_ReqID;
-            var platform = Platform;
-            DevInfo info = platform == PlatformType.WeChat ? (DevInfo)devInfo.wechat : devInfo.wechatMoments;
+            DevInfo info = devInfo.wechatMoments;
             bool ready = info.Enable && !string.IsNullOrEmpty(info.AppId);
             var state = ready ? Result : ResponseState.Fail;
             var result = new Hashtable();
-            if (state == ResponseState.Fail) { result["msg"] = ready ? "share failed" : platform + " is not set up"; result["stack"] = ""; }
+            if (state == ResponseState.Fail) { result["msg"] = ready ? "share failed" : "WeChatMoments is not set up"; result["stack"] = ""; }
             LastContent = content;
-            Debug.Log("ShareSDK: share '" + content.Values["title"] + "' to " + platform + ": " + state);
-            m_Pending.Add(() => { if (shareHandler != null) shareHandler(id, state, platform, result); });
+            Debug.Log("ShareSDK: share '" + content.Values["title"] + "' to WeChatMoments: " + state);
+            m_Pending.Add(() => { if (shareHandler != null) shareHandler(id, state, PlatformType.WeChatMoments, result); });
             return id;
         }
 

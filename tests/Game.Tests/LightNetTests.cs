@@ -185,11 +185,7 @@ public class LightNetTests
                 }
                 serverUdp.Send(udpDatagrams[0], udpDatagrams[0].Length, clientUdp);
 
-                for (int frame = 0; frame < 5000 && listener.Got.Count < 3; frame++)
-                {
-                    PlayerLoop.RunFrame();
-                    Thread.Sleep(1);
-                }
+                TestScenes.RunUntil(() => listener.Got.Count >= 3, 5000);
             }
             AssertSameFields(BodySync(), listener.Got.OfType<RpcSlitherBodySync>().Single());
             AssertSameFields(Info(), listener.Got.OfType<RpcInfoSync>().Single());

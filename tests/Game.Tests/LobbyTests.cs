@@ -11,7 +11,6 @@ using GameMessages;
 using Host;
 using HutongGames.PlayMaker;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static TestScenes;
 using PlatformID = GameMessages.PlatformID;

@@ -1,13 +1,16 @@
 // Issue 7: the multiplayer match from the lobby through the host's scenes against a lobby and match server stand-in of its own.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameMessages;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScenes;
 
 public class MultiPlayerTests : IDisposable
 {
@@ -17,42 +20,48 @@ public class MultiPlayerTests : IDisposable
 
     public MultiPlayerTests()
     {
-        TestScenes.Reset();
+        Reset();
         m_Lobby = new GameServer.LobbyServer(0, m_Match.Port, m_Match.UdpPort) { Log = TextWriter.Null };
         m_Match.CheckAuthKey = key => m_Lobby.FindByGameAuthKey(key) != null;
     }
 
     public void Dispose()
     {
-        TestScenes.Reset();
+        Reset();
         m_Match.Stop();
         m_Lobby.Stop();
     }
 
-    /// <summary>Starts both servers, the game up to the lobby, then a match from the lobby's Start button.</summary>
-    void EnterMatch()
+    /// <summary>Starts both servers and the game up to the lobby.</summary>
+    void StartLobby()
     {
         m_Match.Start();
         m_Lobby.Start();
-        TestScenes.StartGame(m_Lobby);
-        m_Console.Execute("click Lobby/Main/Start");
-        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+        StartGame(m_Lobby);
     }
+
+    /// <summary>The lobby, then a match from its Start button.</summary>
+    void EnterMatch()
+    {
+        StartLobby();
+        m_Console.Execute("click Lobby/Main/Start");
+        WaitForSnake();
+    }
+
+    static void WaitForSnake() { RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null); }
 
     [Fact]
     public void Job1_StartsAMatchFromTheLobby()
     {
-        m_Match.Start();
-        m_Lobby.Start();
-        TestScenes.StartGame(m_Lobby);
+        StartLobby();
         m_Console.Execute("type Lobby/Main/Name x");
         m_Console.Execute("click Lobby/Main/Start");
-        Assert.True(TestScenes.Find("Lobby/Tips").activeSelf);
-        Assert.Equal(Localization.TipsNameTooShort, TestScenes.TextOf("Lobby/Tips"));
+        Assert.True(Find("Lobby/Tips").activeSelf);
+        Assert.Equal(Localization.TipsNameTooShort, TextOf("Lobby/Tips"));
         m_Console.Execute("type Lobby/Main/Name Racer");
         m_Console.Execute("click Lobby/Main/Start");
         m_Console.Execute("click Lobby/Main/Start");
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "MultiPlayer");
+        RunUntil(() => SceneManager.GetActiveScene().name == "MultiPlayer");
         Assert.Single(m_Lobby.Received<HttpRequestStartGame>());
         Assert.NotNull(GameRuntimeMP.SceneInitialize);
         Assert.Equal("Racer", GameRuntimeMP.PlayerName);
@@ -63,18 +72,17 @@ public class MultiPlayerTests : IDisposable
     public void Job2_PlaysWithOthersBeansNamesAndRanks()
     {
         EnterMatch();
-        TestScenes.RunUntil(() => InGameSceneMP.Inst.Slithers.Count > 1 && BeanManager.Inst.Count > 0);
+        RunUntil(() => InGameSceneMP.Inst.Slithers.Count > 1 && BeanManager.Inst.Count > 0);
         var player = InGameSceneMP.Inst.LocalSlither;
         Vector3 start = player.Body.m_Head.position;
         m_Console.Execute("frames 60");
         Assert.NotEqual(start, player.Body.m_Head.position);
-        var ranks = TestScenes.Find("UI/Rank");
-        TestScenes.RunUntil(() => Enumerable.Range(0, ranks.transform.childCount).Any(i => ranks.transform.GetChild(i).childCount == 3 && ranks.transform.GetChild(i).GetChild(2).GetComponent<Text>().text == player.Name));
+        RunUntil(() => Children("UI/Rank").Any(r => r.transform.childCount == 3 && r.transform.GetChild(2).GetComponent<Text>().text == player.Name));
         Assert.Contains(InGameSceneMP.Inst.Slithers, s => s.Name.StartsWith("Wanderer"));
         GameNetManager.Inst.LocalRpc(new RpcInfoSync { info = "Hello arena", durationSec = 1 });
         m_Console.Execute("frames 1");
-        Assert.Equal("Hello arena", TestScenes.TextOf("UI/Info"));
-        TestScenes.RunUntil(() => TestScenes.TextOf("UI/Info") == "");
+        Assert.Equal("Hello arena", TextOf("UI/Info"));
+        RunUntil(() => TextOf("UI/Info") == "");
     }
 
     [Fact]
@@ -83,10 +91,10 @@ public class MultiPlayerTests : IDisposable
         m_Match.Radius = 6f;
         EnterMatch();
         var first = InGameSceneMP.Inst.LocalSlither;
-        TestScenes.RunUntil(() => TestScenes.Find("UI/ReSpawn/Panel").activeSelf, 6000);
-        TestScenes.RunUntil(() => TestScenes.Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
+        RunUntil(() => Find("UI/ReSpawn/Panel").activeSelf, 6000);
+        RunUntil(() => Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
         m_Console.Execute("click UI/ReSpawn/Panel/ReSpawnButton");
-        TestScenes.RunUntil(() => InGameSceneMP.Inst.LocalSlither != null && InGameSceneMP.Inst.LocalSlither != first);
+        RunUntil(() => InGameSceneMP.Inst.LocalSlither != null && InGameSceneMP.Inst.LocalSlither != first);
     }
 
     [Fact]
@@ -96,13 +104,13 @@ public class MultiPlayerTests : IDisposable
         var log = new StringWriter();
         m_Match.Log = TextWriter.Synchronized(log);
         m_Match.Drop();
-        TestScenes.RunUntil(() => log.ToString().Contains("reconnected: ") && !GameNetManager.Inst.ReConnecting && GameNetManager.Inst.Connected);
+        RunUntil(() => log.ToString().Contains("reconnected: ") && !GameNetManager.Inst.ReConnecting && GameNetManager.Inst.Connected);
         Assert.Equal("MultiPlayer", SceneManager.GetActiveScene().name);
         m_Match.Stop();
-        TestScenes.RunUntil(() => TestScenes.Find("UI/MessageBox").activeSelf, 30000);
-        Assert.Equal(Localization.MsgBoxRoomClosed, TestScenes.TextOf("UI/MessageBox/Content"));
+        RunUntil(() => Find("UI/MessageBox").activeSelf, 30000);
+        Assert.Equal(Localization.MsgBoxRoomClosed, TextOf("UI/MessageBox/Content"));
         m_Console.Execute("click UI/MessageBox/Yes");
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
     }
 
     [Fact]
@@ -114,15 +122,15 @@ public class MultiPlayerTests : IDisposable
         System.Threading.Thread.Sleep(50);
         m_Console.Execute("frames 2");
         m_Console.Execute("resume");
-        Assert.Equal(Localization.MsgBoxLongLeaveGame, TestScenes.TextOf("UI/MessageBox/Content"));
+        Assert.Equal(Localization.MsgBoxLongLeaveGame, TextOf("UI/MessageBox/Content"));
         m_Console.Execute("click UI/MessageBox/Yes");
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
         m_Console.Execute("click Lobby/Main/Start");
-        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+        WaitForSnake();
         GameNetManager.Inst.LocalRpc(new RpcError { errorState = 2 });
-        Assert.Equal("The account does not exist", TestScenes.TextOf("UI/MessageBox/Content"));
+        Assert.Equal("The account does not exist", TextOf("UI/MessageBox/Content"));
         m_Console.Execute("click UI/MessageBox/Yes");
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
     }
 
     [Fact]
@@ -130,37 +138,35 @@ public class MultiPlayerTests : IDisposable
     {
         m_Match.MatchSeconds = 3f;
         EnterMatch();
-        TestScenes.RunUntil(() => TestScenes.Find("UI/GameOver").activeSelf, 20000);
+        RunUntil(() => Find("UI/GameOver").activeSelf, 20000);
         Assert.NotNull(GameRuntimeMP.GameRewards);
-        for (int i = 0; i < 4 && !TestScenes.Find("UI/Summary").activeSelf; i++)
+        for (int i = 0; i < 4 && !Find("UI/Summary").activeSelf; i++)
         {
-            TestScenes.RunUntil(() => TestScenes.Find("UI/GameOver/Continue").activeSelf || TestScenes.Find("UI/Summary").activeSelf);
-            if (TestScenes.Find("UI/GameOver/Continue").activeInHierarchy) m_Console.Execute("click UI/GameOver/Continue");
-            TestScenes.RunUntil(() => !TestScenes.Find("UI/GameOver/Continue").activeInHierarchy || TestScenes.Find("UI/Summary").activeSelf, 600);
+            RunUntil(() => Find("UI/GameOver/Continue").activeSelf || Find("UI/Summary").activeSelf);
+            if (Find("UI/GameOver/Continue").activeInHierarchy) m_Console.Execute("click UI/GameOver/Continue");
+            RunUntil(() => !Find("UI/GameOver/Continue").activeInHierarchy || Find("UI/Summary").activeSelf, 600);
         }
-        TestScenes.RunUntil(() => TestScenes.Find("UI/Summary").activeSelf && TestScenes.TextOf("UI/Summary/Name") == GameRuntimeMP.PlayerName);
-        Assert.True(TestScenes.Find("UI/Summary/Content").transform.childCount > 1);
+        RunUntil(() => Find("UI/Summary").activeSelf && TextOf("UI/Summary/Name") == GameRuntimeMP.PlayerName);
+        Assert.True(Find("UI/Summary/Content").transform.childCount > 1);
         m_Console.Execute("click UI/Summary/Back");
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
     }
 
     [Fact]
     public void Job6_WatchesAnotherSnakeWithTheWitnessPanelAndStackedFlowers()
     {
-        m_Match.Start();
-        m_Lobby.Start();
-        TestScenes.StartGame(m_Lobby);
+        StartLobby();
         EnterMainGame.Inst.StartGame("Watcher", m_Lobby.FindAccount("Alice").roleID, false);
-        TestScenes.RunUntil(() => InGameSceneMP.Inst != null && InGameSceneMP.Inst.LocalSlither != null);
+        WaitForSnake();
         Assert.True(GameRuntimeMP.WitnessMode);
         Assert.IsNotType<SlitherPlayerMP>(InGameSceneMP.Inst.LocalSlither);
         Assert.StartsWith("Wanderer", InGameSceneMP.Inst.LocalSlither.Name);
-        Assert.True(TestScenes.Find("UI/WitnessPanel").activeSelf);
-        Assert.False(TestScenes.Find("UI/BulletPanel").activeSelf);
+        Assert.True(Find("UI/WitnessPanel").activeSelf);
+        Assert.False(Find("UI/BulletPanel").activeSelf);
         for (int i = 0; i < 5; i++)
             GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 3, name = "Rose", wordID = 0 });
         m_Console.Execute("frames 2");
-        var flowers = TestScenes.Find("UI/WitnessPanel/Flowers").transform;
+        var flowers = Find("UI/WitnessPanel/Flowers").transform;
         Assert.Equal(1, flowers.childCount);
         Assert.True(flowers.GetChild(0).gameObject.activeSelf);
         Assert.Equal("Rose", flowers.GetChild(0).GetChild(0).GetComponent<Text>().text);
@@ -172,22 +178,23 @@ public class MultiPlayerTests : IDisposable
     {
         EnterMatch();
         GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 7, name = "Fan", wordID = 1 });
-        var area = TestScenes.Find("UI/BulletPanel/BulletScreen").transform;
-        TestScenes.RunUntil(() => area.childCount > 1);
+        var area = Find("UI/BulletPanel/BulletScreen").transform;
+        RunUntil(() => area.childCount > 1);
         var item = (RectTransform)area.GetChild(area.childCount - 1);
         Assert.Equal("Fan: Hello!", item.GetComponentInChildren<Text>().text);
         float x = item.anchoredPosition.x;
         m_Console.Execute("frames 5");
         Assert.True(item.anchoredPosition.x < x);
     }
+
     [Fact]
     public void SyncState_FollowsTheServerWhenHeadSyncsStop()
     {
         EnterMatch();
         var player = (SlitherPlayerMP)InGameSceneMP.Inst.LocalSlither;
-        TestScenes.RunUntil(() => player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromLocal);
+        RunUntil(() => player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromLocal);
         m_Match.Stop();
-        TestScenes.RunUntil(() => player == null || player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromServer);
+        RunUntil(() => player == null || player.m_SyncStatePublic == SlitherPlayerMP.SyncStateType.FromServer);
         Assert.NotNull(player);
     }
 
@@ -207,14 +214,14 @@ public class MultiPlayerTests : IDisposable
     [Fact]
     public void PingReport_TruncatesToTensOrHundredsAndCapsAt1000()
     {
-        var net = new GameObject("GameNetManager").AddComponent<GameNetManager>();
+        new GameObject("GameNetManager").AddComponent<GameNetManager>();
         var go = new GameObject("InGameReport");
         go.SetActive(false);
         var report = go.AddComponent<InGameReport>();
-        var samples = (System.Collections.Generic.List<int>)typeof(InGameReport).GetField("NetworkStatus_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(report);
+        var samples = (List<int>)typeof(InGameReport).GetField("NetworkStatus_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
         samples.AddRange(new[] { 0, 47, 347, 1234 });
         DCAgent.Records.Clear();
-        typeof(InGameReport).GetMethod("ReportNetworkStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(report, null);
+        typeof(InGameReport).GetMethod("ReportNetworkStatus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
         Assert.Equal(new[] { "0", "40", "300", "1000" }, DCAgent.Records.Where(r => r.StartsWith("onEvent: NetDelay(PingGame),")).Select(r => r.Split(", ")[1]));
         Assert.Empty(samples);
     }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GameMessages;
 using Host;
 using HutongGames.PlayMaker;
@@ -11,6 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScenes;
 
 public class SinglePlayerTests : IDisposable
 {
@@ -19,15 +19,9 @@ public class SinglePlayerTests : IDisposable
     /// <summary>A fresh engine state with the settings the Loading scene leaves, a login, and empty Loading and Lobby scenes.</summary>
     public SinglePlayerTests()
     {
-        TestScenes.Reset();
-        var go = new GameObject("GameSettings");
-        go.SetActive(false);
-        var settings = go.AddComponent<GameSettings>();
-        foreach (FieldInfo f in typeof(GameSettings).GetFields())
-            if (f.FieldType == typeof(DynamicTextAsset))
-                ((DynamicTextAsset)f.GetValue(settings)).m_Initial = Resources.Load<TextAsset>("Tables/" + f.Name.Substring(2));
-        settings.m_SkinTexSize = settings.m_GlowTexSize = 1024;
-        go.SetActive(true);
+        Reset();
+        var settings = LobbyScenes.BuildSettings();
+        SceneBuilders.Activate();
         settings.ReLoadLocalResources();
         SceneManager.RegisterBuilder("Loading", () => { });
         SceneManager.RegisterBuilder("Lobby", () => { });
@@ -39,13 +33,7 @@ public class SinglePlayerTests : IDisposable
         Input.SetMouseButton(1, false);
     }
 
-    public void Dispose()
-    {
-        SceneManager.LoadScene("Empty");
-        PlayerLoop.RunFrame();
-        LocalPlayerDatabase.LoginInfo = null;
-        SceneBuilders.RegisterAll();
-    }
+    public void Dispose() { Reset(); }
 
     static InGameSceneSP LoadGuide()
     {
@@ -69,12 +57,6 @@ public class SinglePlayerTests : IDisposable
         return scene;
     }
 
-    static List<GameObject> Children(string path)
-    {
-        var t = TestScenes.Find(path).transform;
-        return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToList();
-    }
-
     static Vector2 Head(Slither s) { return s.Body.m_Head.position; }
 
     [Fact]
@@ -94,9 +76,9 @@ public class SinglePlayerTests : IDisposable
         PlayerLoop.RunFrame();
 
         m_Console.Execute("click Lobby/Main/Guide");
-        Assert.Equal("Starting guide: First steps", TestScenes.TextOf("Lobby/Tips"));
-        TestScenes.RunUntil(() => TestScenes.Find("Lobby/GameBlack").activeSelf, 20);
-        TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Guide1", 20);
+        Assert.Equal("Starting guide: First steps", TextOf("Lobby/Tips"));
+        RunUntil(() => Find("Lobby/GameBlack").activeSelf, 20);
+        RunUntil(() => SceneManager.GetActiveScene().name == "Guide1", 20);
         Assert.Equal(1, GameRuntimeMP.GuideID);
         PlayerLoop.RunFrame();
         Assert.Equal("Tester", Player.Name);
@@ -148,7 +130,7 @@ public class SinglePlayerTests : IDisposable
         Assert.Equal(2, Player.GetLevel);
         Assert.Equal(1, BeanManager.Inst.Count);
 
-        var top = new[] { "Rank", "Score", "Name" }.Select(n => TestScenes.TextOf("UI/Rank/Item(Clone)/" + n));
+        var top = new[] { "Rank", "Score", "Name" }.Select(n => TextOf("UI/Rank/Item(Clone)/" + n));
         Assert.Equal(new[] { "1", Mathf.FloorToInt(Player.IntScore).ToString(), "Tester" }, top);
         Assert.Equal(2, Children("UI/MiniMap").Count(c => c.name == "Other(Clone)" && c.activeSelf));
         var tag = Children("UI/Names").Where(c => c.activeSelf).Select(c => c.GetComponent<InGameNameItem>()).Single(t => t.GetName() == "Tester");
@@ -165,20 +147,20 @@ public class SinglePlayerTests : IDisposable
         Assert.True(ai.Body.IsDead);
         Assert.Equal(1, Player.KillCount);
         Assert.Equal((int)(ai.Width * ai.HeadPoints.Count * scene.m_DieScoreCountRatio), BeanManager.Inst.Count);
-        Assert.Equal("1 kills", TestScenes.TextOf("UI/Kill/Total"));
-        Assert.Equal("1 kills in a row", TestScenes.TextOf("UI/Kill/Streak"));
+        Assert.Equal("1 kills", TextOf("UI/Kill/Total"));
+        Assert.Equal("1 kills in a row", TextOf("UI/Kill/Streak"));
 
         var player = Player;
         player.Initialize(GuideScene.Center + new Vector2(0f, GuideScene.Radius - 1f), new Vector2(0f, 1f));
-        TestScenes.RunUntil(() => player.Body.IsDead, 30);
+        RunUntil(() => player.Body.IsDead, 30);
         PlayerLoop.RunFrames(40);
-        Assert.Equal(Localization.HitBoundTip, TestScenes.TextOf("UI/ReSpawn/Panel/KillerTips"));
+        Assert.Equal(Localization.HitBoundTip, TextOf("UI/ReSpawn/Panel/KillerTips"));
         Assert.Equal("Dead", scene.GetComponent<PlayMakerFSM>().ActiveStateName);
-        Assert.Matches("Respawn in [1-3]", TestScenes.TextOf("UI/ReSpawn/Panel/ReSpawnButton/Text"));
-        TestScenes.RunUntil(() => Player != null && Player != player, 120);
+        Assert.Matches("Respawn in [1-3]", TextOf("UI/ReSpawn/Panel/ReSpawnButton/Text"));
+        RunUntil(() => Player != null && Player != player, 120);
         Assert.False(Player.Body.IsDead);
         Assert.Equal("Play", scene.GetComponent<PlayMakerFSM>().ActiveStateName);
-        Assert.False(TestScenes.Find("UI/ReSpawn/Panel").activeSelf);
+        Assert.False(Find("UI/ReSpawn/Panel").activeSelf);
     }
 
     [Fact]
@@ -191,14 +173,14 @@ public class SinglePlayerTests : IDisposable
         var outward = new Vector2(1f, 0f);
         ai.Initialize(GuideScene.Center + outward * (GuideScene.Radius - 2.5f), outward);
         ai.GetComponent<SlitherController>().SetTargetDirection(outward);
-        TestScenes.RunUntil(() => fsm.ActiveStateName == "Turn", 3);
+        RunUntil(() => fsm.ActiveStateName == "Turn", 3);
         PlayerLoop.RunFrames(30);
         Assert.True(Vector2.Dot(ai.Body.TargetSpeed.normalized, outward) < 0.5f);
         Assert.False(ai.Body.IsDead);
         Assert.Equal("Wander", fsm.ActiveStateName);
         ai.Initialize(GuideScene.Center, new Vector2(0f, 1f));
         var seen = new HashSet<string>();
-        TestScenes.RunUntil(() => { seen.Add(fsm.ActiveStateName); return seen.IsSupersetOf(new[] { "Weave", "Follow" }); }, 900);
+        RunUntil(() => { seen.Add(fsm.ActiveStateName); return seen.IsSupersetOf(new[] { "Weave", "Follow" }); }, 900);
     }
 
     [Fact]
@@ -209,46 +191,46 @@ public class SinglePlayerTests : IDisposable
         Assert.Equal(GuideScene.Center, scene.MapCenter);
         Assert.Equal(GuideScene.Radius, scene.m_Border.localScale.x);
         PlayerLoop.RunFrames(31);
-        Assert.StartsWith("01:5", TestScenes.TextOf("UI/Countdown"));
-        Assert.Equal(Color.white, TestScenes.Find("UI/Countdown").GetComponent<Text>().color);
+        Assert.StartsWith("01:5", TextOf("UI/Countdown"));
+        Assert.Equal(Color.white, Find("UI/Countdown").GetComponent<Text>().color);
         scene.ResetTimeLimit(20f);
         var colors = new List<Color>();
         for (int i = 0; i < 60; i++)
         {
             PlayerLoop.RunFrame();
-            colors.Add(TestScenes.Find("UI/Countdown").GetComponent<Text>().color);
+            colors.Add(Find("UI/Countdown").GetComponent<Text>().color);
         }
-        Assert.StartsWith("00:1", TestScenes.TextOf("UI/Countdown"));
+        Assert.StartsWith("00:1", TextOf("UI/Countdown"));
         Assert.Contains(Color.red, colors);
     }
 
     [Fact]
     public void Job5_GuideEndStepsThroughItsPagesAndStoresTheFlagThatIsGuideCompleteReads()
     {
-        var server = TestScenes.Server();
+        var server = Server();
         try
         {
             new GameObject("GameHttpManager").AddComponent<GameHttpManager>().URL = server.URL;
             bool done = false;
             LocalPlayerDatabase.TouristLogin(() => done = true);
-            TestScenes.RunUntil(() => done, 3000);
+            RunUntil(() => done, 3000);
             GameRuntimeMP.GuideRewards = new HttpResponseExchangeRewards { rewardCoin = 5 };
             var fsm = LoadGuide().GetComponent<PlayMakerFSM>();
             Assert.Equal("Tips", fsm.ActiveStateName);
 
             InGameSceneSP.Inst.ResetTimeLimit(1f);
-            TestScenes.RunUntil(() => TestScenes.Find("UI/GuideOver/Continue").activeSelf, 300);
-            Assert.Equal("First steps", TestScenes.TextOf("UI/GuideOver/Complete/GuideName"));
+            RunUntil(() => Find("UI/GuideOver/Continue").activeSelf, 300);
+            Assert.Equal("First steps", TextOf("UI/GuideOver/Complete/GuideName"));
             m_Console.Execute("click UI/GuideOver/Continue");
-            Assert.Equal("x5", TestScenes.TextOf("UI/GuideOver/Reward/Coin/Num"));
-            TestScenes.RunUntil(() => TestScenes.Find("UI/GuideOver/Continue").activeSelf, 40);
+            Assert.Equal("x5", TextOf("UI/GuideOver/Reward/Coin/Num"));
+            RunUntil(() => Find("UI/GuideOver/Continue").activeSelf, 40);
             m_Console.Execute("click UI/GuideOver/Continue");
-            TestScenes.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 10);
-            TestScenes.RunUntil(() => server.Received<HttpRequestSetStorage>().Any(r => r.field == "Guide1Done" && r.value == "1"), 3000);
+            RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 10);
+            RunUntil(() => server.Received<HttpRequestSetStorage>().Any(r => r.field == "Guide1Done" && r.value == "1"), 3000);
 
             done = false;
             LocalPlayerDatabase.RefreshGuide(() => done = true);
-            TestScenes.RunUntil(() => done, 3000);
+            RunUntil(() => done, 3000);
             Assert.True(LocalPlayerDatabase.IsGuideComplete(1));
             Assert.Equal("Play", LoadGuide().GetComponent<PlayMakerFSM>().ActiveStateName);
         }
@@ -263,7 +245,7 @@ public class SinglePlayerTests : IDisposable
     {
         LoadQuietGuide();
         m_Console.Execute("click UI/Back");
-        Assert.Equal(Localization.TipsBackToLobby, TestScenes.TextOf("UI/Tips"));
+        Assert.Equal(Localization.TipsBackToLobby, TextOf("UI/Tips"));
         PlayerLoop.RunFrames(40);
         m_Console.Execute("click UI/Back");
         PlayerLoop.RunFrame();
@@ -274,8 +256,8 @@ public class SinglePlayerTests : IDisposable
 
         LoadQuietGuide();
         UnityEngine.Object.Destroy(Player.gameObject);
-        TestScenes.RunUntil(() => TestScenes.Find("UI/MessageBox").activeSelf, 7 * 30);
-        Assert.Equal(Localization.MsgBoxPlayerNotCreated, TestScenes.TextOf("UI/MessageBox/Content"));
+        RunUntil(() => Find("UI/MessageBox").activeSelf, 7 * 30);
+        Assert.Equal(Localization.MsgBoxPlayerNotCreated, TextOf("UI/MessageBox/Content"));
         m_Console.Execute("click UI/MessageBox/Yes");
         PlayerLoop.RunFrame();
         Assert.Equal("Lobby", SceneManager.GetActiveScene().name);

@@ -2,11 +2,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using GameMessages;
 using Host;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static TestScenes;
@@ -14,28 +12,22 @@ using static TestScenes;
 public class SocialTests : IDisposable
 {
     readonly GameConsole m_Console = new GameConsole(TextWriter.Null);
-    readonly GameServer.LobbyServer m_Server = new GameServer.LobbyServer(0) { Log = TextWriter.Null };
-    readonly string m_DataFolder = Application.dataFolder, m_ServerUrl = Program.ServerUrl;
-    GameServer.Account m_Me;
+    readonly GameServer.LobbyServer m_Server;
+    readonly GameServer.Account m_Me;
 
     public SocialTests()
     {
-        // A fresh engine and managers: a kept GameHttpManager still busy with the last test's server would hold this login.
-        Reset(Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N")));
-        Application.logMessageReceived += (c, st, t) => { if (Environment.GetEnvironmentVariable("SOCIALLOG") != null) Console.WriteLine(t + ": " + c); };
-        m_Server.Start();
+        Reset();
+        m_Server = Server();
         StartGame(m_Server);
         m_Me = m_Server.FindAccount(LocalPlayerDatabase.LoginInfo.accountName);
     }
 
     public void Dispose()
     {
-        string folder = Application.dataFolder;
-        Reset(m_DataFolder);
+        Reset();
         m_Server.Stop();
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
         AndroidImagePicker.ImageFolder = null;
-        Program.ServerUrl = m_ServerUrl;
     }
 
     void Click(string path) { m_Console.Execute("click " + path); PlayerLoop.RunFrame(); }
@@ -146,7 +138,7 @@ public class SocialTests : IDisposable
         RunUntil(() => Find("Lobby/OtherPhotos").activeSelf && TextOf("Lobby/OtherPhotos/NotEmpty/Num") == "1/1");
         Assert.True(Find("Lobby/OtherPhotos/NotEmpty/ActiveIcon").activeSelf);
         Assert.Equal(new[] { "Back", "Empty", "ItemTemplate", "Items", "NotEmpty" },
-            Enumerable.Range(0, Find("Lobby/OtherPhotos").transform.childCount).Select(i => Find("Lobby/OtherPhotos").transform.GetChild(i).name).OrderBy(n => n, StringComparer.Ordinal));
+            Children("Lobby/OtherPhotos").Select(c => c.name).OrderBy(n => n, StringComparer.Ordinal));
     }
 
     [Fact]

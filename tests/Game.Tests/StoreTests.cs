@@ -3,68 +3,27 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using GameMessages;
-using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScenes;
 
 public class StoreTests : IDisposable
 {
-    readonly GameServer.LobbyServer m_Server = new GameServer.LobbyServer(0);
-    readonly string m_DataFolder = Application.dataFolder, m_ServerUrl = Program.ServerUrl;
+    readonly GameServer.LobbyServer m_Server;
 
     public StoreTests()
     {
         Reset();
-        Application.dataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
-        m_Server.Log = System.IO.TextWriter.Null;
-        m_Server.Start();
-        Program.ServerUrl = m_Server.URL;
-        SceneBuilders.RegisterAll();
+        m_Server = Server();
     }
 
     public void Dispose()
     {
         Reset();
         m_Server.Stop();
-        Application.dataFolder = m_DataFolder;
-        Program.ServerUrl = m_ServerUrl;
-    }
-
-    /// <summary>Every object gone, the kept managers too (a busy GameHttpManager would hold the next login), and no player.</summary>
-    static void Reset()
-    {
-        SceneManager.RegisterBuilder("Empty", () => { });
-        SceneManager.LoadScene("Empty");
-        foreach (var go in PlayerLoop.Roots) UnityEngine.Object.Destroy(go);
-        PlayerLoop.RunFrame();
-        LocalPlayerDatabase.LoginInfo = null;
-        LocalPlayerDatabase.PlayerInfo = null;
-        LocalPlayerDatabase.SkinStoreInfo = null;
-        BuySkinConfirmUI.Info = null;
-        BuySkinConfirmUI.OnConfirmed = null;
-    }
-
-    static void RunUntil(Func<bool> done, string what)
-    {
-        for (var end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(2))
-        {
-            Assert.True(DateTime.Now < end, "timed out waiting for " + what + " in " + SceneManager.GetActiveScene().name);
-            PlayerLoop.RunFrame();
-        }
-    }
-
-    static GameObject Find(string path)
-    {
-        var parts = path.Split('/');
-        var go = PlayerLoop.Roots.First(r => r.name == parts[0] && r.activeSelf);
-        foreach (var p in parts.Skip(1))
-            go = Enumerable.Range(0, go.transform.childCount).Select(i => go.transform.GetChild(i).gameObject).First(c => c.name == p);
-        return go;
     }
 
     static void Click(GameObject go)
@@ -72,23 +31,18 @@ public class StoreTests : IDisposable
         foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(new PointerEventData());
     }
 
-    static string Text(string path) { return Find(path).GetComponent<Text>().text; }
-
-    /// <summary>Logs in through Loading, opens the store from the lobby and waits for its items.</summary>
-    List<StoreSkinItem> OpenStore(int count = 3)
+    /// <summary>Logs in through Loading, opens the store from the lobby and waits for its three items.</summary>
+    List<StoreSkinItem> OpenStore()
     {
-        SceneManager.LoadScene("Loading");
-        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby" && LocalPlayerDatabase.PlayerInfo != null, "login");
-        PlayerLoop.RunFrame();
+        StartGame(m_Server);
         Click(Find("Lobby/Main/Store"));
-        RunUntil(() => Items().Count == count && LocalPlayerDatabase.SkinStoreInfo != null, "store");
+        RunUntil(() => Items().Count == 3 && LocalPlayerDatabase.SkinStoreInfo != null);
         return Items();
     }
 
     static List<StoreSkinItem> Items()
     {
-        var content = Find("Lobby/Store/Skins/Content").transform;
-        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<StoreSkinItem>()).ToList();
+        return Children("Lobby/Store/Skins/Content").Select(c => c.GetComponent<StoreSkinItem>()).ToList();
     }
 
     static StoreSkinItem Item(string name) { return Items().First(i => i.m_SkinName.text == name); }
@@ -113,7 +67,7 @@ public class StoreTests : IDisposable
         Assert.Equal(new[] { "Ocean", "Rainbow", "Night" }, items.Select(i => i.m_SkinName.text));
         Assert.Equal(new[] { "200 Coin", "20 Diamond", "5 Coupon" }, items.Select(Cost));
         Assert.All(items, i => Assert.Equal("buy", State(i)));
-        Assert.Equal(new[] { Me.gold, Me.diamonds, Me.coupons }.Select(n => n.ToString()), new[] { "Coins", "Diamonds", "Coupons" }.Select(n => Text("Lobby/Store/" + n)));
+        Assert.Equal(new[] { Me.gold, Me.diamonds, Me.coupons }.Select(n => n.ToString()), new[] { "Coins", "Diamonds", "Coupons" }.Select(n => TextOf("Lobby/Store/" + n)));
     }
 
     [Fact]
@@ -123,15 +77,15 @@ public class StoreTests : IDisposable
         int gold = Me.gold;
         Click(ocean.m_BuyState.transform.GetChild(0).gameObject);
         Assert.True(Find("Lobby/BuyConfirm").activeSelf);
-        Assert.Equal("Ocean", Text("Lobby/BuyConfirm/Name"));
-        Assert.Equal("200", Text("Lobby/BuyConfirm/Cost/Num"));
+        Assert.Equal("Ocean", TextOf("Lobby/BuyConfirm/Name"));
+        Assert.Equal("200", TextOf("Lobby/BuyConfirm/Cost/Num"));
         Click(Find("Lobby/BuyConfirm/Confirm"));
-        RunUntil(() => !Find("Lobby/BuyConfirm").activeSelf, "purchase");
+        RunUntil(() => !Find("Lobby/BuyConfirm").activeSelf);
         PlayerLoop.RunFrame();
         Assert.Equal(gold - 200, Me.gold);
-        Assert.Equal((gold - 200).ToString(), Text("Lobby/Store/Coins"));
+        Assert.Equal((gold - 200).ToString(), TextOf("Lobby/Store/Coins"));
         Assert.Equal("owned", State(Item("Ocean")));
-        Assert.Equal("You bought Ocean", Text("Lobby/Tips"));
+        Assert.Equal("You bought Ocean", TextOf("Lobby/Tips"));
     }
 
     [Fact]
@@ -140,15 +94,14 @@ public class StoreTests : IDisposable
         OpenStore();
         Me.skins.Add(new GameMessages.SkinInfo { skinID = 2, expiredTimeStamp = -1 });
         LocalPlayerDatabase.RefreshPlayerInfo();
-        RunUntil(() => State(Item("Ocean")) == "owned", "owned");
+        RunUntil(() => State(Item("Ocean")) == "owned");
         Assert.All(Items(), i => Assert.False(i.m_Hightlight.activeSelf));
         Click(Item("Ocean").m_OwnedState.transform.GetChild(0).gameObject);
-        RunUntil(() => State(Item("Ocean")) == "using", "change");
+        RunUntil(() => State(Item("Ocean")) == "using");
         Assert.Equal(2, Me.currentSkin);
         Assert.Equal(new[] { true, false, false }, Items().Select(i => i.m_Hightlight.activeSelf));
 
         // The match's login as EnterMainGame builds it once connected (the connection itself is the match server's part).
-        var net = GameNetManager.Inst == null ? new GameObject("Net").AddComponent<GameNetManager>() : null;
         var go = new GameObject("Enter");
         go.SetActive(false);
         var enter = go.AddComponent<EnterMainGame>();
@@ -157,8 +110,6 @@ public class StoreTests : IDisposable
         typeof(EnterMainGame).GetField("_areaIP", flags).SetValue(enter, new AreaIP());
         enter.OnConnected();
         Assert.Equal(2, ((CmdLogin)typeof(EnterMainGame).GetField("_login", flags).GetValue(enter)).skinID);
-        UnityEngine.Object.Destroy(go);
-        if (net != null) UnityEngine.Object.Destroy(net.gameObject);
     }
 
     [Fact]
@@ -168,7 +119,7 @@ public class StoreTests : IDisposable
         var night = Item("Night");
         Click(night.m_BuyState.transform.GetChild(0).gameObject);
         Click(Find("Lobby/BuyConfirm/Confirm"));
-        RunUntil(() => State(Item("Night")) == "owned", "purchase");
+        RunUntil(() => State(Item("Night")) == "owned");
         var time = Item("Night").m_ExpiredTime;
         Assert.True(time.activeSelf);
         var first = time.GetComponentInChildren<Text>().text;
@@ -211,7 +162,7 @@ public class StoreTests : IDisposable
             new SkinStoreItemInfo { skinID = 1, costCoin = 1, showPriority = 0, sellStartTimeStamp = now + 3600 },
             new SkinStoreItemInfo { skinID = 5, costCoin = 1, showPriority = 0, sellEndTimeStamp = now - 3600 },
         };
-        var items = OpenStore(3);
+        var items = OpenStore();
         // Show priority ascending; equal priorities by skin id descending, as StoreSkinUI's comparer sorts.
         Assert.Equal(new[] { "Night", "Rainbow", "Ocean" }, items.Select(i => i.m_SkinName.text));
     }
@@ -228,7 +179,7 @@ public class StoreTests : IDisposable
         info.diamonds = 19;
         info.coupons = 4;
         Click(items[index].m_BuyState.transform.GetChild(0).gameObject);
-        Assert.Equal("Not enough " + currency, Text("Lobby/Tips"));
+        Assert.Equal("Not enough " + currency, TextOf("Lobby/Tips"));
         Assert.False(Find("Lobby/BuyConfirm").activeSelf);
         Assert.Empty(m_Server.Received<HttpRequestBuySkin>());
     }

@@ -7,31 +7,19 @@ using Xunit;
 
 public class TableTests
 {
-    static readonly object ms_Lock = new object();
     static GameSettings ms_Settings;
 
     // GameSettings' own loading code, its DynamicTextAsset fields pointed at Resources/Tables/<field name without m_>.
     static GameSettings Settings()
     {
-        lock (ms_Lock)
+        if (ms_Settings == null)
         {
-            if (ms_Settings == null)
-            {
-                GameObject go = new GameObject("Settings");
-                go.SetActive(false);
-                GameSettings settings = go.AddComponent<GameSettings>();
-                foreach (FieldInfo f in typeof(GameSettings).GetFields())
-                {
-                    if (f.FieldType != typeof(DynamicTextAsset))
-                        continue;
-                    string path = "Tables/" + f.Name.Substring(2);
-                    f.SetValue(settings, new DynamicTextAsset { m_Name = path, m_Initial = Resources.Load<TextAsset>(path) });
-                }
-                settings.ReLoadLocalResources();
-                ms_Settings = settings;
-            }
-            return ms_Settings;
+            GameSettings settings = Host.LobbyScenes.BuildSettings();
+            Host.SceneBuilders.Activate();
+            settings.ReLoadLocalResources();
+            ms_Settings = settings;
         }
+        return ms_Settings;
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Shared set-up for tests that run the game's scenes: a fresh engine state, a server stand-in on a free port, the start through the host.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,13 +30,13 @@ public static class TestScenes
         typeof(Application).GetField("logMessageReceived", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         typeof(Application).GetProperty("quitRequested").SetValue(null, false);
         string old = Application.dataFolder;
-        Application.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "lobbytests-" + Guid.NewGuid().ToString("N"));
-        if (old != Application.dataFolder && Path.GetFileName(old).StartsWith("lobbytests-") && Directory.Exists(old))
+        Application.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
+        if (old != Application.dataFolder && Path.GetFileName(old).StartsWith("gametests-") && Directory.Exists(old))
             Directory.Delete(old, true);
         // Its statics as its static constructor leaves them (which .NET runs once only): the history read from the new folder.
         foreach (var f in typeof(LocalPlayerDatabase).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-        LocalPlayerDatabase.HistoryAccounts = (System.Collections.Generic.List<LocalPlayerDatabase.HistoryAccount>)typeof(LocalPlayerDatabase)
+        LocalPlayerDatabase.HistoryAccounts = (List<LocalPlayerDatabase.HistoryAccount>)typeof(LocalPlayerDatabase)
             .GetMethod("GetHistoryAccounts", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         GameRuntimeMP.IsNoticeShowed = false;
         cn.sharesdk.unity3d.ShareSDK.Result = cn.sharesdk.unity3d.ResponseState.Success;
@@ -78,6 +79,12 @@ public static class TestScenes
         for (int i = 1; i < parts.Length; i++)
             go = Enumerable.Range(0, go.transform.childCount).Select(c => go.transform.GetChild(c).gameObject).First(c => c.name == parts[i]);
         return go;
+    }
+
+    public static List<GameObject> Children(string path)
+    {
+        var t = Find(path).transform;
+        return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToList();
     }
 
     public static string TextOf(string path) { return Find(path).GetComponent<Text>().text; }

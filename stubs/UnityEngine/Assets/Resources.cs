@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        static readonly string[] ms_TextExtensions = { ".csv", ".txt", ".bytes" };
-
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
@@ -19,19 +17,15 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A file "path.csv", ".txt" or ".bytes" loads as a TextAsset; null when there is none or
-        /// the type asked for is another.
+        /// A file "path.csv" loads as a TextAsset; null when there is none or the type asked for is another.
         /// </summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
                 return null;
-            foreach (string extension in ms_TextExtensions)
-            {
-                string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + extension);
-                if (File.Exists(file))
-                    return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
-            }
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".csv");
+            if (File.Exists(file))
+                return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
             return null;
         }
     }

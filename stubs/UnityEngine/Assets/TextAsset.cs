@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.TextAsset: the bytes of a text or binary asset file.
+// Stand-in for UnityEngine.TextAsset: the contents of a text asset file.
 using System.Text;
 
 namespace UnityEngine
@@ -11,11 +11,6 @@ namespace UnityEngine
         {
             this.name = name;
             m_Bytes = bytes;
-        }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
         }
 
         /// <summary>

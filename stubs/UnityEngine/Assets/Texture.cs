@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D and Sprite: sizes and pixels; nothing is drawn. No image codec:
-// LoadImage reads a PNG/JPEG header's size (pixels left blank) or a binary PPM, and EncodeToJPG is a plain
-// stand-in that writes a binary PPM ("P6"), not a JPEG.
+// Stand-in for UnityEngine.Texture, Texture2D and Sprite: sizes and pixels, no image codec (binary PPM in place of JPEG); nothing is drawn.
 using System;
 using System.Text;
 
@@ -8,8 +6,8 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
     }
 
     public class Texture2D : Texture

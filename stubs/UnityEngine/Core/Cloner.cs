@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine.Events;
@@ -40,16 +41,20 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>The public or [SerializeField] instance fields, base classes' included, that are not readonly or [NonSerialized] (JsonUtility's too).</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                        yield return f;
+        }
+
         static List<FieldInfo> Fields(Type type)
         {
             List<FieldInfo> list;
-            if (s_Fields.TryGetValue(type, out list)) return list;
-            list = new List<FieldInfo>();
-            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType, true))
-                        list.Add(f);
-            return s_Fields[type] = list;
+            if (!s_Fields.TryGetValue(type, out list)) s_Fields[type] = list = SerializedFields(type).Where(f => Serializable(f.FieldType, true)).ToList();
+            return list;
         }
 
         static bool Serializable(Type t, bool allowCollection)

@@ -15,7 +15,7 @@ namespace UnityEngine
     /// <summary>Finished once isDone is set (by the operation that made it).</summary>
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        internal bool isDone { get; set; }
     }
 
     public abstract class CustomYieldInstruction : IEnumerator

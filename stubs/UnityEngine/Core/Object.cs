@@ -66,8 +66,6 @@ namespace UnityEngine
         internal bool m_KeepOnLoad, m_Destroying;
         internal static List<GameObject> s_All = new List<GameObject>();
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -109,16 +107,7 @@ namespace UnityEngine
         {
             if (!forClone)
                 foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                    if (r.m_Type0 != null && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
-            if (type == typeof(RectTransform))
-            {
-                if (transform is RectTransform) return transform;
-                var rt = new RectTransform { m_GameObject = this };
-                rt.ReplaceTransform(transform);
-                m_Components[0] = rt;
-                return rt;
-            }
-            if (type == typeof(Transform)) return transform;
+                    if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (!forClone) Cloner.FillNulls(c, 0);
@@ -281,10 +270,10 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message method by name as the engine does; an exception is logged and swallowed.</summary>
-        internal bool Send(string message, object arg = null)
+        internal void Send(string message, object arg = null)
         {
             var m = FindMethod(GetType(), message);
-            if (m == null) return false;
+            if (m == null) return;
             try
             {
                 var args = m.GetParameters().Length == 0 ? null : new object[] { arg };
@@ -293,7 +282,6 @@ namespace UnityEngine
                 if (routine != null) StartCoroutine(routine);
             }
             catch (Exception e) { Debug.LogException(e); }
-            return true;
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)

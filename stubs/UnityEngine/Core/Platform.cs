@@ -137,7 +137,7 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) { var v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-        public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
+        public static string GetString(string key) { return Get(key, 's') ?? ""; }
         public static void SetInt(string key, int value) { Values[key] = "i" + value.ToString(CultureInfo.InvariantCulture); }
         public static void SetString(string key, string value) { Values[key] = "s" + value; }
 

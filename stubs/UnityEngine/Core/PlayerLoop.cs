@@ -11,7 +11,7 @@ namespace UnityEngine
     public static class PlayerLoop
     {
         /// <summary>Game seconds per frame.</summary>
-        public static float FrameStep = 1f / 30f;
+        const float FrameStep = 1f / 30f;
         /// <summary>When set, a frame waits until the wall clock reaches its time (the host sets it; tests run unpaced).</summary>
         public static bool Paced;
 

@@ -14,7 +14,7 @@ namespace UnityEngine
         internal Transform() { hasChanged = true; }
 
         public bool hasChanged { get; set; }
-        public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
+        public Transform parent { get { return m_Parent; } }
         public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int index) { return m_Children[index]; }
@@ -95,7 +95,6 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; hasChanged = true; } }
         public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; hasChanged = true; } }
         public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; hasChanged = true; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; hasChanged = true; } }
 
@@ -161,23 +160,11 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            int i = (int)axis;
             var parent = ParentSize;
             var span = m_AnchorMax - m_AnchorMin;
-            if (i == 0) m_SizeDelta.x = size - parent.x * span.x;
+            if (axis == Axis.Horizontal) m_SizeDelta.x = size - parent.x * span.x;
             else m_SizeDelta.y = size - parent.y * span.y;
             hasChanged = true;
-        }
-
-        internal void ReplaceTransform(Transform old)
-        {
-            m_Parent = old.m_Parent;
-            if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(old)] = this;
-            SetLocalPosition(old.m_LocalPosition);
-            localRotation = old.localRotation;
-            localScale = old.localScale;
-            m_Children = old.m_Children;
-            foreach (var c in m_Children) c.m_Parent = this;
         }
     }
 }

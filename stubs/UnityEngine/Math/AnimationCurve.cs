@@ -6,8 +6,8 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        public float time { get; set; }
-        public float value { get; set; }
+        public float time { get; }
+        public float value { get; }
         public float inTangent { get; set; }
         public float outTangent { get; set; }
 
@@ -30,16 +30,10 @@ namespace UnityEngine
 
         public AnimationCurve() { }
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get { return (Keyframe[])m_Keys.Clone(); }
-            set
-            {
-                m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-            }
+            m_Keys = (Keyframe[])keys.Clone();
+            Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
         }
 
         public int length { get { return m_Keys.Length; } }

@@ -1,10 +1,9 @@
 // Stand-in for Unity's Color and Color32 structs.
 using System;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    [Serializable, JsonObject(MemberSerialization.Fields)]
+    [Serializable]
     public struct Color
     {
         public float r;
@@ -45,7 +44,7 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
     }
 
-    [Serializable, JsonObject(MemberSerialization.Fields)]
+    [Serializable]
     public struct Color32
     {
         public byte r;

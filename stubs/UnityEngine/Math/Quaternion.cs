@@ -1,10 +1,9 @@
 // Stand-in for Unity's Quaternion struct (unit rotations, angles in degrees).
 using System;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    [Serializable, JsonObject(MemberSerialization.Fields)]
+    [Serializable]
     public struct Quaternion
     {
         public float x;
@@ -68,9 +67,6 @@ namespace UnityEngine
                 (xy + wz) * p.x + (1f - (xx + zz)) * p.y + (yz - wx) * p.z,
                 (xz - wy) * p.x + (yz + wx) * p.y + (1f - (xx + yy)) * p.z);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
 
         public override bool Equals(object other)
         {

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     internal static class HttpStandIn
     {
-        static readonly HttpClient ms_Client = new HttpClient();
+        static readonly HttpClient s_Client = new HttpClient();
 
         /// <summary>
         /// Runs the call on a background task, then calls done(status, body, error); error is
@@ -33,7 +33,7 @@ namespace UnityEngine
                             request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     }
                     request.Headers.ExpectContinue = expectContinue;
-                    using (HttpResponseMessage response = await ms_Client.SendAsync(request))
+                    using (HttpResponseMessage response = await s_Client.SendAsync(request))
                     {
                         code = (long)response.StatusCode;
                         data = await response.Content.ReadAsByteArrayAsync();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.JsonUtility: JSON to and from public and [SerializeField] fields, handing on to Newtonsoft.Json.
+// Stand-in for UnityEngine.JsonUtility: JSON into public and [SerializeField] fields, handing on to Newtonsoft.Json.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,33 +11,16 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        static readonly JsonSerializerSettings ms_Settings = new JsonSerializerSettings { ContractResolver = new FieldResolver() };
+        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldResolver() };
 
         /// <summary>
         /// Like Unity's serializer, leaves no array, list or [Serializable] class field null.
         /// </summary>
         public static object FromJson(string json, Type type)
         {
-            object obj = JsonConvert.DeserializeObject(json, type, ms_Settings);
+            object obj = JsonConvert.DeserializeObject(json, type, s_Settings);
             FillNulls(obj, 0);
             return obj;
-        }
-
-        public static string ToJson(object obj)
-        {
-            return JsonConvert.SerializeObject(obj, ms_Settings);
-        }
-
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
-        {
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false))
-                        yield return f;
-                }
-            }
         }
 
         static void FillNulls(object obj, int depth)
@@ -50,7 +33,7 @@ namespace UnityEngine
                     FillNulls(item, depth + 1);
                 return;
             }
-            foreach (FieldInfo f in SerializedFields(obj.GetType()))
+            foreach (FieldInfo f in Cloner.SerializedFields(obj.GetType()))
             {
                 Type t = f.FieldType;
                 object value = f.GetValue(obj);
@@ -71,7 +54,7 @@ namespace UnityEngine
         {
             protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
             {
-                return SerializedFields(type).Select(f =>
+                return Cloner.SerializedFields(type).Select(f =>
                 {
                     JsonProperty p = CreateProperty(f, memberSerialization);
                     p.Readable = true;

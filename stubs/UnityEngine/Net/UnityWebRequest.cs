@@ -10,9 +10,9 @@ namespace UnityEngine.Experimental.Networking
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         string m_Url;
         string m_Method;
+        UploadHandler m_UploadHandler;
 
         public DownloadHandler downloadHandler;
-        public UploadHandler uploadHandler;
         public bool useHttpContinue = true;
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -20,7 +20,7 @@ namespace UnityEngine.Experimental.Networking
             m_Url = url;
             m_Method = method;
             this.downloadHandler = downloadHandler;
-            this.uploadHandler = uploadHandler;
+            m_UploadHandler = uploadHandler;
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -34,9 +34,8 @@ namespace UnityEngine.Experimental.Networking
         /// <summary>
         /// True when the call got no answer (no connection, timeout); an HTTP error status is not one.
         /// </summary>
-        public bool isError { get; private set; }
+        public bool isError { get { return error != null; } }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public void SetRequestHeader(string name, string value)
         {
@@ -49,12 +48,10 @@ namespace UnityEngine.Experimental.Networking
         public AsyncOperation Send()
         {
             AsyncOperation operation = new AsyncOperation();
-            HttpStandIn.Send(m_Method, m_Url, m_Headers, uploadHandler == null ? null : uploadHandler.data, useHttpContinue,
+            HttpStandIn.Send(m_Method, m_Url, m_Headers, m_UploadHandler == null ? null : m_UploadHandler.data, useHttpContinue,
                 (code, data, err) =>
                 {
-                    responseCode = code;
                     error = err;
-                    isError = err != null;
                     if (downloadHandler != null)
                         downloadHandler.data = data;
                     Thread.MemoryBarrier();

@@ -28,11 +28,6 @@ namespace UnityEngine
                 });
         }
 
-        public bool isDone
-        {
-            get { return m_Done; }
-        }
-
         /// <summary>
         /// Null until done and when the call succeeded; an HTTP status of 400 or more is an error.
         /// </summary>

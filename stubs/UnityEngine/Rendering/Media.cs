@@ -1,16 +1,12 @@
-// Stand-ins for UnityEngine's Animator (parameters kept), AudioSource and AudioListener (volumes kept; nothing plays) and Ping (answered for loopback only).
-using System.Collections.Generic;
+// Stand-ins for UnityEngine's Animator (nothing animates), AudioSource and AudioListener (volumes kept; nothing plays) and Ping (answered for loopback only).
 using System.Net;
 
 namespace UnityEngine
 {
     public sealed class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> m_Params = new Dictionary<string, bool>();
-        public void SetBool(string name, bool value) { m_Params[name] = value; }
-        public void SetTrigger(string name) { m_Params[name] = true; }
-        /// <summary>A bool's value, or whether a trigger was set.</summary>
-        public bool GetBool(string name) { bool v; return m_Params.TryGetValue(name, out v) && v; }
+        public void SetBool(string name, bool value) { }
+        public void SetTrigger(string name) { }
     }
 
     public sealed class AudioSource : Behaviour

@@ -24,38 +24,15 @@ namespace UnityEngine
         public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
     }
 
-    /// <summary>Keeps its vertices and triangles (read back with vertices, triangles, bounds); UVs and colours are dropped.</summary>
+    /// <summary>Nothing reads a mesh back, so it keeps nothing it is given.</summary>
     public sealed class Mesh : Object
     {
-        Vector3[] m_Vertices = new Vector3[0];
-        int[] m_Triangles = new int[0];
-
-        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } }
-        public int[] triangles { get { return (int[])m_Triangles.Clone(); } }
-        public Bounds bounds { get; private set; }
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Triangles = new int[0];
-        }
-
-        public void SetVertices(List<Vector3> inVertices) { m_Vertices = inVertices.ToArray(); }
+        public void Clear() { }
+        public void SetVertices(List<Vector3> inVertices) { }
         public void SetUVs(int channel, List<Vector2> uvs) { }
         public void SetColors(List<Color> inColors) { }
-        public void SetTriangles(List<int> triangles, int submesh) { m_Triangles = triangles.ToArray(); }
-
-        public void RecalculateBounds()
-        {
-            if (m_Vertices.Length == 0) { bounds = new Bounds(); return; }
-            Vector3 lo = m_Vertices[0], hi = lo;
-            foreach (var v in m_Vertices)
-            {
-                lo = new Vector3(Mathf.Min(lo.x, v.x), Mathf.Min(lo.y, v.y), Mathf.Min(lo.z, v.z));
-                hi = new Vector3(Mathf.Max(hi.x, v.x), Mathf.Max(hi.y, v.y), Mathf.Max(hi.z, v.z));
-            }
-            bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
-        }
+        public void SetTriangles(List<int> triangles, int submesh) { }
+        public void RecalculateBounds() { }
     }
 
     public sealed class RenderTexture : Texture
@@ -84,7 +61,6 @@ namespace UnityEngine.UI
     {
         readonly List<UIVertex> m_Verts = new List<UIVertex>();
         public int currentVertCount { get { return m_Verts.Count; } }
-        public void AddVert(UIVertex v) { m_Verts.Add(v); }
         public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
         public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
     }

@@ -39,14 +39,10 @@ namespace UnityEngine.UI
         public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
-        [SerializeField] bool m_Interactable = true;
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -55,11 +51,11 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+        public ButtonClickedEvent onClick { get { return m_OnClick; } }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && interactable) m_OnClick.Invoke();
+            if (IsActive()) m_OnClick.Invoke();
         }
     }
 
