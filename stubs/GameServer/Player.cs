@@ -55,7 +55,7 @@ namespace GameServer
                 publicInfo = Public(a), phone = a == me ? a.phone : null, gold = a.gold, diamonds = a.diamonds, coupons = a.coupons,
                 gradeRank = RankOf(a, ByGrade), trophyCount = a.trophyCount, trophyRank = RankOf(a, ByTrophies),
                 historyScore = a.historyScore, scoreRank = RankOf(a, ByScore), killCount = a.killCount, killRank = RankOf(a, ByKills),
-                maxContinueKill = a.maxContinueKill, championCount = a.championCount, serverOverDayTimeStamp = Today,
+                maxContinueKill = a.maxContinueKill, championCount = a.championCount, serverOverDayTimeStamp = Today, isInGame = a.pendingGame,
                 skinsOwned = skins, currentSkin = skins.First(s => s.skinID == a.currentSkin),
                 followNum = a.follows.Count, fansNum = Fans(a).Count(), flowerTotalNum = a.flowers.Values.Sum(), flowerSenderNum = a.flowers.Count
             };

@@ -44,6 +44,7 @@ namespace GameServer
                 a.lastSeen = now;
             }
             alice.area = "Shenzhen";
+            alice.pendingGame = true; // in a match, so her space offers watch and join
             alice.sex = (int)Gender.Female;
             alice.age = 22;
             carol.sex = (int)Gender.Female;

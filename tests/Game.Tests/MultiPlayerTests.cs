@@ -93,6 +93,7 @@ public class MultiPlayerTests : IDisposable
         var first = InGameSceneMP.Inst.LocalSlither;
         RunUntil(() => Find("UI/ReSpawn/Panel").activeSelf, 6000);
         RunUntil(() => Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
+        RunUntil(() => TextOf("UI/ReSpawn/Panel/KillerTips") == Localization.HitBoundTip);
         m_Console.Execute("click UI/ReSpawn/Panel/ReSpawnButton");
         RunUntil(() => InGameSceneMP.Inst.LocalSlither != null && InGameSceneMP.Inst.LocalSlither != first);
     }
@@ -153,10 +154,13 @@ public class MultiPlayerTests : IDisposable
     }
 
     [Fact]
-    public void Job6_WatchesAnotherSnakeWithTheWitnessPanelAndStackedFlowers()
+    public void Job6_WatchesOrJoinsFromAnotherPlayersSpaceAndLeavesOnASecondBackClick()
     {
         StartLobby();
-        EnterMainGame.Inst.StartGame("Watcher", m_Lobby.FindAccount("Alice").roleID, false);
+        uint alice = m_Lobby.FindAccount("Alice").roleID;
+        OpenSpace(alice);
+        RunUntil(() => Find("Lobby/OtherSpace/Container/WatchAndJoin/InGame").activeInHierarchy);
+        m_Console.Execute("click Lobby/OtherSpace/Container/WatchAndJoin/InGame/Watch");
         WaitForSnake();
         Assert.True(GameRuntimeMP.WitnessMode);
         Assert.IsNotType<SlitherPlayerMP>(InGameSceneMP.Inst.LocalSlither);
@@ -171,6 +175,16 @@ public class MultiPlayerTests : IDisposable
         Assert.True(flowers.GetChild(0).gameObject.activeSelf);
         Assert.Equal("Rose", flowers.GetChild(0).GetChild(0).GetComponent<Text>().text);
         Assert.Equal("5", flowers.GetChild(0).GetChild(1).GetComponent<Text>().text);
+        m_Console.Execute("click UI/Back");
+        Assert.Equal("MultiPlayer", SceneManager.GetActiveScene().name);
+        m_Console.Execute("click UI/Back");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        OpenSpace(alice);
+        RunUntil(() => Find("Lobby/OtherSpace/Container/WatchAndJoin/InGame").activeInHierarchy);
+        m_Console.Execute("click Lobby/OtherSpace/Container/WatchAndJoin/InGame/Join");
+        WaitForSnake();
+        Assert.IsType<SlitherPlayerMP>(InGameSceneMP.Inst.LocalSlither);
+        Assert.True(m_Lobby.Received<HttpRequestStartGame>().Last().join);
     }
 
     [Fact]
@@ -185,6 +199,25 @@ public class MultiPlayerTests : IDisposable
         float x = item.anchoredPosition.x;
         m_Console.Execute("frames 5");
         Assert.True(item.anchoredPosition.x < x);
+    }
+
+    [Fact]
+    public void Collision_SkipsTheOtherSnakesHeadPointsHitsItsBodyAndTheTipNamesTheKiller()
+    {
+        EnterMatch();
+        RunUntil(() => InGameSceneMP.Inst.Slithers.Any(s => s.Name.StartsWith("Wanderer")));
+        var scene = InGameSceneMP.Inst;
+        var body = scene.LocalSlither.Body;
+        var other = scene.Slithers.First(s => s.Name.StartsWith("Wanderer"));
+        other.Body.InArea = true;
+        RunUntil(() => other.Body.Points.Count > 8);
+        var points = other.Body.Points;
+        body.m_Head.position = points[points.Count / 2];
+        Assert.Equal(other.Id, scene.OverlapAnyOtherSlitherBody(body));
+        body.m_Head.position = points[0] + (points[0] - points[1]).normalized * 0.3f * other.Body.Width;
+        Assert.Equal(0u, scene.OverlapAnyOtherSlitherBody(body));
+        GameNetManager.Inst.LocalRpc(new RpcKiller { killer = other.Id });
+        Assert.Equal(string.Format(Localization.HitSomeOneTip, other.Name), TextOf("UI/ReSpawn/Panel/KillerTips"));
     }
 
     [Fact]

@@ -34,15 +34,6 @@ public class SocialTests : IDisposable
 
     uint Id(string name) { return m_Server.FindAccount(name).roleID; }
 
-    /// <summary>Opens a player's space through a PlayerSpaceButton, as a list row does.</summary>
-    void OpenSpace(uint id)
-    {
-        UILobby.Current.Popup(Find("Lobby/PlayerDetail").GetComponent<UIPopup>());
-        var button = Find("Lobby/PlayerDetail/Space").GetComponent<PlayerSpaceButton>();
-        button.SetPlayerID(id);
-        button.GetComponent<Button>().onClick.Invoke();
-    }
-
     [Fact]
     public void Job1_MySpaceShowsStatsRanksCountsInfoAndRegion()
     {

@@ -87,5 +87,14 @@ public static class TestScenes
         return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToList();
     }
 
+    /// <summary>Opens a player's space through a PlayerSpaceButton, as a list row does.</summary>
+    public static void OpenSpace(uint id)
+    {
+        UILobby.Current.Popup(Find("Lobby/PlayerDetail").GetComponent<UIPopup>());
+        var button = Find("Lobby/PlayerDetail/Space").GetComponent<PlayerSpaceButton>();
+        button.SetPlayerID(id);
+        button.GetComponent<Button>().onClick.Invoke();
+    }
+
     public static string TextOf(string path) { return Find(path).GetComponent<Text>().text; }
 }
