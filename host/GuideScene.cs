@@ -67,6 +67,8 @@ namespace Host
             var camera = Root<Camera>("Camera");
             camera.orthographic = true;
             camera.orthographicSize = 10f;
+            camera.gameObject.tag = "MainCamera";
+            camera.targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
             camera.gameObject.AddComponent<PlayerCamera>();
             scene.m_Camera = camera;
             var beans = Root<BeanManager>("Beans");

@@ -63,6 +63,8 @@ namespace Host
             status.m_NetworkStatesGPS = Sprites("GPS", 4);
             status.m_Wait = Child(status.gameObject, "Wait", false);
             Child(root, "Info").AddComponent<Text>().gameObject.AddComponent<InGameInfoUI>();
+            var debug = Child(root, "DebugInfo").AddComponent<DebugInfoUI>();
+            debug.m_Text = Txt(Child(debug.gameObject, "Panel", false), "Text");
             var tips = Child(root, "WitnessTips").AddComponent<UITipsBox>();
             tips.m_Text = Child(tips.gameObject, "Text").AddComponent<Text>();
             scene.m_InGameWitnessTips = tips;

@@ -18,7 +18,7 @@ namespace GameServer
             int now = Now;
             Settings = new HttpResponseSettings
             {
-                flowerCostCoin = 10, enableSharing = true, enableExchange = true, enableInGameReport = true, voiceChatCostCoin = 5, redPointAccountGradeLimit = 2, areaIPs = m_AreaIPs,
+                flowerCostCoin = 10, showDebugInfo = true, enableSharing = true, enableExchange = true, enableInGameReport = true, voiceChatCostCoin = 5, redPointAccountGradeLimit = 2, areaIPs = m_AreaIPs,
                 shareInfo = new ShareInfo
                 {
                     shareURL = URL + "share", iconURL = URL + "photos/1_icon.jpg", shareTitle = "Snake arena", shareDesc = "Come and play with me!",

@@ -221,6 +221,29 @@ public class MultiPlayerTests : IDisposable
     }
 
     [Fact]
+    public void DebugPanel_ActiveWithTheSettingPTogglesItAndTheStatFlow()
+    {
+        EnterMatch();
+        Assert.True(Find("UI/DebugInfo").activeSelf);
+        Assert.False(Find("UI/DebugInfo/Panel").activeSelf);
+        m_Console.Execute("key P");
+        Assert.True(GameNetManager.Inst.EnableStatFlow);
+        RunUntil(() => TextOf("UI/DebugInfo/Panel/Text").Contains("=====UDP=====\n9002:"));
+        Assert.StartsWith("RoleID:" + LocalPlayerDatabase.LoginInfo.roleID + "\nServerIP/Port:127.0.0.1/" + m_Match.Port + "\nScreen:1280,720\nRT:1280,720,160\nFPS:",
+            TextOf("UI/DebugInfo/Panel/Text"));
+        m_Console.Execute("key P");
+        Assert.False(Find("UI/DebugInfo/Panel").activeSelf);
+        Assert.False(GameNetManager.Inst.EnableStatFlow);
+        m_Console.Execute("click UI/Back");
+        m_Console.Execute("click UI/Back");
+        RunUntil(() => SceneManager.GetActiveScene().name == "Lobby");
+        LocalPlayerDatabase.Settings.showDebugInfo = false;
+        m_Console.Execute("click Lobby/Main/Start");
+        WaitForSnake();
+        Assert.False(Find("UI/DebugInfo").activeSelf);
+    }
+
+    [Fact]
     public void SyncState_FollowsTheServerWhenHeadSyncsStop()
     {
         EnterMatch();

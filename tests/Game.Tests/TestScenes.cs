@@ -39,6 +39,7 @@ public static class TestScenes
         LocalPlayerDatabase.HistoryAccounts = (List<LocalPlayerDatabase.HistoryAccount>)typeof(LocalPlayerDatabase)
             .GetMethod("GetHistoryAccounts", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         GameRuntimeMP.IsNoticeShowed = false;
+        DebugInfoUI.show = false;
         cn.sharesdk.unity3d.ShareSDK.Result = cn.sharesdk.unity3d.ResponseState.Success;
         DCAgent.Records.Clear();
         SceneBuilders.RegisterAll();

@@ -129,5 +129,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
+        /// <summary>No sprite art loads here, so none has a texture.</summary>
+        public Texture2D texture { get; private set; }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -77,6 +78,7 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
         public GameObject gameObject { get { return this; } }
+        public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -172,7 +174,8 @@ namespace UnityEngine
             foreach (var go in all)
             {
                 go.m_Destroying = true;
-                foreach (var c in go.m_Components.ToArray()) c.DestroyNow();
+                // Behaviours first, so that OnDestroy still finds the object's other components.
+                foreach (var c in go.m_Components.OrderBy(c => c is MonoBehaviour ? 0 : 1).ToArray()) c.DestroyNow();
                 go.MarkDestroyed();
                 s_All.Remove(go);
             }

@@ -8,7 +8,7 @@ namespace UnityEngine
         [SerializeField] float m_Aspect;
         [SerializeField] RenderTexture m_TargetTexture;
 
-        /// <summary>No tags here: the first enabled camera in an active object that renders to the screen (no targetTexture).</summary>
+        /// <summary>The first enabled camera in an active object tagged "MainCamera".</summary>
         public static Camera main
         {
             get
@@ -18,7 +18,7 @@ namespace UnityEngine
                         foreach (var c in go.m_Components)
                         {
                             var cam = c as Camera;
-                            if (cam != null && cam.enabled && cam.m_TargetTexture == null) return cam;
+                            if (cam != null && cam.enabled && go.tag == "MainCamera") return cam;
                         }
                 return null;
             }

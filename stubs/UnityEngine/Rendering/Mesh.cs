@@ -63,6 +63,7 @@ namespace UnityEngine.UI
         public int currentVertCount { get { return m_Verts.Count; } }
         public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
         public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
+        public void AddVert(UIVertex v) { m_Verts.Add(v); }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour

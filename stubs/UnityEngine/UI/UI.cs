@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.UI (Graphic, Text, Image, RawImage, Selectable, Button, InputField) and CanvasGroup: value holders, nothing is drawn.
+// Stands in for UnityEngine.UI (Graphic: its mesh is a quad that mesh effects change, Text, Image, RawImage, Selectable, Button, InputField) and CanvasGroup: value holders, nothing is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -19,6 +19,18 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
+
+        /// <summary>What the canvas would draw: the rect's corners (bottom-left, top-left, top-right, bottom-right) in the colour, after the object's mesh effects.</summary>
+        public VertexHelper BuildMesh()
+        {
+            var vh = new VertexHelper();
+            Rect r = rectTransform.rect;
+            foreach (var corner in new[] { r.min, new Vector2(r.x, r.max.y), r.max, new Vector2(r.max.x, r.y) })
+                vh.AddVert(new UIVertex { position = corner, color = color });
+            foreach (var effect in gameObject.GetComponents<BaseMeshEffect>())
+                effect.ModifyMesh(vh);
+            return vh;
+        }
     }
 
     public class Text : Graphic
