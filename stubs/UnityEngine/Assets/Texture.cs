@@ -130,6 +130,6 @@ namespace UnityEngine
     public class Sprite : Object
     {
         /// <summary>No sprite art loads here, so none has a texture.</summary>
-        public Texture2D texture { get; private set; }
+        public Texture2D texture { get { return null; } }
     }
 }
