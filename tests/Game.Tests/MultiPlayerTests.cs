@@ -90,6 +90,7 @@ public class MultiPlayerTests : IDisposable
     {
         m_Match.Radius = 6f;
         EnterMatch();
+        InGameSceneMP.Inst.m_CollisionThreshold = 0f; // no body hits in the small arena: only the border kills
         var first = InGameSceneMP.Inst.LocalSlither;
         RunUntil(() => Find("UI/ReSpawn/Panel").activeSelf, 6000);
         RunUntil(() => Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
