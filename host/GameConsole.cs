@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -71,24 +72,27 @@ namespace Host
             return true;
         }
 
-        /// <summary>The active object at a slash-separated name path from a root.</summary>
+        /// <summary>The active object at a slash-separated name path from a root; a step NAME#N takes the N-th active one of that name.</summary>
         GameObject Find(string path)
         {
             GameObject found = null;
-            foreach (var name in (path ?? "").Split('/'))
+            foreach (var step in (path ?? "").Split('/'))
             {
+                int at = step.LastIndexOf('#'), nth;
+                if (at < 0 || !int.TryParse(step.Substring(at + 1), out nth)) { at = step.Length; nth = 1; }
+                var name = step.Substring(0, at);
                 var parent = found;
                 found = null;
                 if (parent == null)
                 {
-                    foreach (var root in PlayerLoop.Roots) if (root.activeSelf && root.name == name) { found = root; break; }
+                    foreach (var root in PlayerLoop.Roots) if (root.activeSelf && root.name == name && --nth == 0) { found = root; break; }
                 }
                 else
                 {
                     for (int i = 0; i < parent.transform.childCount && found == null; i++)
                     {
                         var child = parent.transform.GetChild(i).gameObject;
-                        if (child.activeSelf && child.name == name) found = child;
+                        if (child.activeSelf && child.name == name && --nth == 0) found = child;
                     }
                 }
                 if (found == null) { m_Out.WriteLine("no active object " + path); return null; }
@@ -105,7 +109,7 @@ namespace Host
                 if (shown == 0) m_Out.WriteLine("(no objects)");
                 return;
             }
-            var line = new string(' ', depth * 2) + go.name;
+            var line = new string(' ', depth * 2) + go.name + Nth(go);
             var text = go.GetComponent<Text>();
             var input = go.GetComponent<InputField>();
             if (text != null) line += " \"" + text.text.Replace("\n", "\\n") + "\"";
@@ -117,6 +121,15 @@ namespace Host
                 var child = go.transform.GetChild(i).gameObject;
                 if (child.activeSelf) Show(child, depth + 1);
             }
+        }
+
+        /// <summary>"#N" when go is the N-th of several active objects of its name beside each other, as a PATH step picks it.</summary>
+        static string Nth(GameObject go)
+        {
+            var t = go.transform.parent;
+            var same = (t == null ? PlayerLoop.Roots : Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToList())
+                .FindAll(s => s.activeSelf && s.name == go.name);
+            return same.Count > 1 ? "#" + (same.IndexOf(go) + 1) : "";
         }
 
         void Pointer(string command, string path)

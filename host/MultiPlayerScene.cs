@@ -54,6 +54,7 @@ namespace Host
             scene.m_PlayerPrefab = Snake(prefabs, true);
             scene.m_OtherPrefab = Snake(prefabs, false);
             Root<InGameReport>("InGameReport");
+            Root<QuitChecker>("QuitChecker");
             Enter(root);
 
             var status = Child(root, "NetworkStatus").AddComponent<InGameNetworkStatus>();
@@ -88,11 +89,7 @@ namespace Host
                 flowers.m_FlowerItem = flower.gameObject;
             }
 
-            var detail = Child(root, "PlayerDetail", false);
-            var detailUI = detail.AddComponent<PlayerDetailUI>();
-            detailUI.m_PlayerInfo = Info(detail);
-            detailUI.m_FollowStateItem = Follow(detail);
-            Btn(detail, "Close", detail.AddComponent<UIPopup>().GoBack);
+            var detail = SocialScene.Detail(root, null, null);
 
             var summaryGo = Child(root, "Summary", false);
             var summaryPopup = summaryGo.AddComponent<UIPopup>();

@@ -50,6 +50,12 @@ namespace Host
             Btn(main, "MySpaceButton", () => ui.GoToPage(mySpace));
             Btn(main, "SocialButton", () => ui.GoToPage(socialPage));
 
+            Detail(root, mySpace, otherSpace);
+        }
+
+        /// <summary>The PlayerDetail popup (the match scene's too, whose space pages are none): info, space, follow, flower and close.</summary>
+        internal static GameObject Detail(GameObject root, UIPage mySpace, UIPage otherSpace)
+        {
             var detail = Child(root, "PlayerDetail", false);
             var detailUI = detail.AddComponent<PlayerDetailUI>();
             detailUI.m_PlayerInfo = Info(detail);
@@ -58,6 +64,7 @@ namespace Host
             detailUI.m_FlowerButton = Btn(detail, "Flower", null).gameObject.AddComponent<FlowerButton>();
             detailUI.m_FlowerButton.GetComponent<Button>().onClick.AddListener(detailUI.m_FlowerButton.OnClickSendFlower);
             Btn(detail, "Close", detail.AddComponent<UIPopup>().GoBack);
+            return detail;
         }
 
         static void Space(UIPage page, UIPage photos, GameObject gradeInfo, GameObject flowerRank, UILobby ui, GameObject main, bool other)
@@ -95,7 +102,7 @@ namespace Host
             space.m_FollowStatus = Follow(c);
             space.m_FlowerButton = Btn(c, "Flower", null).gameObject.AddComponent<FlowerButton>();
             space.m_FlowerButton.GetComponent<Button>().onClick.AddListener(space.m_FlowerButton.OnClickSendFlower);
-            var watch = Child(c, "WatchAndJoin").AddComponent<UIStateItem>();
+            var watch = space.m_WatchAndJoin = Child(c, "WatchAndJoin").AddComponent<UIStateItem>();
             var inGame = Child(watch.gameObject, "InGame");
             watch.m_States = new[] { Btn(watch.gameObject, "NotInGame", space.ShowNotInGameTips).gameObject, inGame };
             Btn(inGame, "Watch", space.OnClickWitness);

@@ -5,21 +5,6 @@ using static Host.SceneBuilders;
 
 namespace Host
 {
-    /// <summary>Stands in for the item prefab's saved button calls, which a clone keeps pointed at its own item.</summary>
-    public class StoreItemCalls : MonoBehaviour
-    {
-        public StoreSkinItem m_Item;
-        public Button m_Buy;
-        public Button m_Use;
-
-        void Awake()
-        {
-            m_Buy.onClick.AddListener(m_Item.OnBuyClicked);
-            m_Use.onClick.AddListener(m_Item.OnUseClicked);
-            GetComponent<UISelectableButton>().onButtonClicked.AddListener(m_Item.OnHighlight);
-        }
-    }
-
     public static class StoreScene
     {
         /// <summary>A Store button on the start page opening the store page (Back returns), the buy popup and the preview snake.</summary>
@@ -60,11 +45,11 @@ namespace Host
             s.m_Preview = Child(item, "Preview").AddComponent<RawImage>();
             s.m_Preview.rectTransform.sizeDelta = new Vector2(160f, 160f);
             s.m_BuyConfirm = popup.GetComponent<UIPopup>();
-            item.AddComponent<UISelectableButton>().m_Selected = s.m_Hightlight;
-            var calls = item.AddComponent<StoreItemCalls>();
-            calls.m_Item = s;
-            calls.m_Buy = TextButton(s.m_BuyState, "Buy");
-            calls.m_Use = TextButton(s.m_OwnedState, "Use");
+            var select = item.AddComponent<UISelectableButton>();
+            select.m_Selected = s.m_Hightlight;
+            select.onButtonClicked.AddListener(s.OnHighlight);
+            TextButton(s.m_BuyState, "Buy").onClick.AddListener(s.OnBuyClicked);
+            TextButton(s.m_OwnedState, "Use").onClick.AddListener(s.OnUseClicked);
 
             var preview = Child(ui.gameObject, "SkinPreview").AddComponent<SkinPreview>();
             preview.m_Camera = Child(preview.gameObject, "Camera").AddComponent<Camera>();

@@ -97,7 +97,7 @@ namespace GameServer
 
         Snake NewSnake(Session owner, uint id, string name, int skin, PlayerPublicInfo info)
         {
-            PlayerPublicInfo p = info ?? new PlayerPublicInfo();
+            PlayerPublicInfo p = info ?? new PlayerPublicInfo { grade = 1 }; // a wanderer has the first grade, as a new account
             var sn = new Snake { Id = id, Owner = owner };
             sn.Name = new NameInfo
             {

@@ -73,7 +73,7 @@ public class SocialTests : IDisposable
         Assert.True(Find("Lobby/OtherSpace/Container/FollowState/Follow").activeSelf);
         Assert.False(Find("Lobby/OtherSpace/Container/FollowState/CancelFollow").activeSelf);
         Assert.True(Find("Lobby/OtherSpace/Container/Flower").activeSelf);
-        Assert.True(Find("Lobby/OtherSpace/Container/WatchAndJoin/NotInGame").activeSelf);
+        Assert.True(Find("Lobby/OtherSpace/Container/WatchAndJoin/InGame").activeSelf && !Find("Lobby/OtherSpace/Container/WatchAndJoin/NotInGame").activeSelf);
         OpenSpace(LocalPlayerDatabase.LoginInfo.roleID);
         Assert.True(Find("Lobby/MySpace").activeSelf);
         Assert.False(Find("Lobby/OtherSpace").activeSelf);

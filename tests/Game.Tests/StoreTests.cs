@@ -167,6 +167,17 @@ public class StoreTests : IDisposable
         Assert.Equal(new[] { "Night", "Rainbow", "Ocean" }, items.Select(i => i.m_SkinName.text));
     }
 
+    [Fact]
+    public void Rules_ACloneKeepsItsButtonCallsPointedAtItsOwnItem()
+    {
+        foreach (var item in OpenStore())
+        {
+            Click(item.m_BuyState.transform.GetChild(0).gameObject);
+            Assert.Equal(item.m_SkinName.text, TextOf("Lobby/BuyConfirm/Name"));
+            Click(Find("Lobby/BuyConfirm/Cancel"));
+        }
+    }
+
     [Theory]
     [InlineData(0, "Coin")]
     [InlineData(1, "Diamond")]

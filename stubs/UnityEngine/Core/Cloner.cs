@@ -1,4 +1,4 @@
-// Stands in for the engine's Instantiate: clones a hierarchy, copying serialized fields and pointing references into it at the clones.
+// Stands in for the engine's Instantiate: clones a hierarchy, copying serialized fields and pointing references (and UnityEvent listeners' targets) into it at the clones.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -109,7 +109,15 @@ namespace UnityEngine
                 foreach (var item in (IList)value) list.Add(Copy(item, type.GetGenericArguments()[0], map, depth));
                 return list;
             }
-            if (value is UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+            if (value is UnityEventBase)
+            {
+                var ev = Activator.CreateInstance(value.GetType(), true);
+                if (value is UnityEvent calls)
+                    foreach (var call in calls.m_Calls)
+                        if (call.Target != null && map.TryGetValue(call.Target, out var target))
+                            ((UnityEvent)ev).AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, call.Method));
+                return ev;
+            }
             if (type.Assembly == typeof(Object).Assembly) return value;
             if (depth >= 7) return null;
             var copy = type.IsValueType || type.GetConstructor(Type.EmptyTypes) == null ? RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type);

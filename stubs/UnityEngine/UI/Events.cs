@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Events (UnityAction, UnityEvent): runtime listeners only.
+// Stands in for UnityEngine.Events (UnityAction, UnityEvent): runtime listeners; Instantiate keeps those aimed into the cloned hierarchy, as it keeps saved calls.
 using System;
 using System.Collections.Generic;
 
@@ -12,7 +12,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized] List<UnityAction> m_Calls = new List<UnityAction>();
+        [NonSerialized] internal List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
 
