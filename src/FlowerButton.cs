@@ -19,7 +19,7 @@ public class FlowerButton : MonoBehaviour
         var cost = LocalPlayerDatabase.Settings.flowerCostCoin;
         if (LocalPlayerDatabase.PlayerInfo.gold < cost)
         {
-            UILobby.Current.ShowTips(Localization.TipsNoEnoughMoney);
+            UILobby.Current.ShowTips(string.Format(Localization.TipsNoEnoughMoney, Localization.Coin));
             return;
         }
         var playerID = m_PlayerID;

@@ -938,10 +938,15 @@ public static class LocalPlayerDatabase
         // an empty string.
         DeleteHistoryAccount(LoginInfo.accountName);
         string newAccountName = rsp.newAccountName == null ? string.Empty : rsp.newAccountName;
-        PlatformLoginInfo.accountName = newAccountName;
+        // A tourist has no platform login of its own: its history key is the device ID, as in OnHttpLogin.
+        bool tourist = LoginPlatformID == GameMessages.PlatformID.Tourist;
+        if (!tourist)
+        {
+            PlatformLoginInfo.accountName = newAccountName;
+        }
         LoginInfo.accountName = newAccountName;
         PlayerInfo.publicInfo.accountName = newAccountName;
-        UpdateHistoryAccounts(newAccountName, PlatformLoginInfo.loginKey, LoginPlatformID);
+        UpdateHistoryAccounts(newAccountName, tourist ? VirtualUniqueDeviceID.current : PlatformLoginInfo.loginKey, LoginPlatformID);
         Invoke(OnLoginInfoChanged);
         Invoke(OnPlayerInfoChanged);
         Debug.Log("OnHttpChangeAccountName");

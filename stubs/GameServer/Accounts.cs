@@ -1,6 +1,6 @@
 // Stands in for the game's server: accounts (tourists keyed by device id, password and phone accounts),
 // phone codes, the platform gateway logins and the game login that hands out the session's authKey;
-// the accounts are kept in StateFile when one is set.
+// the accounts and photos are kept in StateFile when one is set.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,13 +35,15 @@ namespace GameServer
         readonly Dictionary<string, string> m_PhoneCodes = new Dictionary<string, string>();
         readonly Random m_Random = new Random();
         uint m_NextRole = 10001;
-        /// <summary>When set, the accounts are read from this JSON file on Start and written to it after each request.</summary>
+        /// <summary>When set, the accounts and photos are read from this JSON file on Start and written to it after each request.</summary>
         public string StateFile;
 
         class State
         {
             public uint nextRole;
+            public int nextPhoto;
             public List<Account> accounts;
+            public List<Photo> photos;
         }
 
         static readonly JsonSerializerSettings StateJson = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
@@ -55,12 +57,16 @@ namespace GameServer
             foreach (Account a in s.accounts)
                 m_Roles[a.roleID] = a;
             m_NextRole = s.nextRole;
+            m_Photos.Clear();
+            foreach (Photo p in s.photos)
+                m_Photos[p.id] = p;
+            m_NextPhoto = s.nextPhoto;
         }
 
         void SaveState()
         {
             if (StateFile != null)
-                File.WriteAllText(StateFile, JsonConvert.SerializeObject(new State { nextRole = m_NextRole, accounts = m_Roles.Values.ToList() }));
+                File.WriteAllText(StateFile, JsonConvert.SerializeObject(new State { nextRole = m_NextRole, nextPhoto = m_NextPhoto, accounts = m_Roles.Values.ToList(), photos = m_Photos.Values.ToList() }));
         }
 
         /// <summary>The code last sent to this phone and not yet used (null if none).</summary>

@@ -122,6 +122,27 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
+    public void TouristRename_OnAFirstRunKeepsOneTouristEntryWithTheNewNameForTheNextStart()
+    {
+        string data = Application.dataFolder, state = Path.Combine(data, "server.json");
+        var server = StartServer(0, state);
+        StartGame(server);
+        Assert.Equal(1, Call((ok, fail) => LocalPlayerDatabase.ChangeAccountName("Rover", null, null, ok, fail)));
+        var shown = new StringWriter();
+        new GameConsole(shown).Execute("show Lobby/Main");
+        Assert.Contains("\"Rover\"", shown.ToString());
+        var history = LocalPlayerDatabase.HistoryAccounts.Single();
+        Assert.Equal(("Rover", VirtualUniqueDeviceID.current, PlatformID.Tourist), (history.accountName, history.loginKey, history.pfID));
+
+        server.Stop();
+        Reset(data);
+        server = StartServer(server.Port, state);
+        StartGame(server);
+        Assert.Equal("Rover", server.Received<PlatformRequestAutoLogin>().Single().accountName);
+        Assert.Equal("Rover", LocalPlayerDatabase.LoginInfo.accountName);
+    }
+
+    [Fact]
     public void Job3_ErrorCodesShowTheTableTextInTheBoxShowErrorPicks()
     {
         string state = Path.Combine(Application.dataFolder, "server.json");

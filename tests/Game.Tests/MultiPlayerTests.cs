@@ -69,6 +69,33 @@ public class MultiPlayerTests : IDisposable
     }
 
     [Fact]
+    public void Job1_ABadAuthKeyClosesTheConnectionAndStaysInTheLobby()
+    {
+        m_Match.CheckAuthKey = key => false;
+        StartLobby();
+        m_Console.Execute("click Lobby/Main/Start");
+        RunUntil(() => TextOf("Lobby/Tips") == Localization.TipsDisconnected);
+        Assert.False(GameNetManager.Inst.Connected);
+        Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void Job1_AMatchAfterUsingASkinShowsThatSkinsHeadSprite()
+    {
+        StartLobby();
+        var me = m_Lobby.FindAccount(LocalPlayerDatabase.LoginInfo.accountName);
+        me.skins.Add(new GameMessages.SkinInfo { skinID = 2, expiredTimeStamp = -1 });
+        me.currentSkin = 2;
+        LocalPlayerDatabase.RefreshPlayerInfo();
+        RunUntil(() => LocalPlayerDatabase.PlayerInfo.currentSkin.skinID == 2);
+        m_Console.Execute("click Lobby/Main/Start");
+        WaitForSnake();
+        var head = InGameSceneMP.Inst.LocalSlither.Body.m_Head.GetComponentInChildren<SpriteRenderer>(true);
+        RunUntil(() => head.sprite != null);
+        Assert.Equal(LocalResources.SkinTable.Get(2).HeadSpritePath, head.sprite.name);
+    }
+
+    [Fact]
     public void Job2_PlaysWithOthersBeansNamesAndRanks()
     {
         EnterMatch();

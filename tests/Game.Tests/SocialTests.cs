@@ -199,6 +199,9 @@ public class SocialTests : IDisposable
         RunUntil(() => TextOf("Lobby/OtherSpace/Container/Flowers") == "Flowers 1");
         Assert.Equal(1, m_Server.FindAccount("Carol").flowers[m_Me.roleID]);
         Assert.Equal(gold - 10, LocalPlayerDatabase.PlayerInfo.gold);
+        LocalPlayerDatabase.PlayerInfo.gold = 5;
+        Click("Lobby/OtherSpace/Container/Flower");
+        Assert.Equal("Not enough " + Localization.Coin, TextOf("Lobby/Tips"));
         Click("Lobby/OtherSpace/Container/FlowerRankButton");
         RunUntil(() => Find("Lobby/FlowerRank/Items").transform.childCount == 1);
         Assert.Equal(m_Me.accountName + " x1", Find("Lobby/FlowerRank/Items").transform.GetChild(0).GetComponent<Text>().text);

@@ -18,9 +18,12 @@ namespace UnityEngine
 
         /// <summary>
         /// A file "path.csv" loads as a TextAsset; null when there is none or the type asked for is another.
+        /// No art ships, so a sprite loads as a blank one named by its path.
         /// </summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (systemTypeInstance == typeof(Sprite))
+                return new Sprite { name = path };
             if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".csv");
