@@ -9,30 +9,6 @@ using static Host.SceneBuilders;
 
 namespace Host
 {
-    /// <summary>
-    /// Stands in for PlayMaker's built-in actions that the scenes' machines use (Create Object, Activate Game Object, Bool Test,
-    /// Wait): runs its work on entry, finishes once its condition holds (at once without one), then sends its event, if any.
-    /// </summary>
-    public class BuiltInAction : FsmStateAction
-    {
-        public Action m_Work;
-        public Func<bool> m_Until;
-        public Func<string> m_Event;
-
-        public override void OnEnter()
-        {
-            if (m_Work != null) m_Work();
-            OnUpdate();
-        }
-
-        public override void OnUpdate()
-        {
-            if (Finished || (m_Until != null && !m_Until())) return;
-            Finish();
-            if (m_Event != null) Fsm.Event(m_Event());
-        }
-    }
-
     public static class GuideScene
     {
         public const float Radius = 60f;
@@ -47,6 +23,9 @@ namespace Host
             var ui = Root<InGameUI>("UI", true);
             AddUILobby(ui.gameObject);
             var hud = BuildHud(ui);
+            var over = hud[1].GetComponent<InGameOverGuideUI>();
+            over.m_GradeGuideID = guideID;
+            over.m_GradeShown = 2;
             var scene = Root<InGameSceneSP>("Scene");
             scene.m_Border = new GameObject("Border").transform;
             scene.m_Border.SetParent(scene.transform, false);
@@ -83,7 +62,7 @@ namespace Host
 
         /// <summary>
         /// The scene's machine: the limits, the snakes and beans, the guide's tip unless done before, play until the time is up,
-        /// death and respawn, then the guide-over pages and the flag stored on the server.
+        /// death and respawn, then the guide's end (CompleteGuide) and the guide-over pages.
         /// </summary>
         static void BuildSceneMachine(InGameSceneSP scene, int guideID, GameObject[] hud)
         {
@@ -104,19 +83,12 @@ namespace Host
                     new BuiltInAction { m_Until = () => scene.GameTime <= 0f, m_Event = () => "TIME UP" })
                 .AddState("Dead", new BuiltInAction { m_Until = () => scene.GameTime <= 0f, m_Event = () => "TIME UP" })
                 .AddState("Respawn", new BuiltInAction { m_Work = () => SpawnSnake(true, 1, Center, new Vector2(0f, 1f)) })
-                .AddState("Over", new BuiltInAction
-                {
-                    m_Work = () =>
-                    {
-                        scene.OnGameEnd.Invoke();
-                        UILobby.Current.Popup(hud[1].GetComponent<UIPopup>());
-                        if (GameHttpManager.Inst != null) LocalPlayerDatabase.SetGuide(guideID);
-                    }
-                })
+                .AddState("Over", new BuiltInAction { m_Work = () => scene.OnGameEnd.Invoke() }, new CompleteGuide { guideID = guideID })
+                .AddState("Pages", new BuiltInAction { m_Work = () => UILobby.Current.Popup(hud[1].GetComponent<UIPopup>()) })
                 .AddTransition("Setup", "FINISHED", "Tips").AddTransition("Setup", "GUIDE DONE", "Play")
                 .AddTransition("Tips", "NEXT", "Play").AddTransition("Play", "TIME UP", "Over")
                 .AddTransition("Dead", "PLAYER RESPAWN", "Respawn").AddTransition("Dead", "TIME UP", "Over")
-                .AddTransition("Respawn", "FINISHED", "Play")
+                .AddTransition("Respawn", "FINISHED", "Play").AddTransition("Over", "FINISHED", "Pages")
                 .AddGlobalTransition("PLAYER DIE", "Dead");
         }
 

@@ -34,6 +34,7 @@ public class GameLobbyUI : MonoBehaviour
         LocalPlayerDatabase.RefreshTopOne();
         LocalPlayerDatabase.RefreshGradeSummary();
         LocalPlayerDatabase.RefreshShareInfo();
+        LocalPlayerDatabase.RefreshGuide();
         LocalPlayerDatabase.RefreshPlayerInfo();
     }
 

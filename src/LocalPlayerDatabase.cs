@@ -575,6 +575,16 @@ public static class LocalPlayerDatabase
     }
 
     /// <summary>
+    /// Exchanges a guide's exchange code; the rewards are kept for the guide-over page (the lobby re-reads the money).
+    /// </summary>
+    public static GameMessages.HttpAsyncCallback ExchangeGuideRewards(int guideID, Delegates.VoidCallback onSuccess = null, Delegates.VoidCallback onFailure = null)
+    {
+        var request = new GameMessages.HttpRequestExchangeRewards();
+        request.exchangeCode = LocalResources.GuideTable.Get(guideID).ExchangeCode;
+        return GameHttpManager.Inst.Send<GameMessages.HttpResponseExchangeRewards>(request, rsp => GameRuntimeMP.GuideRewards = rsp, onSuccess, onFailure);
+    }
+
+    /// <summary>
     /// 刷新分享翻牌信息
     /// </summary>
     public static GameMessages.HttpAsyncCallback RefreshShareInfo(Delegates.VoidCallback onSuccess = null)

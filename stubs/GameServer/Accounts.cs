@@ -27,6 +27,7 @@ namespace GameServer
         /// <summary>Flowers received, by sender.</summary>
         public Dictionary<uint, int> flowers = new Dictionary<uint, int>();
         public Dictionary<string, string> storage = new Dictionary<string, string>();
+        public HashSet<string> exchanged = new HashSet<string>();
     }
 
     public partial class LobbyServer

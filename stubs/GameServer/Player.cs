@@ -1,4 +1,4 @@
-// Stands in for the game's server: player info, currencies, the skin store, ranks, rewards and the start of a match.
+// Stands in for the game's server: player info, currencies, the skin store, ranks, rewards, exchange codes and the start of a match.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,8 @@ namespace GameServer
         readonly AreaIP[] m_AreaIPs;
         /// <summary>The skin store; expiredTime is the seconds a bought skin lasts, -1 for ever.</summary>
         public List<SkinStoreItemInfo> Store;
+        /// <summary>The exchange codes and what each pays.</summary>
+        public Dictionary<string, HttpResponseExchangeRewards> ExchangeCodes;
 
         static readonly Func<Account, long> ByGrade = a => (long)a.grade << 32 | (uint)a.trophyCount;
         static readonly Func<Account, long> ByTrophies = a => a.trophyCount;
@@ -150,6 +152,20 @@ namespace GameServer
                 me.diamonds += rsp.rewardDiamond;
             }
             return rsp;
+        }
+
+        /// <summary>A code of ExchangeCodes pays its rewards once per account.</summary>
+        object Handle(HttpRequestExchangeRewards r, Account me)
+        {
+            HttpResponseExchangeRewards rewards;
+            if (r.exchangeCode == null || !ExchangeCodes.TryGetValue(r.exchangeCode, out rewards))
+                throw new LobbyError(Err.BadExchangeCode, "no code " + r.exchangeCode);
+            if (!me.exchanged.Add(r.exchangeCode))
+                throw new LobbyError(Err.Claimed, "code " + r.exchangeCode + " used");
+            me.gold += rewards.rewardCoin;
+            me.diamonds += rewards.rewardDiamond;
+            me.coupons += rewards.rewardCoupon;
+            return rewards;
         }
     }
 }

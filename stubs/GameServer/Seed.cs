@@ -1,4 +1,4 @@
-// Stands in for the game's server data: its settings, the skin store and a few other players
+// Stands in for the game's server data: its settings, the skin store, exchange codes and a few other players
 // (Alice, Bob, Carol) with photos, follows and flowers.
 using System;
 using System.Collections.Generic;
@@ -31,6 +31,7 @@ namespace GameServer
                 new SkinStoreItemInfo { skinID = 3, costDiamond = 20, showPriority = 2, expiredTime = -1, sellStartTimeStamp = now - 3600, sellEndTimeStamp = now + 7 * 86400 },
                 new SkinStoreItemInfo { skinID = 4, costCoupon = 5, showPriority = 3, expiredTime = 3 * 86400 },
             };
+            ExchangeCodes = new Dictionary<string, HttpResponseExchangeRewards> { ["GUIDE1"] = new HttpResponseExchangeRewards { rewardCoin = 100, rewardDiamond = 10 } };
 
             Account alice = NewAccount("Alice"), bob = NewAccount("Bob"), carol = NewAccount("Carol");
             alice.passwordHash = Hash("alice123");

@@ -1,4 +1,5 @@
-// Stand-in for PlayMaker (HutongGames.PlayMaker and the global PlayMakerFSM): state machines of actions that the host builds in code, run each frame.
+// Stand-in for PlayMaker (HutongGames.PlayMaker and the global PlayMakerFSM): state machines of actions that the host builds in code, run each frame,
+// and its built-in actions that the scenes' machines use.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -61,6 +62,30 @@ namespace HutongGames.PlayMaker
         public virtual void OnEnter() { }
         public virtual void OnUpdate() { }
         public virtual void OnExit() { }
+    }
+
+    /// <summary>
+    /// Stands in for PlayMaker's built-in actions that the scenes' machines use (Create Object, Activate Game Object, Bool Test,
+    /// Wait): runs its work on entry, finishes once its condition holds (at once without one), then sends its event, if any.
+    /// </summary>
+    public class BuiltInAction : FsmStateAction
+    {
+        public Action m_Work;
+        public Func<bool> m_Until;
+        public Func<string> m_Event;
+
+        public override void OnEnter()
+        {
+            if (m_Work != null) m_Work();
+            OnUpdate();
+        }
+
+        public override void OnUpdate()
+        {
+            if (Finished || (m_Until != null && !m_Until())) return;
+            Finish();
+            if (m_Event != null) Fsm.Event(m_Event());
+        }
     }
 
     /// <summary>

@@ -205,7 +205,7 @@ public class SinglePlayerTests : IDisposable
     }
 
     [Fact]
-    public void Job5_GuideEndStepsThroughItsPagesAndStoresTheFlagThatIsGuideCompleteReads()
+    public void Job5_GuideEndExchangesItsCodeForTheRewardPageAndStoresTheFlagThatAFreshLoginReadsBack()
     {
         var server = Server();
         try
@@ -214,7 +214,7 @@ public class SinglePlayerTests : IDisposable
             bool done = false;
             LocalPlayerDatabase.TouristLogin(() => done = true);
             RunUntil(() => done, 3000);
-            GameRuntimeMP.GuideRewards = new HttpResponseExchangeRewards { rewardCoin = 5 };
+            int gold = LocalPlayerDatabase.PlayerInfo.gold;
             var fsm = LoadGuide().GetComponent<PlayMakerFSM>();
             Assert.Equal("Tips", fsm.ActiveStateName);
 
@@ -222,15 +222,14 @@ public class SinglePlayerTests : IDisposable
             RunUntil(() => Find("UI/GuideOver/Continue").activeSelf, 300);
             Assert.Equal("First steps", TextOf("UI/GuideOver/Complete/GuideName"));
             m_Console.Execute("click UI/GuideOver/Continue");
-            Assert.Equal("x5", TextOf("UI/GuideOver/Reward/Coin/Num"));
+            Assert.Equal(new[] { "x100", "x10" }, new[] { TextOf("UI/GuideOver/Reward/Coin/Num"), TextOf("UI/GuideOver/Reward/Diamond/Num") });
+            Assert.Equal(gold + 100, server.FindAccount(LocalPlayerDatabase.LoginInfo.accountName).gold);
             RunUntil(() => Find("UI/GuideOver/Continue").activeSelf, 40);
             m_Console.Execute("click UI/GuideOver/Continue");
             RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 10);
-            RunUntil(() => server.Received<HttpRequestSetStorage>().Any(r => r.field == "Guide1Done" && r.value == "1"), 3000);
 
-            done = false;
-            LocalPlayerDatabase.RefreshGuide(() => done = true);
-            RunUntil(() => done, 3000);
+            Reset(Application.dataFolder);
+            StartGame(server);
             Assert.True(LocalPlayerDatabase.IsGuideComplete(1));
             Assert.Equal("Play", LoadGuide().GetComponent<PlayMakerFSM>().ActiveStateName);
         }
