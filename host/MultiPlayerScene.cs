@@ -81,13 +81,13 @@ namespace Host
                 area.m_InGameBulletSreenItem.AddComponent<InGameBulletSreenItem>();
                 ((RectTransform)area.m_InGameBulletSreenItem.transform).sizeDelta = new Vector2(300f, 30f);
                 Child(area.m_InGameBulletSreenItem, "Text").AddComponent<Text>();
-                if (!witness) continue;
-                var flowers = Child(panel, "Flowers").AddComponent<InGameFlowerPanel>();
-                var flower = Child(prefabs, "Flower").AddComponent<InGameFlowerItem>();
-                flower.m_NameText = Child(flower.gameObject, "Name").AddComponent<Text>();
-                flower.m_NumText = Child(flower.gameObject, "Num").AddComponent<Text>();
-                flowers.m_FlowerItem = flower.gameObject;
             }
+            // One flower panel (InGameFlowerPanel.Inst) beside them, for the watched player and its watchers alike.
+            var flowers = Child(root, "Flowers").AddComponent<InGameFlowerPanel>();
+            var flower = Child(prefabs, "Flower").AddComponent<InGameFlowerItem>();
+            flower.m_NameText = Child(flower.gameObject, "Name").AddComponent<Text>();
+            flower.m_NumText = Child(flower.gameObject, "Num").AddComponent<Text>();
+            flowers.m_FlowerItem = flower.gameObject;
 
             var detail = SocialScene.Detail(root, null, null);
 
@@ -135,8 +135,9 @@ namespace Host
         {
             var go = new GameObject(player ? "Player" : "Other");
             go.transform.SetParent(holder.transform, false);
-            GuideScene.AddBody(go, 1);
+            var body = GuideScene.AddBody(go, 1);
             if (!player) return go.AddComponent<SlitherMP>();
+            body.m_LinearInterpolation = 0f;
             var mp = go.AddComponent<SlitherPlayerMP>();
             mp.m_FrameStepCurve = Linear(0f, 0.5f, 100f, 0.3f);
             GuideScene.SetSpeeds(go.AddComponent<PlayerControllerMP>());

@@ -26,6 +26,8 @@ namespace Host
                 var match = new GameServer.MatchServer();
                 server = new GameServer.LobbyServer(ServerPort, match.Port, match.UdpPort) { StateFile = Path.Combine(Application.persistentDataPath, "server.json") };
                 match.CheckAuthKey = key => server.FindByGameAuthKey(key) != null;
+                match.GameOver = server.KeepRecords;
+                server.FlowerSent = match.Flower;
                 match.Start();
                 server.Start();
                 ServerUrl = server.URL;

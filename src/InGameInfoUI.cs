@@ -9,7 +9,8 @@ public class InGameInfoUI : GameNetBehaviour
     public override void OnInfoSync(GameMessages.RpcInfoSync msg)
     {
         GetComponent<Text>().text = msg.info;
-        // An earlier pending Cancel is not cancelled, so it can clear a newer notice early.
+        // An earlier pending Cancel is cancelled, so each notice stays for its own duration.
+        CancelInvoke("Cancel");
         Invoke("Cancel", msg.durationSec);
         Debug.Log("OnInfoSync");
     }

@@ -25,7 +25,8 @@ public abstract class PlayerController : SlitherController
 
   private void LateUpdate()
   {
-    if (m_Body.IsDead)
+    // Only the current controller: a dead one kept after a quick respawn would use up the new one's event.
+    if (m_Body.IsDead && Inst == this)
     {
       InvokeDead();
     }

@@ -86,8 +86,8 @@ public class PlayerControllerMP : PlayerController
     void CheckDie()
     {
         // The flag makes death get sent only once. It is never cleared here, so a respawn needs a
-        // new controller.
-        if (!m_LocalDie)
+        // new controller. A body the server has already killed reports no death of its own.
+        if (!m_LocalDie && !Body.IsDead)
         {
             SlitherBody body = this.Body;
             if (InGameSceneMP.Inst.OverlapBorder(body))

@@ -12,8 +12,10 @@ namespace GameServer
     {
         /// <summary>Arena radius; at most 100, as positions travel packed into 0..200.</summary>
         public float Radius = 100f;
+        /// <summary>The room's own wandering snakes in each new match.</summary>
+        public int BotCount = 4;
 
-        const int BotCount = 4, BeanCount = 80;
+        const int BeanCount = 80;
         const float SpeedNormal = 4f, SpeedFast = 9f, TurnRate = 4f, BaseScore = 20f, StartScore = 50f, BoostCost = 5f, LostSeconds = 10f;
         // Score / 100 to width and length, as the scenes' curves; levels from InGameLevelTable's UpScore.
         static readonly float[] Factors = { 0f, 1f, 10f, 100f }, Widths = { 0.8f, 1.2f, 2.5f, 5f }, Lengths = { 5f, 10f, 30f, 100f };
@@ -161,6 +163,7 @@ namespace GameServer
         void Die(Session s, uint killer)
         {
             Snake me = Own(s);
+            Write("CmdDie from " + s.Login.name + ", killer " + killer);
             if (me != null && !me.Dead)
                 Kill(me, killer);
         }
@@ -184,11 +187,18 @@ namespace GameServer
         }
 
         // Witness words go to everyone who sees the same snake, its player included.
-        void Words(Session s, int wordID)
+        void Words(uint watch, uint id, string name, int wordID)
         {
-            var words = new RpcWitnessWords { type = 0, id = s.Id, name = s.Login.name ?? "", wordID = wordID };
-            foreach (Session x in Viewers(s.Watch))
+            var words = new RpcWitnessWords { type = 0, id = id, name = name ?? "", wordID = wordID };
+            foreach (Session x in Viewers(watch))
                 Send(x, words);
+        }
+
+        /// <summary>A flower sent over HTTP to a player (roleID) in this room: a flower word (0) from the sender to all who see
+        /// that player. The lobby calls it under its lock, which a login here takes under this room's: a pool thread passes it on.</summary>
+        public void Flower(uint receiver, uint sender, string senderName)
+        {
+            System.Threading.ThreadPool.QueueUserWorkItem(_ => { lock (m_Lock) Words(receiver, sender, senderName, 0); });
         }
 
         // CmdTurn/CmdAccelarate let the server move the snake; CmdSyncSlither hands it the client's own.
@@ -311,6 +321,8 @@ namespace GameServer
                 Send(s, new RpcGameOverRanks { ranks = ranks.ToArray() });
                 Send(s, new RpcGameOverSelfRank { rank = Summary(shown, ranked.IndexOf(shown) + 1) });
                 Send(s, new RpcGameOver { maxScore = (int)shown.MaxScore, maxContinueKill = shown.MaxContinueKills });
+                if (shown.Owner == s && GameOver != null)
+                    GameOver(s.Login.gameAuthKey, (int)shown.MaxScore, shown.MaxContinueKills);
             }
             Write("match over");
         }

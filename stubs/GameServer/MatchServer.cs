@@ -21,6 +21,8 @@ namespace GameServer
         public float MatchSeconds;
         /// <summary>Checks a login's gameAuthKey, e.g. key => lobby.FindByGameAuthKey(key) != null; null admits any key.</summary>
         public Func<string, bool> CheckAuthKey;
+        /// <summary>Told at a match's end of each player's best score and kill streak by its login's gameAuthKey, e.g. lobby.KeepRecords.</summary>
+        public Action<string, int, int> GameOver;
         public TextWriter Log = Console.Error;
 
         static readonly MethodInfo WriteObject = typeof(LightMessageEncoder).GetMethod("WriteObject", BindingFlags.NonPublic | BindingFlags.Static);
@@ -274,7 +276,7 @@ namespace GameServer
             else if (m is CmdDie)
                 Die(s, ((CmdDie)m).killer);
             else if (m is CmdSendWords)
-                Words(s, ((CmdSendWords)m).wordID);
+                Words(s.Watch, s.Id, s.Login.name, ((CmdSendWords)m).wordID);
         }
 
         void OnUdp(IPEndPoint from, object m)

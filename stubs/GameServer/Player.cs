@@ -134,6 +134,20 @@ namespace GameServer
             return new HttpResponseGameRewards { rewardCoins = GameRewardCoins, newGrade = me.grade };
         }
 
+        /// <summary>Keeps a match's best score and kill streak as the records of the player of a gameAuthKey where they beat them.</summary>
+        public void KeepRecords(string gameAuthKey, int score, int continueKill)
+        {
+            lock (m_Lock)
+            {
+                Account a = FindByGameAuthKey(gameAuthKey);
+                if (a == null)
+                    return;
+                a.historyScore = Math.Max(a.historyScore, score);
+                a.maxContinueKill = Math.Max(a.maxContinueKill, continueKill);
+                SaveState();
+            }
+        }
+
         /// <summary>The season summary is valid (and pays by trophy rank) once per account.</summary>
         object Handle(HttpRequestGradeSummaryRank r, Account me)
         {

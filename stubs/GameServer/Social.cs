@@ -9,6 +9,8 @@ namespace GameServer
     public partial class LobbyServer
     {
         const int OnlineSeconds = 120;
+        /// <summary>Told of each flower sent (receiver, sender, sender's name), e.g. MatchServer.Flower for a receiver in a match.</summary>
+        public Action<uint, uint, string> FlowerSent;
 
         IEnumerable<Account> Fans(Account a)
         {
@@ -100,6 +102,8 @@ namespace GameServer
             int n;
             other.flowers.TryGetValue(me.roleID, out n);
             other.flowers[me.roleID] = n + 1;
+            if (FlowerSent != null)
+                FlowerSent(other.roleID, me.roleID, me.accountName);
             return new HttpResponseBase();
         }
 

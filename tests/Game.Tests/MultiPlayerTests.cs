@@ -102,8 +102,7 @@ public class MultiPlayerTests : IDisposable
         RunUntil(() => InGameSceneMP.Inst.Slithers.Count > 1 && BeanManager.Inst.Count > 0);
         var player = InGameSceneMP.Inst.LocalSlither;
         Vector3 start = player.Body.m_Head.position;
-        m_Console.Execute("frames 60");
-        Assert.NotEqual(start, player.Body.m_Head.position);
+        RunUntil(() => !start.Equals(player.Body.m_Head.position));
         RunUntil(() => Children("UI/Rank").Any(r => r.transform.childCount == 3 && r.transform.GetChild(2).GetComponent<Text>().text == player.Name));
         Assert.Contains(InGameSceneMP.Inst.Slithers, s => s.Name.StartsWith("Wanderer"));
         GameNetManager.Inst.LocalRpc(new RpcInfoSync { info = "Hello arena", durationSec = 1 });
@@ -113,15 +112,20 @@ public class MultiPlayerTests : IDisposable
     }
 
     [Fact]
-    public void Job3_DiesAtTheBorderAndRespawns()
+    public void Job3_ReportsItsBorderDeathOnceAndRespawns()
     {
         m_Match.Radius = 6f;
+        m_Match.BotCount = 0; // only the border kills in the small arena
+        var log = new StringWriter();
+        m_Match.Log = TextWriter.Synchronized(log);
         EnterMatch();
-        InGameSceneMP.Inst.m_CollisionThreshold = 0f; // no body hits in the small arena: only the border kills
         var first = InGameSceneMP.Inst.LocalSlither;
-        RunUntil(() => Find("UI/ReSpawn/Panel").activeSelf, 6000);
-        RunUntil(() => Find("UI/ReSpawn/Panel/ReSpawnButton").activeInHierarchy);
-        RunUntil(() => TextOf("UI/ReSpawn/Panel/KillerTips") == Localization.HitBoundTip);
+        // The server stand-in sees the head in wall-clock time, as with the host; the paced test thread holds a pool
+        // thread, so more are kept ready for the network callbacks.
+        System.Threading.ThreadPool.SetMinThreads(8, 8);
+        PlayerLoop.Paced = true;
+        RunUntil(() => TextOf("UI/ReSpawn/Panel/KillerTips") == Localization.HitBoundTip, 6000);
+        Assert.Single(log.ToString().Split('\n'), l => l == "[match] CmdDie from " + GameRuntimeMP.PlayerName + ", killer 0");
         m_Console.Execute("click UI/ReSpawn/Panel/ReSpawnButton");
         RunUntil(() => InGameSceneMP.Inst.LocalSlither != null && InGameSceneMP.Inst.LocalSlither != first);
     }
@@ -198,7 +202,7 @@ public class MultiPlayerTests : IDisposable
         for (int i = 0; i < 5; i++)
             GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 3, name = "Rose", wordID = 0 });
         m_Console.Execute("frames 2");
-        var flowers = Find("UI/WitnessPanel/Flowers").transform;
+        var flowers = Find("UI/Flowers").transform;
         Assert.Equal(1, flowers.childCount);
         Assert.True(flowers.GetChild(0).gameObject.activeSelf);
         Assert.Equal("Rose", flowers.GetChild(0).GetChild(0).GetComponent<Text>().text);

@@ -40,6 +40,7 @@ public static class TestScenes
             .GetMethod("GetHistoryAccounts", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         GameRuntimeMP.IsNoticeShowed = false;
         DebugInfoUI.show = false;
+        PlayerLoop.Paced = false;
         cn.sharesdk.unity3d.ShareSDK.Result = cn.sharesdk.unity3d.ResponseState.Success;
         DCAgent.Records.Clear();
         SceneBuilders.RegisterAll();
