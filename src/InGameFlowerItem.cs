@@ -23,8 +23,8 @@ public class InGameFlowerItem : MonoBehaviour
         this.gameObject.SetActive(true);
         this.m_NameText.text = this.m_SenderName;
 
-        // Up to five the count is written directly; above that gifts queue in addNum and are
-        // counted up by the scale tween.
+        // Up to five the count is written directly; from five on AddNum queues gifts in addNum and
+        // the scale tween counts them up.
         if (this.m_Num <= 5)
         {
             this.m_NumText.text = this.m_Num.ToString();
@@ -39,7 +39,7 @@ public class InGameFlowerItem : MonoBehaviour
         this.CancelInvoke("RemoveSelf");
         this.Invoke("RemoveSelf", m_RemoveTime);
 
-        if (this.m_Num > 5)
+        if (this.m_Num >= 5)
         {
             ++this.addNum;
         }
@@ -93,7 +93,10 @@ public class InGameFlowerItem : MonoBehaviour
     void OnDisable()
     {
         // tw is null until a pulse has played.
-        tw.Kill();
+        if (null != tw)
+        {
+            tw.Kill();
+        }
     }
 
     public void InitData(uint id, string name, int num)

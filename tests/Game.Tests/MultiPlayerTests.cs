@@ -199,14 +199,26 @@ public class MultiPlayerTests : IDisposable
         Assert.StartsWith("Wanderer", InGameSceneMP.Inst.LocalSlither.Name);
         Assert.True(Find("UI/WitnessPanel").activeSelf);
         Assert.False(Find("UI/BulletPanel").activeSelf);
+        var exceptions = new List<string>();
+        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
         for (int i = 0; i < 5; i++)
+        {
             GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 3, name = "Rose", wordID = 0 });
+            GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 4, name = "Lily", wordID = 0 });
+        }
         m_Console.Execute("frames 2");
         var flowers = Find("UI/Flowers").transform;
-        Assert.Equal(1, flowers.childCount);
+        Assert.Equal(2, flowers.childCount);
         Assert.True(flowers.GetChild(0).gameObject.activeSelf);
         Assert.Equal("Rose", flowers.GetChild(0).GetChild(0).GetComponent<Text>().text);
-        Assert.Equal("5", flowers.GetChild(0).GetChild(1).GetComponent<Text>().text);
+        var rose = flowers.GetChild(0).GetChild(1).GetComponent<Text>();
+        Assert.Equal("5", rose.text);
+        // A sixth flower from Rose counts up to 6; Lily's counter, which never pulsed, goes first, then Rose's.
+        GameNetManager.Inst.LocalRpc(new RpcWitnessWords { id = 3, name = "Rose", wordID = 0 });
+        RunUntil(() => rose == null || rose.text != "5");
+        Assert.Equal("6", rose.text);
+        RunUntil(() => flowers.childCount == 0);
+        Assert.Empty(exceptions);
         m_Console.Execute("click UI/Back");
         Assert.Equal("MultiPlayer", SceneManager.GetActiveScene().name);
         m_Console.Execute("click UI/Back");
