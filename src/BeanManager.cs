@@ -132,8 +132,8 @@ public class BeanManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Beans missing from the new list fade out in place, and listed ids not already in m_BeanIDs
-    /// are added.
+    /// Beans missing from the new list fade out in place, and listed ids that are neither in
+    /// m_BeanIDs nor shown undevoured are added.
     /// </summary>
     public void Refresh(GameMessages.BeanInfo[] newBeans)
     {
@@ -154,9 +154,9 @@ public class BeanManager : MonoBehaviour
         }
         for (int i = 0; i < newBeans.Length; ++i)
         {
-            // Only ids passed to DevoureBean are checked, so an id that is still on screen and
-            // listed again is added a second time.
-            if (!m_BeanIDs.Contains(newBeans[i].id))
+            // A bean still shown and not devoured is kept as it is.
+            var shown = m_SpatialBeans.Find(newBeans[i].id);
+            if (!m_BeanIDs.Contains(newBeans[i].id) && (shown == null || shown.devoured))
                 AddBean(newBeans[i]);
         }
     }

@@ -219,11 +219,11 @@ public class CSVReader
         }
         else if (fieldType == typeof(float))
         {
-            return float.Parse(value);
+            return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
         }
         else if (fieldType == typeof(double))
         {
-            return double.Parse(value);
+            return double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
         }
         else if (fieldType == typeof(bool))
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 
 /// <summary>
-/// Spawns the prefab ob at the mouse position when CreateFx is called.
+/// Spawns the prefab ob at the mouse position, on the z = 0 plane, when CreateFx is called.
 /// </summary>
 public class CreateObjectOnMouse : MonoBehaviour { 
 
@@ -19,6 +19,7 @@ public class CreateObjectOnMouse : MonoBehaviour {
 
 	public void CreateFx() { 
 		Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition); 
+		pos.z = 0f;
 		Instantiate(ob,pos,Quaternion.identity); 
 	} 
 

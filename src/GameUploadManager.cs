@@ -103,6 +103,8 @@ public class GameUploadManager : MonoBehaviour
             UILobby.Current.ShowMessageBoxOK(msg, Localization.MsgBoxOK, Localization.MsgBoxTitle, clicked);
             return;
         }
+        if (clicked != null)
+            clicked();
     }
 
     //解析body

@@ -14,8 +14,8 @@ public class InGameActiveStatus : MonoBehaviour
         if (GameSettings.Inst != null)
         {
             GameSettings.Inst.OnBulletScreenChanged += this.UpdateSettings;
+            this.UpdateSettings();
         }
-        this.UpdateSettings();
     }
 
     void OnDestroy ()
@@ -30,7 +30,7 @@ public class InGameActiveStatus : MonoBehaviour
     {
         if (m_WitnessPanel)
         {
-            // Reads GameSettings.Inst without a null check, unlike Start.
+            // Called only once GameSettings.Inst exists.
             this.gameObject.SetActive(GameRuntimeMP.WitnessMode && GameSettings.Inst.BulletScreenStatus);
         }
         else

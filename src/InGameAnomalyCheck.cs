@@ -36,8 +36,11 @@ public class InGameAnomalyCheck : MonoBehaviour
             {
                 UILobby.Current.ShowMessageBoxOK(Localization.MsgBoxPlayerNotCreated, Localization.MsgBoxOK, Localization.MsgBoxTitle, new Delegates.VoidCallback(InGameScene.Inst.BackToLobby));
             }
-
-            init = false;
+            else
+            {
+                // Only a check that showed no box lets Update re-arm it.
+                init = false;
+            }
         }
     }
     

@@ -36,7 +36,7 @@ public class InGameBackToLobbyUI : MonoBehaviour
             UILobby.Current.ShowTips(Localization.TipsBackToLobby, 1.0f);
             this.m_LastClickTime = Time.time;
         }
-        else if (this.m_CurrentCount > 1)
+        else if (this.m_CurrentCount >= this.m_QuitCount)
         {
             InGameScene.Inst.BackToLobby();
             this.m_CurrentCount = 0;

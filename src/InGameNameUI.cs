@@ -49,6 +49,7 @@ public class InGameNameItem : MonoBehaviour
             if (this.m_levelSprite[levelRank - 1] != null)
             {
                 this.m_currentImage.GetComponent<Image>().sprite = this.m_levelSprite[levelRank - 1];
+                this.m_currentImage.SetActive(true);
             }
             else
             {

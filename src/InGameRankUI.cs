@@ -75,6 +75,9 @@ public class InGameRankUI : GameNetBehaviour
 		{
 			m_MyItem.m_Score.text = "-";
 			m_MyItem.m_Rank.current = "-";
+			// Forgotten, so the same score and rank are written again on return.
+			m_CurrScore = -1;
+			m_CurrRank = -1;
 		}
 		else
 		{

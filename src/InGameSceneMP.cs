@@ -187,6 +187,8 @@ public class InGameSceneMP : InGameScene
     }
     void ShowRoomClosed()
     {
+        if (m_GameOver || m_BackToLobby)
+            return;
         UILobby.Current.ShowMessageBoxOK(Localization.MsgBoxRoomClosed, Localization.MsgBoxOK,
             Localization.MsgBoxTitle, BackToLobby);
     }

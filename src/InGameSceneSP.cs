@@ -59,13 +59,13 @@ public class InGameSceneSP : InGameScene
 
       SetBorderRadius(m_Radius, new Vector2(m_Radius, m_Radius));
 
-      // A negative interval disables the periodic update. InvokeRepeating is not given zero here,
-      // only checked against negative values.
-      if (m_RankSyncInterval >= 0)
+      // A zero or negative interval disables the periodic update, as InvokeRepeating needs a
+      // positive rate.
+      if (m_RankSyncInterval > 0)
       {
         InvokeRepeating("UpdateRank", 0.5f, m_RankSyncInterval);
       }
-      if (m_MiniMapSyncInterval >= 0)
+      if (m_MiniMapSyncInterval > 0)
       {
         InvokeRepeating("UpdateMiniMap", 1f, m_MiniMapSyncInterval);
       }

@@ -22,15 +22,15 @@ public class QuitChecker : MonoBehaviour
     {
       m_PressCount++;
 
-      // The first press only shows a tip. The second press within the window reports the quit for
-      // the Lobby or MultiPlayer scene and then exits.
+      // The first press only shows a tip. The m_QuitCount-th press within the window reports the
+      // quit for the Lobby or MultiPlayer scene and then exits.
       if (m_PressCount == 1)
       {
         UILobby.Current.ShowTips(Localization.TipsQuit, 1f);
 
         m_PressTimer = Time.time;
       }
-      else if (m_PressCount > 1)
+      else if (m_PressCount >= m_QuitCount)
       {
         var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 

@@ -116,6 +116,12 @@ public class SlitherBody : MonoBehaviour
         m_Head.gameObject.SetActive(false);
     }
 
+    void OnDestroy()
+    {
+        Destroy(mMesh);
+        Destroy(mGlowMesh);
+    }
+
     void Update()
     {
         if (mAnimator != null)

@@ -108,6 +108,7 @@ public class SlitherPlayerMP : SlitherMP
                 // resumes, so it starts from the server's shape.
                 InitialSync();
                 m_SyncState = SyncStateType.FromLocal;
+                m_NeedForceSync = false;
                 m_LastUpdateTime = Time.time;
 
                 m_FirstReceivedTime = Time.realtimeSinceStartup;

@@ -63,7 +63,7 @@ public class SlitherPreview : MonoBehaviour {
     /// Restarts the animation phase only if time has moved since the last start.
     /// </summary>
     void ResetBody() {
-        if (m_Delta != 0) {
+        if (Time.time != m_StartTime) {
             m_StartTime = Time.time;
             UpdateBody();
         }

@@ -237,6 +237,9 @@ public class SocialViewUI : UIEventListener
             // Search results replace the current list and use the same row-filling code as the
             // follow details.
             ClearItems();
+            // Marked as a request in flight and no reset, so Update does not load follow rows into it.
+            m_IsRequesting = true;
+            m_NeedReset = false;
             var request = new GameMessages.HttpRequestSearchAccount();
             request.searchAccountName = m_SearchAccountName.text;
             GameHttpManager.Inst.Send<GameMessages.HttpResponseFollowDetails>(request, UpdateContent);

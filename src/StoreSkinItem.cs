@@ -31,6 +31,11 @@ public class StoreSkinItem : MonoBehaviour
         m_Button = GetComponent<UISelectableButton>();
     }
 
+    void OnDestroy()
+    {
+        Destroy(m_PreviewTexture);
+    }
+
     void Update()
     {
         // The expiry countdown is only refreshed on owned or in-use items, and at most once a

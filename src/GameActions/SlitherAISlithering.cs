@@ -18,6 +18,7 @@ namespace GameActions
 
         private SlitherController m_Controller;
         private Vector2 m_NowDir;
+        private Tweener m_Tween;
 
         public override void Reset()
         {
@@ -40,9 +41,9 @@ namespace GameActions
                 Vector2 dir1 = Quaternion.AngleAxis(directionAngleLeft.Value, Vector3.forward) * headUp;
                 Vector2 dir2 = Quaternion.AngleAxis(directionAngleRight.Value, Vector3.forward) * headUp;
                 m_NowDir = dir1;
-                // Endless yoyo; defaults sweep from 30° left to 30° right every 0.5 s. Vectors are
+                // Endless yoyo until the state exits; defaults sweep from 30° left to 30° right every 0.5 s. Vectors are
                 // interpolated linearly, so mid-swing ones are shorter than unit length.
-                DOTween.To((() => { return m_NowDir; }), (v => { m_NowDir = v; }), dir2, duration.Value).SetLoops(-1, LoopType.Yoyo);
+                m_Tween = DOTween.To((() => { return m_NowDir; }), (v => { m_NowDir = v; }), dir2, duration.Value).SetLoops(-1, LoopType.Yoyo);
             }
             DoSlithering();
         }
@@ -50,6 +51,14 @@ namespace GameActions
         public override void OnUpdate()
         {
             DoSlithering();
+        }
+
+        public override void OnExit()
+        {
+            if (m_Tween != null)
+            {
+                m_Tween.Kill();
+            }
         }
 
         void DoSlithering()

@@ -105,6 +105,11 @@ public class MultiPlayerTests : IDisposable
         RunUntil(() => !start.Equals(player.Body.m_Head.position));
         RunUntil(() => Children("UI/Rank").Any(r => r.transform.childCount == 3 && r.transform.GetChild(2).GetComponent<Text>().text == player.Name));
         Assert.Contains(InGameSceneMP.Inst.Slithers, s => s.Name.StartsWith("Wanderer"));
+        // A bean refresh that lists the beans shown keeps them as they are.
+        var shown = BeanManager.Inst.FindOverlapBeans(Vector2.zero, Vector2.zero, 1e6f, -1f);
+        GameNetManager.Inst.LocalRpc(new RpcBeanRefresh { beans = shown.Select(b => b.info).ToArray() });
+        m_Console.Execute("frames 1");
+        Assert.Contains(BeanManager.Inst.FindOverlapBeans(Vector2.zero, Vector2.zero, 1e6f, -1f), shown.Contains);
         GameNetManager.Inst.LocalRpc(new RpcInfoSync { info = "Hello arena", durationSec = 1 });
         m_Console.Execute("frames 1");
         Assert.Equal("Hello arena", TextOf("UI/Info"));

@@ -181,6 +181,14 @@ public class SinglePlayerTests : IDisposable
         ai.Initialize(GuideScene.Center, new Vector2(0f, 1f));
         var seen = new HashSet<string>();
         RunUntil(() => { seen.Add(fsm.ActiveStateName); return seen.IsSupersetOf(new[] { "Weave", "Follow" }); }, 900);
+        // Each entry of the weave swings around the heading it enters with.
+        foreach (var heading in new[] { new Vector2(0f, 1f), new Vector2(0f, -1f) })
+        {
+            ai.Initialize(GuideScene.Center, heading);
+            do fsm.Fsm.Event("NEXT"); while (fsm.ActiveStateName != "Weave");
+            PlayerLoop.RunFrames(5);
+            Assert.True(Vector2.Dot(heading, ai.GetComponent<SlitherController>().GetTargetDirection().normalized) > 0.75f);
+        }
     }
 
     [Fact]

@@ -80,6 +80,25 @@ public class TableTests
         Assert.Equal(new[] { 1, 2 }, rows[1].Counts);
     }
 
+    public class Scale { public float Ratio; }
+
+    [Fact]
+    public void DecimalsReadAlikeUnderACommaCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            List<Scale> rows;
+            CSVReader.LoadCSVTable("Ratio\n0.5\n", out rows);
+            Assert.Equal(0.5f, rows[0].Ratio);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     [Fact]
     public void SensitiveWordsAreFoundInsideText()
     {

@@ -108,6 +108,7 @@ public class UtilityTests : IDisposable
         var camera = new GameObject("Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";
         camera.orthographicSize = 10f;
+        camera.transform.position = new Vector3(0, 0, -10f);
         var creator = new GameObject("Creator").AddComponent<CreateObjectOnMouse>();
         creator.ob = new GameObject("Fx");
         Input.mousePosition = new Vector3(Screen.width, Screen.height / 2f, 0);
