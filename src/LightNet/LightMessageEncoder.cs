@@ -212,11 +212,11 @@ namespace LightNet
         /// <summary>
         /// A FixedSizeString is cut short or padded with zero bytes to size, with no terminator.
         /// Cutting can split a multi-byte UTF-8 character. Other strings end with a single zero
-        /// byte, so they must not contain U+0000.
+        /// byte, so they must not contain U+0000. An unset (null) string is written as an empty one.
         /// </summary>
         static void WriteString(BinaryWriter writer, string value, object[] attributes)
         {
-            byte[] byts = Encoding.UTF8.GetBytes(value);
+            byte[] byts = Encoding.UTF8.GetBytes(value ?? string.Empty);
             if (attributes != null && attributes.Length > 0)
             {
                 FixedSizeString attri = (FixedSizeString)LightMessageRegister.GetAttribute<FixedSizeString>(attributes);

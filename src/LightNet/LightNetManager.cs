@@ -128,8 +128,8 @@ namespace LightNet
 			{
 				return m_EnableStatFlow; 
 			}
-			// Stored as well as pushed to the clients, but clients created later by OnDNSResolved
-			// or CreateUdpClient do not receive this value.
+			// Stored as well as pushed to the clients; clients created later by OnDNSResolved or
+			// CreateUdpClient take the stored value.
 			set
 			{
 				SetStateFlow(m_TcpClient, value);
@@ -196,10 +196,18 @@ namespace LightNet
 		
 		private void OnGetHostEntryCallback(IAsyncResult ar)
 		{
-			var entry   = Dns.EndGetHostEntry(ar);
-			// Only the first resolved address is used; an empty list makes this throw on the pool
-			// thread and the connect never happens.
-			m_IP        = entry.AddressList[0];
+			try
+			{
+				var entry   = Dns.EndGetHostEntry(ar);
+				// Only the first resolved address is used.
+				m_IP        = entry.AddressList[0];
+			}
+			catch (Exception e)
+			{
+				// m_IP stays null, so the connect in OnDNSResolved fails and listeners see a
+				// disconnect.
+				Debug.LogWarning(e.Message);
+			}
 			m_DNSResolved = true;
 		}
 		
@@ -214,6 +222,7 @@ namespace LightNet
 					m_TcpClient.Close(false);
 				}
 				m_TcpClient = new LightTcpClient();
+				SetStateFlow(m_TcpClient, m_EnableStatFlow);
 				m_TcpClient.OnConnected = OnConnected;
 				m_TcpClient.OnClosed    = OnDisconnected;
 				m_TcpClient.OnReConnected = OnReConnected;
@@ -255,6 +264,7 @@ namespace LightNet
 				}
 				
 				m_UdpClient = new LightUdpClient();
+				SetStateFlow(m_UdpClient, m_EnableStatFlow);
 				m_UdpClient.Initialize(NetBufferSize, MaxUdpPacketSize, SimulateLag);
 				m_UdpClient.OnDecodePacket = (BinaryPacket packet, List<object> receiveMessageList)=>
 				{

@@ -259,9 +259,15 @@ namespace LightNet
 				if (!m_ReConnectError)
 				{
 					BinaryWriterCache.Writer buffer = CreateBuffer(packet);
-					np.GetStream().Write(buffer.data, 0, buffer.length);
-					AddSendCounter(buffer.length);
-					BinaryWriterCache.Release(buffer);
+					try
+					{
+						np.GetStream().Write(buffer.data, 0, buffer.length);
+						AddSendCounter(buffer.length);
+					}
+					finally
+					{
+						BinaryWriterCache.Release(buffer);
+					}
 				}
 			}
 			catch (Exception e)

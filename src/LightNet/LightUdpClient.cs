@@ -129,9 +129,15 @@ namespace LightNet
 			try
 			{
 				var buffer = CreateBuffer(packet);
-                _client.Send(buffer.data, buffer.length);
-                AddSendCounter(buffer.length);
-                BinaryWriterCache.Release(buffer);
+				try
+				{
+					_client.Send(buffer.data, buffer.length);
+					AddSendCounter(buffer.length);
+				}
+				finally
+				{
+					BinaryWriterCache.Release(buffer);
+				}
 			}
 			catch (Exception e)
 			{
@@ -184,6 +190,8 @@ namespace LightNet
 			catch (Exception e)
 			{
 				LogException(e);
+				// A failed receive or packet must not end receiving.
+				ReceiveAsync(ar.AsyncState as UdpClient);
 			}
 		}
 

@@ -37,6 +37,7 @@ public class LightNetTests
         public void OnHead(RpcSlitherHeadSync m) { Got.Add(m); }
         public void OnBody(RpcSlitherBodySync m) { Got.Add(m); }
         public void OnInfo(RpcInfoSync m) { Got.Add(m); }
+        public override void OnDisconnected() { Got.Add("disconnected"); }
     }
 
     public class Net : LightNetManager<Listener> { }
@@ -248,6 +249,14 @@ public class LightNetTests
     }
 
     [Fact]
+    public void AnUnsetStringFieldIsPackedAsAnEmptyOne()
+    {
+        var player = new PlayerPublicInfo { accountName = "a", area = "区" };
+        var sync = (RpcNameSync)Decode(LightMessageEncoder.PackMessage(new RpcNameSync { names = new[] { new NameInfo { id = 1, name = "蛇", skinID = 2, publicInfo = player } } }));
+        AssertSameFields(new NameInfo { id = 1, name = "蛇", skinID = 2, teamName = "", publicInfo = new PlayerPublicInfo { accountName = "a", ip = "", iconURL = "", area = "区" } }, sync.names.Single());
+    }
+
+    [Fact]
     public void FixedSizeStringsArePaddedOrCutAndComeBackEqual()
     {
         var attributes = new object[] { new FixedSizeString(8) };
@@ -337,5 +346,44 @@ public class LightNetTests
             at += length;
         }
         Assert.Equal(bytes.Length, at);
+    }
+
+    [Fact]
+    public void AHostNameThatDoesNotResolveIsReportedAsADisconnect()
+    {
+        var net = new GameObject("net").AddComponent<Net>();
+        var listener = new GameObject("listener").AddComponent<Listener>();
+        net.AddListener(listener);
+        net.Connect("no-such-host.invalid", 1, 2);
+        TestScenes.RunUntil(() => listener.Got.Contains("disconnected"), 20000);
+        Assert.False(net.Connected);
+        UnityEngine.Object.DestroyImmediate(net.gameObject);
+        UnityEngine.Object.DestroyImmediate(listener.gameObject);
+    }
+
+    [Fact]
+    public void UdpKeepsReceivingAfterASendToAPortNobodyListensOn()
+    {
+        int port;
+        using (var gone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+        {
+            port = ((IPEndPoint)gone.Client.LocalEndPoint).Port;
+        }
+        var end = new UdpEnd();
+        end.Connect(IPAddress.Loopback, port);
+        // Refused: the pending receive ends with an error.
+        end.Send(LightMessageEncoder.PackMessage(new CmdTurn { targetDir = new Vector2(0f, 1f) }));
+        Thread.Sleep(200);
+        using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
+        {
+            server.Client.ReceiveTimeout = 5000;
+            end.Send(LightMessageEncoder.PackMessage(new CmdTurn { targetDir = new Vector2(1f, 1f) }));
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            var datagram = server.Receive(ref from);
+            server.Send(datagram, datagram.Length, from);
+            Assert.True(SpinWait.SpinUntil(() => { end.Run(); return end.Received.Count > 0; }, 5000));
+        }
+        end.Close();
+        Assert.Equal(1f, ((CmdTurn)Decode(end.Received.Single())).targetDir.x);
     }
 }
