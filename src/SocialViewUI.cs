@@ -237,7 +237,8 @@ public class SocialViewUI : UIEventListener
             // Search results replace the current list and use the same row-filling code as the
             // follow details.
             ClearItems();
-            // Marked as a request in flight and no reset, so Update does not load follow rows into it.
+            // Marked as a request in flight, with no reset pending, so Update loads no follow rows
+            // into the results.
             m_IsRequesting = true;
             m_NeedReset = false;
             var request = new GameMessages.HttpRequestSearchAccount();

@@ -41,8 +41,9 @@ namespace GameActions
                 Vector2 dir1 = Quaternion.AngleAxis(directionAngleLeft.Value, Vector3.forward) * headUp;
                 Vector2 dir2 = Quaternion.AngleAxis(directionAngleRight.Value, Vector3.forward) * headUp;
                 m_NowDir = dir1;
-                // Endless yoyo until the state exits; defaults sweep from 30° left to 30° right every 0.5 s. Vectors are
-                // interpolated linearly, so mid-swing ones are shorter than unit length.
+                // Endless yoyo until the state exits; defaults sweep from 30° left to 30° right every
+                // 0.5 s. Vectors are interpolated linearly, so mid-swing ones are shorter than unit
+                // length.
                 m_Tween = DOTween.To((() => { return m_NowDir; }), (v => { m_NowDir = v; }), dir2, duration.Value).SetLoops(-1, LoopType.Yoyo);
             }
             DoSlithering();

@@ -212,7 +212,8 @@ namespace LightNet
         /// <summary>
         /// A FixedSizeString is cut short or padded with zero bytes to size, with no terminator.
         /// Cutting can split a multi-byte UTF-8 character. Other strings end with a single zero
-        /// byte, so they must not contain U+0000. An unset (null) string is written as an empty one.
+        /// byte, so they must not contain U+0000. An unset (null) string is written as an empty
+        /// one.
         /// </summary>
         static void WriteString(BinaryWriter writer, string value, object[] attributes)
         {
