@@ -22,7 +22,7 @@ public static class DynamicResources {
             string name = Path.GetFileNameWithoutExtension(path);
             return ms_Bundle.LoadAsset(name);
         }
-        return Resources.Load(path) as UnityEngine.Object;
+        return Resources.Load(path);
     }
 
     public static T Load<T>(string path) where T : UnityEngine.Object
@@ -30,9 +30,9 @@ public static class DynamicResources {
         if (ms_Bundle != null)
         {
             string name = Path.GetFileNameWithoutExtension(path);
-            return ms_Bundle.LoadAsset<T>(name) as T;
+            return ms_Bundle.LoadAsset<T>(name);
         }
-        return Resources.Load<T>(path) as T;
+        return Resources.Load<T>(path);
     }
 
 	public static UnityEngine.Object Load(string path, Type systemTypeInstance)
