@@ -54,7 +54,7 @@ public class BeanManager : MonoBehaviour
     private List<Vector2> m_UVs = new List<Vector2>();
     private List<Color> m_Colors = new List<Color>();
     private List<int> m_Indices = new List<int>();
-    private HashSet<uint> m_BeanIDs = new HashSet<uint>();
+    private HashSet<uint> m_DevouredBeanIDs = new HashSet<uint>();
     private Dictionary<int, Color> m_SkinColors = new Dictionary<int, Color>();
 
     public static BeanManager Inst;
@@ -127,13 +127,13 @@ public class BeanManager : MonoBehaviour
             bean.devouredDistance = body != null ? Vector2.Distance(bean.pos, body.m_Head.position) : 0f;
             // Remembered so Refresh does not re-create a bean the server still lists while it is
             // animating away.
-            m_BeanIDs.Add(id);
+            m_DevouredBeanIDs.Add(id);
         }
     }
 
     /// <summary>
     /// Beans missing from the new list fade out in place, and listed ids that are neither in
-    /// m_BeanIDs nor shown undevoured are added.
+    /// m_DevouredBeanIDs nor shown undevoured are added.
     /// </summary>
     public void Refresh(GameMessages.BeanInfo[] newBeans)
     {
@@ -156,7 +156,7 @@ public class BeanManager : MonoBehaviour
         {
             // A bean still shown and not devoured is kept as it is.
             var shown = m_SpatialBeans.Find(newBeans[i].id);
-            if (!m_BeanIDs.Contains(newBeans[i].id) && (shown == null || shown.devoured))
+            if (!m_DevouredBeanIDs.Contains(newBeans[i].id) && (shown == null || shown.devoured))
                 AddBean(newBeans[i]);
         }
     }
@@ -183,16 +183,16 @@ public class BeanManager : MonoBehaviour
     public void Clear()
     {
         m_SpatialBeans.Clear();
-        m_BeanIDs.Clear();
+        m_DevouredBeanIDs.Clear();
     }
 
     public int Count { get { return m_SpatialBeans.Count; } }
 
-    bool ContainesBeanID(GameMessages.BeanInfo[] beans, uint index)
+    bool ContainesBeanID(GameMessages.BeanInfo[] beans, uint id)
     {
         for (int i = 0; i < beans.Length; ++i)
         {
-            if (beans[i].id == index)
+            if (beans[i].id == id)
                 return true;
         }
         return false;
