@@ -315,8 +315,7 @@ public class BeanManager : MonoBehaviour
 
         // devouredDistance of zero makes the ratio infinite or NaN; Clamp01 keeps the curve input
         // in 0..1.
-        var dScale = (bean.kill ? m_DevouredScaleKill : m_DevouredScale).Evaluate(Mathf.Clamp01(distance / bean.devouredDistance));
-        return dScale;
+        return (bean.kill ? m_DevouredScaleKill : m_DevouredScale).Evaluate(Mathf.Clamp01(distance / bean.devouredDistance));
     }
 
     void LocalCircling(Bean bean)
