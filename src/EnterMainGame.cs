@@ -12,7 +12,7 @@ public class EnterMainGame : GameNetBehaviour
     GameMessages.CmdLogin _login;
     GameMessages.AreaIP _areaIP;
     string _playerName;
-    bool _follow;
+    bool _join;
     bool _teamMode;
     bool _witnessMode;
     bool _sceneLoaded;
@@ -37,7 +37,7 @@ public class EnterMainGame : GameNetBehaviour
             CancelInvoke();
             _gameScene = m_GameScene;
 
-            _follow = join;
+            _join = join;
             _playerName = playerName;
             
             var request = new GameMessages.HttpRequestStartGame();
@@ -105,7 +105,7 @@ public class EnterMainGame : GameNetBehaviour
         login.room = _areaIP.room;
         // When the request was a join, followID is sent as zero, which also leaves witness mode
         // off.
-        login.followID = _follow ? 0 : (uint)_gameStart.followID;
+        login.followID = _join ? 0 : (uint)_gameStart.followID;
         login.teamID = 0;
         login.useVoiceChat = GameSettings.Inst.VoiceChatStatus;
         _witnessMode = login.followID != 0;
