@@ -105,7 +105,7 @@ public class EnterMainGame : GameNetBehaviour
         login.room = _areaIP.room;
         // When the request was a join, followID is sent as zero, which also leaves witness mode
         // off.
-        login.followID = _join ? 0 : (uint)_gameStart.followID;
+        login.followID = _join ? 0 : _gameStart.followID;
         login.teamID = 0;
         login.useVoiceChat = GameSettings.Inst.VoiceChatStatus;
         _witnessMode = login.followID != 0;
