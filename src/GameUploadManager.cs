@@ -65,30 +65,30 @@ public class GameUploadManager : MonoBehaviour
         byte[] bytes = data;
         byte[] postBytes = SerializeMultipartForm(boundary, row, bytes);
 
-        UnityWebRequest appConfigRequest = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(postBytes));
+        UnityWebRequest request = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(postBytes));
         // Disables the Expect: 100-continue handshake so the body goes in the first round trip.
-        appConfigRequest.useHttpContinue = false;
-        appConfigRequest.SetRequestHeader("Authorization", sign);
-        appConfigRequest.SetRequestHeader("Content-Type", "multipart/form-data; boundary=" + boundary);
-        yield return appConfigRequest.Send();
+        request.useHttpContinue = false;
+        request.SetRequestHeader("Authorization", sign);
+        request.SetRequestHeader("Content-Type", "multipart/form-data; boundary=" + boundary);
+        yield return request.Send();
         // Wait screen is hidden before any result handling, so every exit path after the send
         // leaves it closed.
         UIWait.Hide();
-        if (!string.IsNullOrEmpty(appConfigRequest.error))
+        if (!string.IsNullOrEmpty(request.error))
         {
-            ShowError(string.Format(Localization.MsgBoxHttpError, appConfigRequest.error), cb.onFailure);
-            Debug.LogWarning(string.Format("TencentUpload:{0}", appConfigRequest.error));
+            ShowError(string.Format(Localization.MsgBoxHttpError, request.error), cb.onFailure);
+            Debug.LogWarning(string.Format("TencentUpload:{0}", request.error));
             yield break;
         }
-        string result = appConfigRequest.downloadHandler.text;
+        string result = request.downloadHandler.text;
         Response response = this.ParseJson(result);
         // A parse failure gives null and the Response default code is -1, so a body without code
         // is treated as failure.
         if (response == null || response.code != 0)
         {
-            String m = response != null ? response.message : Localization.ErrorUnknown;
-            Debug.LogWarning(string.Format("TencentUpload:{0}", m));
-            ShowError(string.Format(Localization.MsgBoxHttpError, m), cb.onFailure);
+            String message = response != null ? response.message : Localization.ErrorUnknown;
+            Debug.LogWarning(string.Format("TencentUpload:{0}", message));
+            ShowError(string.Format(Localization.MsgBoxHttpError, message), cb.onFailure);
             yield break;
         }
         // onSuccess may be unset; the null check lets callers listen for failure only.
@@ -108,13 +108,13 @@ public class GameUploadManager : MonoBehaviour
     }
 
     //解析body
-    Response ParseJson(string s)
+    Response ParseJson(string json)
     {
         try
         {
             // Any exception from bad JSON becomes null, which the caller reports as an unknown
             // error.
-            return JsonUtility.FromJson(s, typeof (Response)) as Response;
+            return JsonUtility.FromJson(json, typeof (Response)) as Response;
         }
         catch (Exception)
         {
@@ -142,8 +142,8 @@ public class GameUploadManager : MonoBehaviour
             sb.Append(form[key].ToString());
         }
 
-        byte[] bb = System.Text.Encoding.GetEncoding("utf-8").GetBytes(sb.ToString());
-        formDataStream.Write(bb, 0, bb.Length);
+        byte[] fieldBytes = System.Text.Encoding.GetEncoding("utf-8").GetBytes(sb.ToString());
+        formDataStream.Write(fieldBytes, 0, fieldBytes.Length);
 
         formDataStream.Write(boundarybytes, 0, boundarybytes.Length);
 
