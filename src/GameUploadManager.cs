@@ -62,8 +62,7 @@ public class GameUploadManager : MonoBehaviour
         // The boundary comes from the current clock ticks in hex, so it changes per upload.
         String boundary = "---------------" + DateTime.Now.Ticks.ToString("x");
 
-        byte[] bytes = data;
-        byte[] postBytes = SerializeMultipartForm(boundary, row, bytes);
+        byte[] postBytes = SerializeMultipartForm(boundary, row, data);
 
         UnityWebRequest request = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(postBytes));
         // Disables the Expect: 100-continue handshake so the body goes in the first round trip.
@@ -139,7 +138,7 @@ public class GameUploadManager : MonoBehaviour
             sb.Append("Content-Disposition: form-data; name=\"" + key + "\"\r\n\r\n");
             // Values are written raw; a field value containing the boundary text would split the
             // part.
-            sb.Append(form[key].ToString());
+            sb.Append(form[key]);
         }
 
         byte[] fieldBytes = System.Text.Encoding.GetEncoding("utf-8").GetBytes(sb.ToString());
