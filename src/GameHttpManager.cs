@@ -229,7 +229,6 @@ public class GameHttpManager : MonoBehaviour {
     /// until something else clears it.
     /// </summary>
     public void ShowError(string error, bool canRelogin, bool canRetry, Delegates.VoidCallback onCancel) {
-        Delegates.VoidCallback onFailure = onCancel;
         if (UILobby.Current != null) {
             // With both choices, neither button calls onCancel; retry keeps the queue blocked and
             // re-login clears it.
@@ -238,15 +237,15 @@ public class GameHttpManager : MonoBehaviour {
                     OnRetry, OnRelogin);
             } else if (canRelogin) {
                 UILobby.Current.ShowMessageBoxYesNo(error, Localization.MsgBoxReLogin, Localization.MsgBoxOK, Localization.MsgBoxTitle,
-                    OnRelogin, () => { isBusy = false; if (onFailure != null) onFailure(); });
+                    OnRelogin, () => { isBusy = false; if (onCancel != null) onCancel(); });
             } else if (canRetry) {
                 UILobby.Current.ShowMessageBoxYesNo(error, Localization.MsgBoxRetry, Localization.MsgBoxOK, Localization.MsgBoxTitle,
-                    OnRetry, () => { isBusy = false; if (onFailure != null) onFailure(); });
+                    OnRetry, () => { isBusy = false; if (onCancel != null) onCancel(); });
             } else {
                 // A plain tip cannot be answered, so the queue is released at once.
                 isBusy = false;
                 UILobby.Current.ShowTips(error);
-                if (onFailure != null) onFailure();
+                if (onCancel != null) onCancel();
             }
 
         }
