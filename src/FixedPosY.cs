@@ -31,8 +31,8 @@ public class FixedPosY : MonoBehaviour
     void SetHeight()
     {
         // Pins world y only; x and z stay free.
-        Vector3 rot = transform.position;
-        rot.y = m_PosY;
-        transform.position = rot;
+        Vector3 pos = transform.position;
+        pos.y = m_PosY;
+        transform.position = pos;
     }
 }
