@@ -30,12 +30,12 @@ public class DynamicTextAsset {
     /// <summary>
     /// True when no asset resolves, either from the bundle or from m_Initial.
     /// </summary>
-    public static bool IsNull(DynamicTextAsset a) 
+    public static bool IsNull(DynamicTextAsset asset) 
     {
-        if (a == null)
+        if (asset == null)
             return true;
-        TextAsset ta = a.assset;
-        if (ta == null)
+        TextAsset textAsset = asset.assset;
+        if (textAsset == null)
             return true;
         return false;
     }
