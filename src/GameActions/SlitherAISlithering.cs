@@ -38,13 +38,13 @@ namespace GameActions
                 // Both bounds come from the heading at entry, so the weave swings around that
                 // fixed heading, not the current one.
                 Vector3 headUp = m_Controller.Body.m_Head.up;
-                Vector2 dir1 = Quaternion.AngleAxis(directionAngleLeft.Value, Vector3.forward) * headUp;
-                Vector2 dir2 = Quaternion.AngleAxis(directionAngleRight.Value, Vector3.forward) * headUp;
-                m_NowDir = dir1;
+                Vector2 leftDir = Quaternion.AngleAxis(directionAngleLeft.Value, Vector3.forward) * headUp;
+                Vector2 rightDir = Quaternion.AngleAxis(directionAngleRight.Value, Vector3.forward) * headUp;
+                m_NowDir = leftDir;
                 // Endless yoyo until the state exits; defaults sweep from 30° left to 30° right every
                 // 0.5 s. Vectors are interpolated linearly, so mid-swing ones are shorter than unit
                 // length.
-                m_Tween = DOTween.To((() => { return m_NowDir; }), (v => { m_NowDir = v; }), dir2, duration.Value).SetLoops(-1, LoopType.Yoyo);
+                m_Tween = DOTween.To((() => { return m_NowDir; }), (v => { m_NowDir = v; }), rightDir, duration.Value).SetLoops(-1, LoopType.Yoyo);
             }
             DoSlithering();
         }
