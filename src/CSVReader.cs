@@ -190,9 +190,9 @@ public class CSVReader
                 else
                 {
                     int result = 0;
-                    foreach (string i in splits)
+                    foreach (string name in splits)
                     {
-                        result |= (int)Enum.Parse(attribute.objType, i);
+                        result |= (int)Enum.Parse(attribute.objType, name);
                     }
                     return result;
                 }
@@ -268,15 +268,15 @@ public class CSVReader
             // A duplicate key throws here.
             dic.Add(key, value);
         }
-        foreach (var i in fields)
+        foreach (var field in fields)
         {
-            if (dic.ContainsKey(i.Name) == false)
+            if (dic.ContainsKey(field.Name) == false)
             {
                 // A field with no row is logged and keeps its current value.
-                LogUtility.LogWarning(typeof(T).Name + ":Can't find filed:" + i.Name);
+                LogUtility.LogWarning(typeof(T).Name + ":Can't find filed:" + field.Name);
                 continue;
             }
-            i.SetValue(null, ParseTypeValue(i.FieldType, dic[i.Name]));
+            field.SetValue(null, ParseTypeValue(field.FieldType, dic[field.Name]));
         }
 
     }
