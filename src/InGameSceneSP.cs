@@ -163,9 +163,9 @@ public class InGameSceneSP : InGameScene
 
       // A cheap bounding-box check skips bodies that the probe cannot reach before the per-point
       // distance test.
-      var closetTest = body.Bounds.Contains(headPos);
+      var inBounds = body.Bounds.Contains(headPos);
 
-      if (!closetTest)
+      if (!inBounds)
       {
         continue;
       }
@@ -234,7 +234,7 @@ public class InGameSceneSP : InGameScene
       return;
     }
 
-    var bossCenter = (Vector2)m_Border.transform.position;
+    var borderCenter = (Vector2)m_Border.transform.position;
     // Candidates must fall within one unit inside the border. Positions outside are rejected and
     // redrawn, so the loop runs until exactly num pellets are placed.
     var deltaRadius = (m_Radius - 1) * (m_Radius - 1);
@@ -248,7 +248,7 @@ public class InGameSceneSP : InGameScene
 
       if (offset.sqrMagnitude < deltaRadius)
       {
-        GenerateBean(offset + bossCenter, UnityEngine.Random.Range(valueMin, valueMax));
+        GenerateBean(offset + borderCenter, UnityEngine.Random.Range(valueMin, valueMax));
         count++;
       }
     }
@@ -294,15 +294,15 @@ public class InGameSceneSP : InGameScene
     // The dropped total, base plus a share of the score, is split evenly and then jittered per
     // pellet by a random factor.
     float value = (m_DieScoreBase + slither.IntScore * m_DieScorePercent) / (count * m_ScoreScale);
-    float step1 = 0;
+    float carry = 0;
 
     for (int i = 0; i < slither.HeadPoints.Count; i++)
     {
-      var num = step + step1;
+      var num = step + carry;
       var intNum = (int)num;
       // The fractional remainder carries over between points, so the per-point counts add up to
       // count. For example, 2.5 per point gives 2, 3, 2, 3.
-      step1 = num - intNum;
+      carry = num - intNum;
 
       for (int j = 0; j < intNum; j++)
       {
