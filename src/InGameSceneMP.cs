@@ -174,8 +174,8 @@ public class InGameSceneMP : InGameScene
         {
             // Time spent paused, e.g. paused at 10s and resumed at 35s gives 25 > 20, which leaves
             // the game.
-            float leftTime = UnityEngine.Time.realtimeSinceStartup - m_PauseTime;
-            if (leftTime > m_MaxPauseTime)
+            float pausedTime = UnityEngine.Time.realtimeSinceStartup - m_PauseTime;
+            if (pausedTime > m_MaxPauseTime)
             {
                 // Set before Disconnect so OnDisconnected does not also show the room-closed box.
                 m_BackToLobby = true;
@@ -218,8 +218,8 @@ public class InGameSceneMP : InGameScene
         {
             m_BackToLobby = true;
             Debug.LogWarning("RpcError:" + msg.errorState);
-            var mayHappened = LocalResources.ErrorTable.Get(msg.errorState);
-            UILobby.Current.ShowMessageBoxOK(mayHappened.Error, Localization.MsgBoxOK,
+            var errorInfo = LocalResources.ErrorTable.Get(msg.errorState);
+            UILobby.Current.ShowMessageBoxOK(errorInfo.Error, Localization.MsgBoxOK,
                 Localization.MsgBoxTitle, BackToLobby);
         }
         GameNetManager.Inst.Disconnect();
