@@ -24,8 +24,8 @@ public class InGameCountdown : MonoBehaviour
         // A negative value clears the text and stops both repeating calls.
         if (seconds >= 0)
         {
-            this.timerMinute = (int)(seconds / 60);
-            this.timerSecond = (int)(seconds % 60);
+            this.timerMinute = seconds / 60;
+            this.timerSecond = seconds % 60;
             this.GetComponent<Text>().text = string.Format("{0:D2}:{1:D2}", this.timerMinute, this.timerSecond);
         }
         else

@@ -57,12 +57,12 @@ public class InGameOverGuideUI : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        ((Button)(UILobby.Current.m_Dimmer.GetComponent<Button>())).enabled = false;
+        UILobby.Current.m_Dimmer.GetComponent<Button>().enabled = false;
     }
 
     void OnDisable()
     {
-        ((Button)(UILobby.Current.m_Dimmer.GetComponent<Button>())).enabled= true;
+        UILobby.Current.m_Dimmer.GetComponent<Button>().enabled= true;
     }
 
     void EnableButton ()

@@ -51,12 +51,12 @@ public class InGameOverUI : MonoBehaviour
 
     void OnEnable()
     {
-        ((Button)(UILobby.Current.m_Dimmer.GetComponent<Button>())).enabled = false;
+        UILobby.Current.m_Dimmer.GetComponent<Button>().enabled = false;
     }
 
     void OnDisable()
     {
-        ((Button)(UILobby.Current.m_Dimmer.GetComponent<Button>())).enabled= true;
+        UILobby.Current.m_Dimmer.GetComponent<Button>().enabled= true;
     }
 
     void EnableButton ()
