@@ -38,7 +38,6 @@ public class InGameNetworkStatus : GameNetBehaviour
 
 			int netIndex = 0;
 			int currLatency = InGameReport.Inst.PingLength;
-			netIndex = 0;
 			// Finds the first threshold above the latency; if none, netIndex equals
 			// m_Threshold.Length, so both sprite arrays need one more entry than m_Threshold.
 			for (; netIndex < m_Threshold.Length; ++netIndex)

@@ -43,11 +43,10 @@ public class InGameRankUI : GameNetBehaviour
 			item.m_Rank.current = string.Empty;
 			item.m_Score.text = string.Empty;
 			item.m_SlitherName.text = string.Empty;
-			UIRankText rankText = item.m_Rank;
 			Color color = Color.white;
 			item.m_SlitherName.color = color;
 			item.m_Score.color = color;
-			rankText.outsideColor = color;
+			item.m_Rank.outsideColor = color;
 
 			m_Items.Add(item);
 		}
@@ -59,11 +58,10 @@ public class InGameRankUI : GameNetBehaviour
 		item.m_Rank.current = string.Empty;
 		item.m_Score.text = string.Empty;
 		item.m_SlitherName.text = string.Empty;
-		UIRankText myRankText = item.m_Rank;
 		Color color2 = Color.green;
 		item.m_SlitherName.color = color2;
 		item.m_Score.color = color2;
-		myRankText.outsideColor = color2;
+		item.m_Rank.outsideColor = color2;
 
 		m_MyItem = item;
 	}

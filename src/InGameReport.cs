@@ -89,8 +89,7 @@ public class InGameReport : GameNetBehaviour
         NetworkReachability reachability = Application.internetReachability;
         for (int i = 0; i < NetworkStatus_.Count; i++)
         {
-            int value = NetworkStatus_[i];
-            int roundedValue = value;
+            int roundedValue = NetworkStatus_[i];
             if (roundedValue > 0)
             {
                 if (roundedValue >= 100)

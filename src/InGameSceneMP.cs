@@ -73,8 +73,7 @@ public class InGameSceneMP : InGameScene
             // Uses wall-clock time since entry; this goes negative after the server time ends and
             // keeps counting during pauses.
             float consume = (float)(DateTime.Now - GameRuntimeMP.EnterGameTime).TotalSeconds;
-            float leftSecs = GameRuntimeMP.SceneInitialize.timeLeft - consume;
-            return leftSecs;
+            return GameRuntimeMP.SceneInitialize.timeLeft - consume;
         }
     }
 
