@@ -58,10 +58,10 @@ public class InGameRankUI : GameNetBehaviour
 		item.m_Rank.current = string.Empty;
 		item.m_Score.text = string.Empty;
 		item.m_SlitherName.text = string.Empty;
-		Color color2 = Color.green;
-		item.m_SlitherName.color = color2;
-		item.m_Score.color = color2;
-		item.m_Rank.outsideColor = color2;
+		Color myColor = Color.green;
+		item.m_SlitherName.color = myColor;
+		item.m_Score.color = myColor;
+		item.m_Rank.outsideColor = myColor;
 
 		m_MyItem = item;
 	}
