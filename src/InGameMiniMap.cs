@@ -74,16 +74,16 @@ public class InGameMiniMap : GameNetBehaviour
 
             mini.SetActive(true);
 
-            Vector2 mapCenter = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
+            Vector2 mapBottomLeft = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
             // Normalises to 0..1 across the area; with centre (0,0) and MapRadius 100, head
             // (50,-50) gives (0.75,0.25).
-            Vector2 newPos = (msg.slithers[i].head - mapCenter) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
+            Vector2 newPos = (msg.slithers[i].head - mapBottomLeft) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
 
-            Vector3 lt = mini.transform.localPosition;
-            lt.x = newPos.x * mRectTrans.sizeDelta.x;
+            Vector3 markerPos = mini.transform.localPosition;
+            markerPos.x = newPos.x * mRectTrans.sizeDelta.x;
             // The y value is negated, placing markers downward from the top.
-            lt.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
-            mini.transform.localPosition = lt;
+            markerPos.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
+            mini.transform.localPosition = markerPos;
 
             // 最大优先，其余蓝色
             if (GameRuntimeMP.TeamMode)
@@ -124,13 +124,13 @@ public class InGameMiniMap : GameNetBehaviour
         m_MiniPlayer.gameObject.SetActive(true);
 
         Vector2 lpPos = (Vector2)InGameScene.Inst.LocalSlither.Body.m_Head.position;
-        Vector2 mapCenter = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
+        Vector2 mapBottomLeft = (InGameScene.Inst.MapCenter - InGameScene.Inst.MapRadius * Vector2.one); // 地图左下角
 
-        Vector2 newPos = (lpPos - mapCenter) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
-        Vector3 localPlayerTransform = m_MiniPlayer.transform.localPosition;
-        localPlayerTransform.x = newPos.x * mRectTrans.sizeDelta.x;
-        localPlayerTransform.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
-        m_MiniPlayer.transform.localPosition = localPlayerTransform;
+        Vector2 newPos = (lpPos - mapBottomLeft) / (InGameScene.Inst.MapRadius * 2); // 缩放的像素点位置
+        Vector3 localPlayerPos = m_MiniPlayer.transform.localPosition;
+        localPlayerPos.x = newPos.x * mRectTrans.sizeDelta.x;
+        localPlayerPos.y = (1f - newPos.y) * mRectTrans.sizeDelta.y * -1;
+        m_MiniPlayer.transform.localPosition = localPlayerPos;
     }
 
     public override void OnRpcKiller(GameMessages.RpcKiller killer)
