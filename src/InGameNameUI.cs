@@ -128,17 +128,17 @@ public class InGameNameUI : GameNetBehaviour
             // second part.
             if (sp.GetLevel >= 2 && !item.hasArea && !string.IsNullOrEmpty(sp.playerArea))
             {
-                var si = string.Empty;
-                var ss = sp.playerArea.Split(' ');
-                if (ss.Length == 2)
+                var area = string.Empty;
+                var areaParts = sp.playerArea.Split(' ');
+                if (areaParts.Length == 2)
                 {
-                    si = ss[1];
+                    area = areaParts[1];
                 }
                 else
                 {
-                    si = ss[0];
+                    area = areaParts[0];
                 }
-                item.SetArea(si);      //处理OverseaServer中省市信息过长的问题
+                item.SetArea(area);      //处理OverseaServer中省市信息过长的问题
             }
 
             if (sp.Id == InGameScene.Inst.LocalSlitherId) // 本地玩家缓存一下
