@@ -33,12 +33,12 @@ public class InGameFlowerPanel : GameNetBehaviour
                 var item = m_Flowers[i];
                 if (item != null)
                 {
-                    var FlowerRpc = item.GetComponent<InGameFlowerItem>();
+                    var flowerItem = item.GetComponent<InGameFlowerItem>();
                     // Show runs every frame once the count reaches m_FlowerShowNum, rearming the
                     // removal timer each time.
-                    if (FlowerRpc.m_Num >= m_FlowerShowNum)
+                    if (flowerItem.m_Num >= m_FlowerShowNum)
                     {
-                        FlowerRpc.Show();
+                        flowerItem.Show();
                     }
                 }
             }
