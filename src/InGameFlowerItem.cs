@@ -16,7 +16,7 @@ public class InGameFlowerItem : MonoBehaviour
     Tweener tw;
 
     int addNum = 0;
-    bool removeSelfLock = false;
+    bool tweenLock = false;
 
     public void Show()
     {
@@ -58,7 +58,7 @@ public class InGameFlowerItem : MonoBehaviour
         // Clearing the lock lets Update start a new chain when more gifts arrive.
         if (this.addNum <= 0)
         {
-            this.removeSelfLock = false;
+            this.tweenLock = false;
             return;
         }
 
@@ -82,10 +82,10 @@ public class InGameFlowerItem : MonoBehaviour
 
     void Update()
     {
-        if (this.addNum > 0 && !this.removeSelfLock)
+        if (this.addNum > 0 && !this.tweenLock)
         {
             // The lock keeps Update from starting a second chain while one is running.
-            this.removeSelfLock = true;
+            this.tweenLock = true;
             this.DoTween();
         }
     }
