@@ -31,7 +31,7 @@ public class InGameReport : GameNetBehaviour
         }
     }
 
-    public override void OnPong(GameMessages.RpcPong r)
+    public override void OnPong(GameMessages.RpcPong rpc)
     {
         // Round trip in milliseconds from the matching SendPing timestamp; the next ping is
         // scheduled only after a pong, so one is outstanding at a time.
@@ -40,7 +40,7 @@ public class InGameReport : GameNetBehaviour
         Invoke("SendPing", m_PingInterval);
     }
 
-    public override void OnGameOver(GameMessages.RpcGameOver r)
+    public override void OnGameOver(GameMessages.RpcGameOver rpc)
     {
         if (LocalPlayerDatabase.Settings.enableInGameReport)
         {
@@ -72,11 +72,11 @@ public class InGameReport : GameNetBehaviour
 
     void SendPing()
     {
-        var r = new GameMessages.CmdPing();
-        r.i = 0;
+        var ping = new GameMessages.CmdPing();
+        ping.i = 0;
         lastTimestamp_ = MathUtility.timestamp;
         isWaitingPong_ = true;
-        GameNetManager.Inst.Send(r);
+        GameNetManager.Inst.Send(ping);
     }
 
     void RecordNetworkStatus()
@@ -140,34 +140,34 @@ public class InGameReport : GameNetBehaviour
     void ReportSystemPing()
     {
         // -1 stays unrounded and marks a ping that never completed.
-        int p = -1;
+        int pingTime = -1;
         if (systemPing_ != null && systemPing_.isDone)
         {
-            p = systemPing_.time;
+            pingTime = systemPing_.time;
         }
 
-        if (p > 0)
+        if (pingTime > 0)
         {
-            if (p >= 100)
+            if (pingTime >= 100)
             {
-                p -= p % 100;
+                pingTime -= pingTime % 100;
             }
             else
             {
-                p -= p % 10;
+                pingTime -= pingTime % 10;
             }
         }
 
-        DCEvent.onEvent("NetDelay", p.ToString());
-        DCEvent.onEvent("NetDelay_" + GameNetManager.Inst.Host, p.ToString());
+        DCEvent.onEvent("NetDelay", pingTime.ToString());
+        DCEvent.onEvent("NetDelay_" + GameNetManager.Inst.Host, pingTime.ToString());
         NetworkReachability reachability = Application.internetReachability;
         if (reachability == NetworkReachability.ReachableViaLocalAreaNetwork)
         {
-            DCEvent.onEvent("NetDelay_Wifi", p.ToString());
+            DCEvent.onEvent("NetDelay_Wifi", pingTime.ToString());
         }
         else if (reachability == NetworkReachability.ReachableViaCarrierDataNetwork)
         {
-            DCEvent.onEvent("NetDelay_4G", p.ToString());
+            DCEvent.onEvent("NetDelay_4G", pingTime.ToString());
         }
     }
 

@@ -142,7 +142,7 @@ public abstract class InGameScene : GameNetBehaviour
         m_SuddenViewCache = 0;
     }
 
-    public override void OnReSpawn(GameMessages.RpcReSpawn r)
+    public override void OnReSpawn(GameMessages.RpcReSpawn rpc)
     {
         ResetSuddenView();
     }
