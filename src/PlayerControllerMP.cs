@@ -11,9 +11,9 @@ public class PlayerControllerMP : PlayerController
     public float m_SendIntervalFast = 0.05f;
 
     /// <summary>
-    /// Holds the time of the last send, not a countdown, despite the name.
+    /// Holds the time of the last send.
     /// </summary>
-    float m_SendTimeLeft = 0;
+    float m_LastSendTime = 0;
 
     bool m_LocalDie = false;
 
@@ -40,19 +40,19 @@ public class PlayerControllerMP : PlayerController
         // its body is sent.
         if (m_SlitherPlayerMP.m_ForceSyncFromServer || m_SlitherPlayerMP.m_SyncStatePublic != SlitherPlayerMP.SyncStateType.FromLocal)
         {
-            if (InGameSceneMP.Inst.Time - m_SendTimeLeft > sendInterval)
+            if (InGameSceneMP.Inst.Time - m_LastSendTime > sendInterval)
             {
                 SendCmd();
-                m_SendTimeLeft = InGameSceneMP.Inst.Time;
+                m_LastSendTime = InGameSceneMP.Inst.Time;
             }
         }
         else
         {
             base.Update();
-            if (InGameSceneMP.Inst.Time - m_SendTimeLeft > sendInterval)
+            if (InGameSceneMP.Inst.Time - m_LastSendTime > sendInterval)
             {
                 SendSelf();
-                m_SendTimeLeft = InGameSceneMP.Inst.Time;
+                m_LastSendTime = InGameSceneMP.Inst.Time;
             }
         }
 
