@@ -852,18 +852,18 @@ public static class LocalPlayerDatabase
         // 当玩家没有头像时，尝试加载使用第一张已经通过审核的
         if (string.IsNullOrEmpty(PlayerInfo.publicInfo.iconURL))
         {
-            int firstUntreatedIconID = -1;
+            int firstApprovedPhotoID = -1;
             for (int i = 0; i < rsp.iconURL.Length; ++i)
             {
                 if (rsp.reviewState[i] == (int)GameMessages.PhotoReviewState.REVIEW_STATE_SUCCESSFUL)
                 {
-                    firstUntreatedIconID = rsp.id[i];
+                    firstApprovedPhotoID = rsp.id[i];
                     break;
                 }
             }
-            if (firstUntreatedIconID != -1)
+            if (firstApprovedPhotoID != -1)
             {
-                ChangeIcon(firstUntreatedIconID);
+                ChangeIcon(firstApprovedPhotoID);
             }
         }
         Invoke(OnPhotoListChanged);
