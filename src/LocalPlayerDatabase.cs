@@ -1060,7 +1060,7 @@ public static class LocalPlayerDatabase
     {
         if (ArrayUtility.Remove(ref Follows.followIDs, friendID))
         {
-            bool removed = ArrayUtility.Remove(ref Follows.friendIDs, friendID);
+            ArrayUtility.Remove(ref Follows.friendIDs, friendID);
 
             PlayerInfo.followNum -= 1;
 
