@@ -195,11 +195,9 @@ public class MyPhotoUI : MonoBehaviour
     /// </summary>
     private void OnImageLoad(string path, Texture2D texture)
     {
-        var texture1 = TextureUtility.CropTexture(texture, 1.0f);
-        var texture2 = TextureUtility.RescaleAndKeepAspect(texture1, GameSettings.Inst.m_PhotoMaxResolution);
-        var texture3 = TextureUtility.RescaleAndKeepAspect(texture2, GameSettings.Inst.m_PhotoPreviewResolution);
-        var thumb = texture3;
-        var photo = texture2;
+        var cropped = TextureUtility.CropTexture(texture, 1.0f);
+        var photo = TextureUtility.RescaleAndKeepAspect(cropped, GameSettings.Inst.m_PhotoMaxResolution);
+        var thumb = TextureUtility.RescaleAndKeepAspect(photo, GameSettings.Inst.m_PhotoPreviewResolution);
         LocalPlayerDatabase.UploadPhoto(thumb, photo, () =>
         {
             UILobby.Current.ShowTips(Localization.TipsPhotoUploaded, 1);
