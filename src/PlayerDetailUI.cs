@@ -14,10 +14,10 @@ public class PlayerDetailUI : MonoBehaviour
     /// </summary>
     public void SetInfo(GameMessages.PlayerPublicInfo info, uint playerID, bool prohibitOperation)
     {
-        var showEnterButtons = playerID != LocalPlayerDatabase.LoginInfo.roleID && !prohibitOperation;
-        m_FollowStateItem.gameObject.SetActive(showEnterButtons);
+        var showFollowAndFlower = playerID != LocalPlayerDatabase.LoginInfo.roleID && !prohibitOperation;
+        m_FollowStateItem.gameObject.SetActive(showFollowAndFlower);
         m_FollowStateItem.SetFollowInfo(playerID, info.accountName);
-        m_FlowerButton.gameObject.SetActive(showEnterButtons);
+        m_FlowerButton.gameObject.SetActive(showFollowAndFlower);
         m_FlowerButton.SetFlowerInfo(playerID, info.accountName);
         m_PlayerInfo.UseOtherPlayerInfo(info);
         // The space button is hidden while an in-game scene exists.
