@@ -231,7 +231,7 @@ public class MySpaceUI : MonoBehaviour
     /// Reports the entry source only when the top page is the social or ranks page; any other page
     /// reports nothing.
     /// </summary>
-    private void ReportEnterFromEvent(GameMessages.Event convertedEvent)
+    private void ReportEnterFromEvent(GameMessages.Event eventID)
     {
         var stateUI = UILobby.Current.GetTopStateCurrentPage();
         if (stateUI == null)
@@ -240,11 +240,11 @@ public class MySpaceUI : MonoBehaviour
         }
         if (stateUI.GetComponent<SocialUI>() != null)
         {
-            LocalPlayerDatabase.ReportEvent(convertedEvent, ((int)GameMessages.EnterState.ENTER_STATE_SOCIAL).ToString());
+            LocalPlayerDatabase.ReportEvent(eventID, ((int)GameMessages.EnterState.ENTER_STATE_SOCIAL).ToString());
         }
         else if (stateUI.GetComponent<RanksUI>() != null)
         {
-            LocalPlayerDatabase.ReportEvent(convertedEvent, ((int)GameMessages.EnterState.ENTER_STATE_RANK).ToString());
+            LocalPlayerDatabase.ReportEvent(eventID, ((int)GameMessages.EnterState.ENTER_STATE_RANK).ToString());
         }
     }
 }
