@@ -18,7 +18,7 @@ public class ShareManager : MonoBehaviour
 
   private Delegates.VoidCallback mOnSuccessCallback;
   private Delegates.VoidCallback mOnFailCallback;
-  private Delegates.VoidCallback mOnCancelCancel;
+  private Delegates.VoidCallback mOnCancelCallback;
 
   private ShareMethod mShareMethod = ShareMethod.ByShareSDK;
   private ShareSDK mShareSDKAgent;
@@ -101,7 +101,7 @@ public class ShareManager : MonoBehaviour
     // pending.
     mOnSuccessCallback = aOnSuccess;
     mOnFailCallback = aOnFail;
-    mOnCancelCancel = aOnCancel;
+    mOnCancelCallback = aOnCancel;
 
     switch (mShareMethod)
     {
@@ -184,9 +184,9 @@ public class ShareManager : MonoBehaviour
     }
     else if (retCode == 0)
     {
-      if (mOnCancelCancel != null)
+      if (mOnCancelCallback != null)
       {
-        mOnCancelCancel();
+        mOnCancelCallback();
       }
     }
   }
