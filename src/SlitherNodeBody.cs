@@ -14,7 +14,7 @@ public class SlitherNodeBody : SlitherBody {
     /// <summary>
     /// The first call is skipped, so the mesh is built from the second call onward.
     /// </summary>
-    protected override void UpdateMeshes(Mesh headMesh, Mesh shadowMesh) {
+    protected override void UpdateMeshes(Mesh mesh, Mesh glowMesh) {
         if (m_SkipFirstUpdate) {
             m_SkipFirstUpdate = false;
             return;
@@ -23,8 +23,8 @@ public class SlitherNodeBody : SlitherBody {
         // m_GlowIndices by node index.
         UpdateSkinArray();
         UpdateMeshes();
-        SetMesh(headMesh, m_Vertices, m_SkinUVs, m_Triangles);
-        SetMesh(shadowMesh, m_ShadowPositions, m_GlowUVs, m_ShadowTriangles);
+        SetMesh(mesh, m_Vertices, m_SkinUVs, m_Triangles);
+        SetMesh(glowMesh, m_GlowPositions, m_GlowUVs, m_GlowTriangles);
     }
 
     void SetMesh(Mesh mesh, List<Vector3> positions, List<Vector2> uvs, List<int> triangles) {
@@ -64,11 +64,11 @@ public class SlitherNodeBody : SlitherBody {
     /// call, so a mesh must be set from them before another body rebuilds.
     /// </summary>
     static List<Vector3> m_Vertices = new List<Vector3>(InitCapacity);
-    static List<Vector3> m_ShadowPositions = new List<Vector3>(InitCapacity);
+    static List<Vector3> m_GlowPositions = new List<Vector3>(InitCapacity);
     static List<Vector2> m_SkinUVs = new List<Vector2>(InitCapacity);
     static List<Vector2> m_GlowUVs = new List<Vector2>(InitCapacity);
     static List<int> m_Triangles = new List<int>(InitCapacity);
-    static List<int> m_ShadowTriangles = new List<int>(InitCapacity);
+    static List<int> m_GlowTriangles = new List<int>(InitCapacity);
     static List<int> m_SkinIndices = new List<int>(InitCapacity);
     static List<int> m_GlowIndices = new List<int>(InitCapacity);
 
@@ -76,9 +76,9 @@ public class SlitherNodeBody : SlitherBody {
         m_Vertices.Clear();
         m_SkinUVs.Clear();
         m_Triangles.Clear();
-        m_ShadowPositions.Clear();
+        m_GlowPositions.Clear();
         m_GlowUVs.Clear();
-        m_ShadowTriangles.Clear();
+        m_GlowTriangles.Clear();
         AABB area = PlayerCamera.Inst.WorldAABB;
         float quadTexHalfSize = 0.5f * Width;
         List<Vector2> coreNodes = Points;
@@ -135,17 +135,17 @@ public class SlitherNodeBody : SlitherBody {
                 float deltaTime = -m_GlowParams.y * Time.time;
                 float glowIntensity = baseGlowIntensity * (Mathf.Sin(lightIndex * m_GlowParams.x + deltaTime) * m_GlowParams.z + m_GlowParams.w);
                 if (glowIntensity > 0) {
-                    int shadowOffset = m_ShadowPositions.Count;
+                    int glowOffset = m_GlowPositions.Count;
                     pos1 = coreNodes[index] + perpDistOffset * glowWidth + dir * glowWidth;
                     pos2 = coreNodes[index] - perpDistOffset * glowWidth + dir * glowWidth;
                     pos3 = coreNodes[index] + perpDistOffset * glowWidth - dir * glowWidth;
                     pos4 = coreNodes[index] - perpDistOffset * glowWidth - dir * glowWidth;
-                    m_ShadowPositions.Add(MathUtility.ExpandZ(pos1, glowIntensity));
-                    m_ShadowPositions.Add(MathUtility.ExpandZ(pos2, glowIntensity));
-                    m_ShadowPositions.Add(MathUtility.ExpandZ(pos3, glowIntensity));
-                    m_ShadowPositions.Add(MathUtility.ExpandZ(pos4, glowIntensity));
+                    m_GlowPositions.Add(MathUtility.ExpandZ(pos1, glowIntensity));
+                    m_GlowPositions.Add(MathUtility.ExpandZ(pos2, glowIntensity));
+                    m_GlowPositions.Add(MathUtility.ExpandZ(pos3, glowIntensity));
+                    m_GlowPositions.Add(MathUtility.ExpandZ(pos4, glowIntensity));
                     m_GlowUVs.AddRange(AcquireCacheUVs(GameSettings.TexType.Glow, m_GlowIndices[index]));
-                    AddTriangle(m_ShadowTriangles, shadowOffset);
+                    AddTriangle(m_GlowTriangles, glowOffset);
                 }
             }
         }
