@@ -39,23 +39,23 @@ public class SlitherNodeBody : SlitherBody {
     /// still counted once before moving on.
     /// </summary>
     struct CountArray {
-        int m_Size;
+        int m_Index;
         int m_Count;
         int[] m_Sizes;
 
         public void Begin(int[] sizes) {
             m_Sizes = sizes;
-            m_Size = 0;
+            m_Index = 0;
             m_Count = 0;
         }
 
         public int Next() {
-            if (m_Count >= m_Sizes[m_Size]) {
-                m_Size = (m_Size + 1) % m_Sizes.Length;
+            if (m_Count >= m_Sizes[m_Index]) {
+                m_Index = (m_Index + 1) % m_Sizes.Length;
                 m_Count = 0;
             }
             m_Count++;
-            return m_Size;
+            return m_Index;
         }
     }
 
@@ -121,19 +121,19 @@ public class SlitherNodeBody : SlitherBody {
             AddTriangle(m_Triangles, vertexOffset);
             // The front edge uses the light phase one head width further along, so shading varies
             // across the quad.
-            float ob1 = PackLight(m_LightParams, lightIndex + Width, mainOpacity);
-            float o0 = PackLight(m_LightParams, lightIndex, mainOpacity);
-            m_Vertices.Add(MathUtility.ExpandZ(pos1, ob1));
-            m_Vertices.Add(MathUtility.ExpandZ(pos2, ob1));
-            m_Vertices.Add(MathUtility.ExpandZ(pos3, o0));
-            m_Vertices.Add(MathUtility.ExpandZ(pos4, o0));
+            float frontLight = PackLight(m_LightParams, lightIndex + Width, mainOpacity);
+            float backLight = PackLight(m_LightParams, lightIndex, mainOpacity);
+            m_Vertices.Add(MathUtility.ExpandZ(pos1, frontLight));
+            m_Vertices.Add(MathUtility.ExpandZ(pos2, frontLight));
+            m_Vertices.Add(MathUtility.ExpandZ(pos3, backLight));
+            m_Vertices.Add(MathUtility.ExpandZ(pos4, backLight));
             m_SkinUVs.AddRange(AcquireCacheUVs(GameSettings.TexType.Skin, m_SkinIndices[index]));
             AddTriangle(m_Triangles, vertexOffset + 4);
             // Glow quads go to a separate mesh and are skipped when the pulsing intensity is not
             // positive.
             if (baseGlowIntensity > 0) {
-                float deltaTime = -m_GlowParams.y * Time.time;
-                float glowIntensity = baseGlowIntensity * (Mathf.Sin(lightIndex * m_GlowParams.x + deltaTime) * m_GlowParams.z + m_GlowParams.w);
+                float glowPhase = -m_GlowParams.y * Time.time;
+                float glowIntensity = baseGlowIntensity * (Mathf.Sin(lightIndex * m_GlowParams.x + glowPhase) * m_GlowParams.z + m_GlowParams.w);
                 if (glowIntensity > 0) {
                     int glowOffset = m_GlowPositions.Count;
                     pos1 = coreNodes[index] + perpDistOffset * glowWidth + dir * glowWidth;
@@ -156,13 +156,13 @@ public class SlitherNodeBody : SlitherBody {
     void UpdateSkinArray() {
         m_SkinIndices.Clear();
         m_GlowIndices.Clear();
-        List<Vector2> temp = Points;
+        List<Vector2> nodes = Points;
         var skinItem = LocalResources.SkinTable.Find(m_SkinID);
         if (skinItem == null) {
             // With no skin entry, every node uses index 0 for both skin and glow.
-            var value = Enumerable.Repeat<int>(0, temp.Count);
-            m_SkinIndices.AddRange(value);
-            m_GlowIndices.AddRange(value);
+            var zeros = Enumerable.Repeat<int>(0, nodes.Count);
+            m_SkinIndices.AddRange(zeros);
+            m_GlowIndices.AddRange(zeros);
         } else {
             CountArray skinIterator, glowIterator;
             skinIterator = new CountArray();
@@ -171,7 +171,7 @@ public class SlitherNodeBody : SlitherBody {
             m_HasHeadTexture = !string.IsNullOrEmpty(skinItem.HeadSpritePath);
             skinIterator.Begin(skinItem.SkinCountArray);
             glowIterator.Begin(skinItem.GlowCountArray);
-            for (int i = 0; i < temp.Count; i++) {
+            for (int i = 0; i < nodes.Count; i++) {
                 int glowIndex = skinItem.GlowIndexArray[glowIterator.Next()];
                 int skinIndex = 0;
                 // Head and tail overrides do not advance the skin iterator, so the pattern
@@ -180,7 +180,7 @@ public class SlitherNodeBody : SlitherBody {
                     skinIndex = skinItem.HeadIndex;
                 } else if (m_HasHeadTexture && i == 0) {
                     skinIndex = 0;
-                } else if (skinItem.TailIndex >= 0 && i == temp.Count - 1) {
+                } else if (skinItem.TailIndex >= 0 && i == nodes.Count - 1) {
                     skinIndex = skinItem.TailIndex;
                 } else {
                     skinIndex = skinItem.SkinIndexArray[skinIterator.Next()];
@@ -203,8 +203,8 @@ public class SlitherNodeBody : SlitherBody {
             m_CacheUVs[0] = new Dictionary<int, Vector2[]>();
             m_CacheUVs[1] = new Dictionary<int, Vector2[]>();
         }
-        var skinTable = m_CacheUVs[(int)texType];
-        if (!skinTable.ContainsKey(index)) {
+        var uvTable = m_CacheUVs[(int)texType];
+        if (!uvTable.ContainsKey(index)) {
             var uvs = new Vector2[4];
             {
                 uvs[0] = GameSettings.Inst.TransformUV(texType, index, new Vector2(1, 1));
@@ -212,9 +212,9 @@ public class SlitherNodeBody : SlitherBody {
                 uvs[2] = GameSettings.Inst.TransformUV(texType, index, new Vector2(1, 0));
                 uvs[3] = GameSettings.Inst.TransformUV(texType, index, new Vector2(0, 0));
             }
-            skinTable.Add(index, uvs);
+            uvTable.Add(index, uvs);
         }
-        return skinTable[index];
+        return uvTable[index];
     }
 
     /// <summary>
