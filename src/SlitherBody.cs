@@ -513,8 +513,7 @@ public class SlitherBody : MonoBehaviour
         // gives -90 degrees.
         float sign = (dirN.x > 0f) ? -1f : 1f;
         float deg = Mathf.Acos(cosA) * sign;
-        var rot = Quaternion.Euler(0, 0, deg * Mathf.Rad2Deg);
-        return rot;
+        return Quaternion.Euler(0, 0, deg * Mathf.Rad2Deg);
     }
     #endregion
 

@@ -386,8 +386,7 @@ public class SlitherPlayerMP : SlitherMP
   {
     if (Application.isPlaying && m_ReceivedBodyInfo != null)
     {
-      var color = Color.cyan;
-      Gizmos.color = color;
+      Gizmos.color = Color.cyan;
 
       if (m_HeadInfo != null)
       {
