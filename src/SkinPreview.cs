@@ -19,7 +19,7 @@ public class SkinPreview : MonoBehaviour
         m_Camera.targetTexture = rt;
         // The aspect is set to match the target texture so the preview is not stretched on
         // non-square textures.
-        m_Camera.aspect = (float)rt.width / (float)rt.height;
+        m_Camera.aspect = (float)rt.width / rt.height;
         m_Camera.Render();
     }
 
