@@ -123,7 +123,7 @@ public class SlitherPlayerMP : SlitherMP
 
   private void UpdateBodyPoints()
   {
-    bool updateCollision = false;
+    bool moved = false;
 
     var velocity = m_Body.TargetSpeed;
     var delta = Time.time - m_LastUpdateTime;
@@ -142,7 +142,7 @@ public class SlitherPlayerMP : SlitherMP
 
         m_ClientPoints[0] += duration * velocity;
 
-        updateCollision = true;
+        moved = true;
       }
 
       // Only whole steps are consumed. The remainder carries into the next frame, so the step rate
@@ -150,7 +150,7 @@ public class SlitherPlayerMP : SlitherMP
       m_LastUpdateTime += roundCount * duration;
     }
 
-    if (updateCollision)
+    if (moved)
     {
       UpdateServerPoints();
 
@@ -210,15 +210,15 @@ public class SlitherPlayerMP : SlitherMP
 
     // Needs at least two client points, because the tail direction is taken from the last pair.
     var count = CalculatePointCount();
-    var p1 = m_ClientPoints[m_ClientPoints.Count - 1];
-    var p0 = p1 - m_ClientPoints[m_ClientPoints.Count - 2];
+    var tail = m_ClientPoints[m_ClientPoints.Count - 1];
+    var tailDirection = tail - m_ClientPoints[m_ClientPoints.Count - 2];
 
     while (m_ClientPoints.Count < count)
     {
       // Extra points are appended a hundredth of the tail direction further out, so growth appears
       // gradually as the points spread.
-      p1 += p0 * 0.01f;
-      m_ClientPoints.Add(p1);
+      tail += tailDirection * 0.01f;
+      m_ClientPoints.Add(tail);
     }
 
     while (m_ClientPoints.Count > count)
