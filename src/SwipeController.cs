@@ -75,8 +75,8 @@ public class SwipeController : UIPointerBehaviour {
         var cfg = m_Configs[m_CurrentConfigIndex];
         Vector2 current = Destination;
         Vector2 diff = Vector2.zero;
-        // This is the larger screen side despite its name; radii in Params are fractions of it.
-        int shortSize = Mathf.Max(Screen.width, Screen.height);
+        // This is the larger screen side; radii in Params are fractions of it.
+        int longSide = Mathf.Max(Screen.width, Screen.height);
         m_Area = m_RectTransform.rect;
         switch (m_State) {
             case State.None:
@@ -85,12 +85,12 @@ public class SwipeController : UIPointerBehaviour {
                 // so the initial direction keeps the snake on course.
                 Vector2 direction = PlayerController.Inst.GetTargetDirection();
                 var theta = Mathf.Atan2(direction.y, direction.x);
-                m_Origin.x = current.x - cfg.m_InitRadius * shortSize * Mathf.Cos(theta);
-                m_Origin.y = current.y - cfg.m_InitRadius * shortSize * Mathf.Sin(theta);
+                m_Origin.x = current.x - cfg.m_InitRadius * longSide * Mathf.Cos(theta);
+                m_Origin.y = current.y - cfg.m_InitRadius * longSide * Mathf.Sin(theta);
                 diff = current - m_Origin;
                 break;
             case State.Moving:
-                var limitRadius = cfg.m_RadiusLimit * shortSize;
+                var limitRadius = cfg.m_RadiusLimit * longSide;
                 diff = current - m_Origin;
                 // Fixed mode clamps the handle offset; floating mode drags the origin so it stays
                 // within the limit radius.
