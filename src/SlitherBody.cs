@@ -389,9 +389,9 @@ public class SlitherBody : MonoBehaviour
             var updateTimes = Mathf.CeilToInt(framePercent);
             for (int i = 0; i < updateTimes; ++i)
             {
-                var tail = Mathf.Min(framePercent - i, 1f);
-                UpdateBodyPoints(tail);
-                mPoints[0] += deltaPos * tail / framePercent;
+                var fraction = Mathf.Min(framePercent - i, 1f);
+                UpdateBodyPoints(fraction);
+                mPoints[0] += deltaPos * fraction / framePercent;
             }
         }
     }
