@@ -454,7 +454,7 @@ public class SlitherBody : MonoBehaviour
 
     private void UpdateBounds(bool inView = true)
     {
-        AABB2D bounds; bounds = new AABB2D(); bounds.Clear();
+        AABB2D bounds = new AABB2D(); bounds.Clear();
         if (inView)
         {
             for (int i = 0; i < mPoints.Count; ++i)

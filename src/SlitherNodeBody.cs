@@ -164,9 +164,8 @@ public class SlitherNodeBody : SlitherBody {
             m_SkinIndices.AddRange(zeros);
             m_GlowIndices.AddRange(zeros);
         } else {
-            CountArray skinIterator, glowIterator;
-            skinIterator = new CountArray();
-            glowIterator = new CountArray();
+            CountArray skinIterator = new CountArray();
+            CountArray glowIterator = new CountArray();
             m_ShadowIndex = skinItem.ShadowIndex;
             m_HasHeadTexture = !string.IsNullOrEmpty(skinItem.HeadSpritePath);
             skinIterator.Begin(skinItem.SkinCountArray);

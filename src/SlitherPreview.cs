@@ -42,8 +42,7 @@ public class SlitherPreview : MonoBehaviour {
         m_Delta = (Time.time - m_StartTime);
         float totalDist = 0.0f;
         for (int i = 0; i < m_PointCount; i++) {
-            Vector2 pos;
-            pos = new Vector2();
+            Vector2 pos = new Vector2();
             var y = i * m_Width;
             var swingMagnitudeTime = ((float)i) / m_PointCount;
             // Sideways sway: m_SwingPeriod acts as cycles per second, and the amplitude curve is
