@@ -25,8 +25,8 @@ public class StoreSkinItem : MonoBehaviour
 
     void Awake()
     {
-        var pr = m_Preview.rectTransform.rect;
-        m_PreviewTexture = new RenderTexture((int)pr.width, (int)pr.height, 16);
+        var rect = m_Preview.rectTransform.rect;
+        m_PreviewTexture = new RenderTexture((int)rect.width, (int)rect.height, 16);
         m_Preview.texture = m_PreviewTexture;
         m_Button = GetComponent<UISelectableButton>();
     }
