@@ -220,14 +220,14 @@ namespace LightNet
         {
             if (attributes != null && attributes.Length > 0)
             {
-                PackFloatAsUInt16 float2UInt16 = (PackFloatAsUInt16)LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
+                PackFloatAsUInt16 float2UInt16 = LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
                 if (float2UInt16 != null)
                 {
                     var value = float2UInt16.UnPack(BitConverter.ToUInt16(bytes, offset));
                     offset += 2;
                     return value;
                 }
-                PackFloatAsInt16 float2Int16 = (PackFloatAsInt16)LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
+                PackFloatAsInt16 float2Int16 = LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
                 if (float2Int16 != null)
                 {
                     var value = float2Int16.UnPack(BitConverter.ToInt16(bytes, offset));
@@ -249,7 +249,7 @@ namespace LightNet
         {
             if (attributes != null && attributes.Length > 0)
             {
-                FixedSizeString fixedStr = (FixedSizeString)LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
+                FixedSizeString fixedStr = LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
                 if (fixedStr != null)
                 {
                     var fixedStrValue = Encoding.UTF8.GetString(bytes, offset, fixedStr.size).TrimEnd('\0');
@@ -318,7 +318,7 @@ namespace LightNet
 
             if (attributes != null && attributes.Length > 0)
             {
-                PackFloatAsUInt16 float2UInt16 = (PackFloatAsUInt16)LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
+                PackFloatAsUInt16 float2UInt16 = LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
                 if (float2UInt16 != null)
                 {
                     for (int i = 0; i < count; i++)
@@ -333,15 +333,15 @@ namespace LightNet
                     return dataList;
                 }
 
-                PackFloatAsInt16 float2Int16 = (PackFloatAsInt16)LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
+                PackFloatAsInt16 float2Int16 = LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
                 if (float2Int16 != null)
                 {
                     for (int i = 0; i < count; i++)
                     {
                         var value = new Vector2();
-                        value.x = (float)float2Int16.UnPack(BitConverter.ToInt16(bytes, offset));
+                        value.x = float2Int16.UnPack(BitConverter.ToInt16(bytes, offset));
                         offset += 2;
-                        value.y = (float)float2Int16.UnPack(BitConverter.ToInt16(bytes, offset));
+                        value.y = float2Int16.UnPack(BitConverter.ToInt16(bytes, offset));
                         offset += 2;
                         dataList[i] = value;
                     }

@@ -220,7 +220,7 @@ namespace LightNet
             byte[] byts = Encoding.UTF8.GetBytes(value ?? string.Empty);
             if (attributes != null && attributes.Length > 0)
             {
-                FixedSizeString attri = (FixedSizeString)LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
+                FixedSizeString attri = LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
                 if (attri != null)
                 {
                     Array.Resize<byte>(ref byts, attri.size);
@@ -240,13 +240,13 @@ namespace LightNet
         {
             if (attributes != null && attributes.Length > 0)
             {
-                PackFloatAsUInt16 float2UInt16 = (PackFloatAsUInt16)LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
+                PackFloatAsUInt16 float2UInt16 = LightMessageRegister.GetAttribute<PackFloatAsUInt16>(attributes);
                 if (float2UInt16 != null)
                 {
                     writer.Write(float2UInt16.Pack(value));
                     return;
                 }
-                PackFloatAsInt16 float2Int16 = (PackFloatAsInt16)LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
+                PackFloatAsInt16 float2Int16 = LightMessageRegister.GetAttribute<PackFloatAsInt16>(attributes);
                 if (float2Int16 != null)
                 {
                     writer.Write(float2Int16.Pack(value));
@@ -262,7 +262,7 @@ namespace LightNet
             _writer.Write(_value.Count);
             if (_attributes != null && _attributes.Length > 0)
             {
-                PackFloatAsUInt16 float2UInt16 = (PackFloatAsUInt16)LightMessageRegister.GetAttribute<PackFloatAsUInt16>(_attributes);
+                PackFloatAsUInt16 float2UInt16 = LightMessageRegister.GetAttribute<PackFloatAsUInt16>(_attributes);
                 if (float2UInt16 != null)
                 {
                     for (int i = 0; i < _value.Count; i++)
@@ -272,7 +272,7 @@ namespace LightNet
                     }
                     return;
                 }
-                PackFloatAsInt16 float2Int16 = (PackFloatAsInt16)LightMessageRegister.GetAttribute<PackFloatAsInt16>(_attributes);
+                PackFloatAsInt16 float2Int16 = LightMessageRegister.GetAttribute<PackFloatAsInt16>(_attributes);
                 if (float2Int16 != null)
                 {
                     for (int i = 0; i < _value.Count; i++)
