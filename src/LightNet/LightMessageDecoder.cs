@@ -22,10 +22,9 @@ namespace LightNet
             object msg = null;
             if (binPack.protocalID == LightMessageRegister.JSON_PROTOCAL)
             {
-                Byte[] bytes = binPack.data;
                 // Only the first Length bytes are decoded, because data can be larger than the
                 // payload.
-                string json = Encoding.UTF8.GetString(bytes, 0, binPack.Length);
+                string json = Encoding.UTF8.GetString(binPack.data, 0, binPack.Length);
                 msg = UnPackJson(json);
             }
             else

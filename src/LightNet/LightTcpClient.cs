@@ -298,8 +298,7 @@ namespace LightNet
 			{
 				if (!m_ReConnectError)
 				{
-					int receiveSize = receiveBuffer.Length;
-					tcpClient.GetStream().BeginRead(receiveBuffer, 0, receiveSize, new AsyncCallback(ReceiveCallback), tcpClient);
+					tcpClient.GetStream().BeginRead(receiveBuffer, 0, receiveBuffer.Length, new AsyncCallback(ReceiveCallback), tcpClient);
 				}
 			}
 			catch (Exception e)
