@@ -98,13 +98,13 @@ namespace LightNet
         }
 
         /// <summary>
-        /// Despite the parameter name, this value is stored under "msg_id", and the caller passes
-        /// the message ID. The message is nested as an object under "msg".
+        /// The message ID is stored under "msg_id", and the message is nested as an object under
+        /// "msg".
         /// </summary>
-        public static String PackJsonMessageID<T>(ushort _protocalID, T _msg) 
+        public static String PackJsonMessageID<T>(ushort _msgID, T _msg) 
         {
             JsonObject jsonObj = new JsonObject();
-            jsonObj[LightMessageRegister.MSG_ID] = _protocalID;
+            jsonObj[LightMessageRegister.MSG_ID] = _msgID;
             jsonObj[LightMessageRegister.MSG_CONTENT] = _msg;
             return jsonObj.ToString();
         }
@@ -294,12 +294,12 @@ namespace LightNet
         /// Every element gets the field's attributes, so for example a FixedSizeString on a
         /// string[] field applies to each element.
         /// </summary>
-        static void WriteArray(BinaryWriter _writer, Type _fieldType, IList _value, object[] _attributes)
+        static void WriteArray(BinaryWriter _writer, Type _elementType, IList _value, object[] _attributes)
         {
             _writer.Write(_value.Count);
             for (int i = 0; i < _value.Count; i++)
             {
-                WriteTypeValue(_writer, _value[i], _fieldType, _attributes);
+                WriteTypeValue(_writer, _value[i], _elementType, _attributes);
             }
         }
 
