@@ -158,11 +158,11 @@ namespace LightNet
 			}
 		}
 
-		private void ReceiveAsync(UdpClient tcpClient)
+		private void ReceiveAsync(UdpClient udpClient)
 		{
 			try
 			{
-				tcpClient.BeginReceive(new AsyncCallback(ReceiveCallback), tcpClient);
+				udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), udpClient);
 			}
 			catch (Exception e)
 			{
