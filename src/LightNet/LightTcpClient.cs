@@ -15,7 +15,7 @@ namespace LightNet
 		public       Delegates.VoidCallback OnConnected;
 		public       Delegates.VoidCallback OnClosed;
 		public       Delegates.VoidCallback OnReConnected;
-		TcpClient                np;
+		TcpClient                m_Client;
 		byte[]                   receiveBuffer;
 		IPAddress                m_Ip;
 		int                      m_Port;
@@ -111,11 +111,11 @@ namespace LightNet
 			m_CycleReadBuffer.CompactBuffer();
 		}
 
-		public void Close(bool b = true)
+		public void Close(bool raiseOnClosed = true)
 		{
 			CloseInternal();
 
-			if (b && OnClosed != null)
+			if (raiseOnClosed && OnClosed != null)
 			{
 				OnClosed();
 			}
@@ -128,10 +128,10 @@ namespace LightNet
 
 		private void CloseInternal()
 		{
-			if (np !=null)
+			if (m_Client !=null)
 			{
-				np.Close();
-				np = null;
+				m_Client.Close();
+				m_Client = null;
 				// Makes a pending read callback on the old socket return without touching buffers.
 				ResetNetwork =true;
 			}
@@ -156,7 +156,7 @@ namespace LightNet
 
 		public bool IsConnected
 		{
-			get { return np != null && np.Connected; }
+			get { return m_Client != null && m_Client.Connected; }
 		}
 
 		/// <summary>
@@ -171,8 +171,8 @@ namespace LightNet
 		{
 			m_Ip = ip;
 			m_Port = port;
-			 np = CreateClient(ip.AddressFamily);
-			 np.BeginConnect(ip, port, new AsyncCallback(ConnectCallback), np);
+			 m_Client = CreateClient(ip.AddressFamily);
+			 m_Client.BeginConnect(ip, port, new AsyncCallback(ConnectCallback), m_Client);
 		}
 
 		private void ConnectCallback(IAsyncResult ar)
@@ -182,8 +182,8 @@ namespace LightNet
 				TcpClient client = ar.AsyncState as TcpClient;
 				client.EndConnect(ar);
 				ResetNetwork =false;
-				LogUtility.Log("=========================TCP Local===================\n" + np.Client.LocalEndPoint);
-				LogUtility.Log("=========================TCP Remote===================\n" + np.Client.RemoteEndPoint);
+				LogUtility.Log("=========================TCP Local===================\n" + m_Client.Client.LocalEndPoint);
+				LogUtility.Log("=========================TCP Remote===================\n" + m_Client.Client.RemoteEndPoint);
 				PushEvent(EventType.OnConnected);
 				ReceiveAsync(client);
 			}
@@ -221,8 +221,8 @@ namespace LightNet
 				ResetBuffer();
 				CloseInternal();
 
-				np = CreateClient(m_Ip.AddressFamily);
-				np.BeginConnect(m_Ip, m_Port, new AsyncCallback(ReConnectCallback), np);
+				m_Client = CreateClient(m_Ip.AddressFamily);
+				m_Client.BeginConnect(m_Ip, m_Port, new AsyncCallback(ReConnectCallback), m_Client);
 				
 				LogUtility.LogWarning("TryReConnecting");
 			}
@@ -261,7 +261,7 @@ namespace LightNet
 					BinaryWriterCache.Writer buffer = CreateBuffer(packet);
 					try
 					{
-						np.GetStream().Write(buffer.data, 0, buffer.length);
+						m_Client.GetStream().Write(buffer.data, 0, buffer.length);
 						AddSendCounter(buffer.length);
 					}
 					finally
@@ -282,7 +282,7 @@ namespace LightNet
 			{
 				if (!m_ReConnectError)
 				{
-					np.GetStream().Write(buffer, 0, buffer.Length);
+					m_Client.GetStream().Write(buffer, 0, buffer.Length);
 					AddSendCounter(buffer.Length);
 				}
 			}
