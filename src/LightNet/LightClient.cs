@@ -46,7 +46,7 @@ namespace LightNet
         int m_DeltaRecvCounter;
         long m_lastUpdateTime;
         long m_lastFlowStatTime;
-        int m_ConnectRandomInterval;
+        int m_SimulateLag;
         string m_LogFlow;
         List<object> m_PacketMessages = new List<object>();
         Dictionary<ushort, int> m_PacketFlowCollection = new Dictionary<ushort, int>();
@@ -58,11 +58,11 @@ namespace LightNet
         {
         }
 
-        public virtual void Initialize(int readBufferSize, int maximumDataLength, int connectInterval)
+        public virtual void Initialize(int readBufferSize, int maximumDataLength, int simulateLag)
         {
             m_CycleReadBuffer = new CycleBuffer(readBufferSize);
             maxDataLength = maximumDataLength;
-            m_ConnectRandomInterval = connectInterval;
+            m_SimulateLag = simulateLag;
         }
 
         public abstract void Connect(IPAddress address, int port);
@@ -72,7 +72,7 @@ namespace LightNet
             var now = systemTime;
             // With a nonzero interval, messages are delivered only after a random wait of up to
             // that many milliseconds since the last delivery.
-            if (m_ConnectRandomInterval == 0 || now - m_lastUpdateTime > m_Random.Next(m_ConnectRandomInterval))
+            if (m_SimulateLag == 0 || now - m_lastUpdateTime > m_Random.Next(m_SimulateLag))
             {
                 m_lastUpdateTime = now;
                 // Held while handlers run, so a handler that blocks also blocks PushMessage's

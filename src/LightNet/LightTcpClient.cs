@@ -32,11 +32,11 @@ namespace LightNet
 		{
 		}
 
-		public override void Initialize(int receiveBufferSize, int maxPacketSize,int simulate)
+		public override void Initialize(int receiveBufferSize, int maxPacketSize,int simulateLag)
 		{
 			receiveBuffer = new byte[receiveBufferSize];
 			m_SendCounter = 0;
-			base.Initialize(receiveBufferSize, maxPacketSize, simulate);
+			base.Initialize(receiveBufferSize, maxPacketSize, simulateLag);
 		}
 
 		private TcpClient CreateClient(AddressFamily family)

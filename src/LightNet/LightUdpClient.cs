@@ -24,11 +24,11 @@ namespace LightNet
 		{
 		}
 
-		public override void Initialize(int receiveBufferSize, int maxPacketSize,int simulate)
+		public override void Initialize(int receiveBufferSize, int maxPacketSize,int simulateLag)
 		{
 			_udpCounter     = 0;
 			_recvCounter    = 0;
-			base.Initialize(receiveBufferSize, maxPacketSize, simulate);
+			base.Initialize(receiveBufferSize, maxPacketSize, simulateLag);
 		}
 
 		public void Close()
