@@ -294,16 +294,16 @@ namespace LightNet
 			}
 		}
 
-		public void Send<M>(M v) where M : CmdOrRpc
+		public void Send<M>(M message) where M : CmdOrRpc
 		{
 			// Messages deriving from UdpCmdOrRpc go over UDP and all others over TCP; with no
 			// matching client the message is silently dropped.
-			UdpCmdOrRpc udpMessage = v as UdpCmdOrRpc;
+			UdpCmdOrRpc udpMessage = message as UdpCmdOrRpc;
 			if (udpMessage != null)
 			{
 				if (m_UdpClient != null)
 				{
-					BinaryPacket binaryPack = LightMessageEncoder.PackMessage(v);
+					BinaryPacket binaryPack = LightMessageEncoder.PackMessage(message);
 					m_UdpClient.Send(binaryPack);
 				}
 			}
@@ -311,7 +311,7 @@ namespace LightNet
 			{
 				if (m_TcpClient != null)
 				{
-					BinaryPacket binaryPack = LightMessageEncoder.PackMessage(v);
+					BinaryPacket binaryPack = LightMessageEncoder.PackMessage(message);
 					m_TcpClient.Send(binaryPack);
 				}
 			}
@@ -398,14 +398,14 @@ namespace LightNet
 
 		private bool OnDecodePacket(BinaryPacket packet, List<object> receiveMessageList, bool udp)
 		{
-			object o = LightMessageDecoder.UnPackMessage(packet);
+			object msg = LightMessageDecoder.UnPackMessage(packet);
 			// The list is shared with the client's receive path, so it is locked while being
 			// edited.
 			lock (receiveMessageList)
 			{
-				if (o != null)
+				if (msg != null)
 				{
-					Type t = o.GetType();
+					Type t = msg.GetType();
 					// For discardable types a newer message replaces an earlier queued one of the
 					// same type in place, keeping one pending copy and its queue position.
 					if (LightMessageRegister.MessageDiscardable[t])
@@ -416,25 +416,25 @@ namespace LightNet
 							object item = receiveMessageList[i];
 							if (item != null)
 							{
-								Type item_t = item.GetType();
+								Type itemType = item.GetType();
 
-								if (item_t == t)
+								if (itemType == t)
 								{
-									receiveMessageList[i] = o;
+									receiveMessageList[i] = msg;
 									return false;
 								}
 							}
 						}
 					}
 
-					UdpCmdOrRpc message = o as UdpCmdOrRpc;
+					UdpCmdOrRpc message = msg as UdpCmdOrRpc;
 					bool isUdp = (message != null);
 					// A message that arrived on the wrong transport is dropped.
 					if (isUdp != udp)
 					{
 						return false;
 					}
-					receiveMessageList.Add(o);
+					receiveMessageList.Add(msg);
 					return true;
 				}
 				else
