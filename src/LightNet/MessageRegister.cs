@@ -44,12 +44,12 @@ namespace LightNet
             MessageDiscardable = new Dictionary<Type, bool>();
 
             attributes = new Dictionary<int, object[]>();
-            Type[] allMsg = Assembly.GetAssembly(typeof(LightMessageRegister)).GetTypes();
-            for (int i = 0; i < allMsg.Length; ++i)
+            Type[] allTypes = Assembly.GetAssembly(typeof(LightMessageRegister)).GetTypes();
+            for (int i = 0; i < allTypes.Length; ++i)
             {
-                if (GetMessageID(allMsg[i]) > 0)
+                if (GetMessageID(allTypes[i]) > 0)
                 {
-                    RegisterMessage(allMsg[i]);
+                    RegisterMessage(allTypes[i]);
                 }
             }
         }
@@ -80,8 +80,8 @@ namespace LightNet
             var attributes = _type.GetCustomAttributes(typeof(Protocal), false);
             if (attributes.Length > 0)
             {
-                Protocal Protocal = attributes[0] as Protocal;
-                if (Protocal.type == (ProtocalKind.Binary))
+                Protocal protocalAttribute = attributes[0] as Protocal;
+                if (protocalAttribute.type == ProtocalKind.Binary)
                 {
                     protocal = MessageType2ID[_type];
                 }
