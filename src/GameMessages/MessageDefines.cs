@@ -132,7 +132,7 @@ namespace GameMessages
     /// <summary>
     /// 登录
     /// </summary>
-    [Serializable, MessageID((ushort)10001)]
+    [Serializable, MessageID(10001)]
     public class CmdLogin : LightNet.CmdOrRpc
     {
         public string gameAuthKey;
@@ -154,7 +154,7 @@ namespace GameMessages
     /// <summary>
     /// 请求复活
     /// </summary>
-    [Serializable, MessageID((ushort)10002)]
+    [Serializable, MessageID(10002)]
     public class CmdReSpawn : LightNet.CmdOrRpc
     {
     }
@@ -162,7 +162,7 @@ namespace GameMessages
     /// <summary>
     /// 指定方向
     /// </summary>
-    [Serializable, MessageID((ushort)8101), Protocal( ProtocalKind.Binary )]
+    [Serializable, MessageID(8101), Protocal( ProtocalKind.Binary )]
     public class CmdTurn : LightNet.UdpCmdOrRpc
     {
         /// <summary>
@@ -174,7 +174,7 @@ namespace GameMessages
     /// <summary>
     /// 加速
     /// </summary>
-    [Serializable, MessageID((ushort)8102), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(8102), Protocal(ProtocalKind.Binary)]
     public class CmdAccelarate : LightNet.UdpCmdOrRpc
     {
         public bool start;
@@ -183,7 +183,7 @@ namespace GameMessages
     /// <summary>
     /// 发送Ping
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8103)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8103)]
     public class CmdPing : LightNet.CmdOrRpc
     {
         public int i;
@@ -192,7 +192,7 @@ namespace GameMessages
     /// <summary>
     /// 请求暂停
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8104)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8104)]
     public class CmdPause : LightNet.CmdOrRpc
     {
         public bool pause;
@@ -201,7 +201,7 @@ namespace GameMessages
     /// <summary>
     /// 场景加载完成
     /// </summary>
-    [Serializable, MessageID((ushort)8105), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(8105), Protocal(ProtocalKind.Binary)]
     public class CmdSceneLoadComplete : LightNet.CmdOrRpc
     {
 
@@ -210,7 +210,7 @@ namespace GameMessages
     /// <summary>
     /// 死亡
     /// </summary>
-    [Serializable, MessageID((ushort)8106), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(8106), Protocal(ProtocalKind.Binary)]
     public class CmdDie : LightNet.CmdOrRpc
     {
         public uint killer;
@@ -219,7 +219,7 @@ namespace GameMessages
     /// <summary>
     /// 发送话语
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8107)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8107)]
     public class CmdSendWords : LightNet.CmdOrRpc
     {
         public int wordID;
@@ -228,7 +228,7 @@ namespace GameMessages
     /// <summary>
     /// 发送语音
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8108)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8108)]
     public class CmdVoiceChat : LightNet.CmdOrRpc
     {
         public uint id;
@@ -240,7 +240,7 @@ namespace GameMessages
     /// <summary>
     /// 想要语音聊天
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8109)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8109)]
     public class CmdWantVoiceChat : LightNet.CmdOrRpc
     {
         public int durationSec;
@@ -249,7 +249,7 @@ namespace GameMessages
     /// <summary>
     /// 结束语音聊天
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8110)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8110)]
     public class CmdEndVoiceChat : LightNet.CmdOrRpc
     {
     }
@@ -257,7 +257,7 @@ namespace GameMessages
     /// <summary>
     /// udp上线
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8111)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8111)]
     public class CmdLoginUdp : LightNet.UdpCmdOrRpc
     {
         /// <summary>
@@ -270,7 +270,7 @@ namespace GameMessages
     /// <summary>
     /// 开启/关闭语音聊天
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)8112)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(8112)]
     public class CmdUseVoiceChat : LightNet.CmdOrRpc
     {
         public bool use;
@@ -279,7 +279,7 @@ namespace GameMessages
     /// <summary>
     /// 上报数据
     /// </summary>
-    [Serializable, MessageID((ushort)8113), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(8113), Protocal(ProtocalKind.Binary)]
     public class CmdSyncSlither : LightNet.UdpCmdOrRpc
     {
         /// <summary>
@@ -300,7 +300,7 @@ namespace GameMessages
     /// <summary>
     /// 同步信息
     /// </summary>
-    [Serializable, MessageID((ushort)20001)]
+    [Serializable, MessageID(20001)]
     public class RpcInfoSync : LightNet.CmdOrRpc
     {
         public string info;
@@ -317,7 +317,7 @@ namespace GameMessages
     /// 发生错误
     /// </summary>
     [Serializable, Protocal(ProtocalKind.Binary)]
-    [MessageID((ushort)8020)]
+    [MessageID(8020)]
     public class RpcError : LightNet.CmdOrRpc
     {
         public int errorState;
@@ -327,7 +327,7 @@ namespace GameMessages
     /// <summary>
     /// 同步所有Slither的数据
     /// </summary>
-    [Serializable, MessageID((ushort)9002), Protocal(ProtocalKind.Binary), Discardable]
+    [Serializable, MessageID(9002), Protocal(ProtocalKind.Binary), Discardable]
     public class RpcSlitherHeadSync : LightNet.UdpCmdOrRpc
     {
         /// <summary>
@@ -342,7 +342,7 @@ namespace GameMessages
     /// 同步所有Slither的数据
     /// </summary>
     [Serializable, Protocal(ProtocalKind.Binary), Discardable]
-    [MessageID((ushort)9003)]
+    [MessageID(9003)]
     public class RpcSlitherBodySync : LightNet.CmdOrRpc
     {
         public SlitherBodyInfo[] slithers;
@@ -351,7 +351,7 @@ namespace GameMessages
     /// <summary>
     /// 刷新豆子
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9004), Discardable]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9004), Discardable]
     public class RpcBeanRefresh : LightNet.CmdOrRpc
     {
         /// <summary>
@@ -364,7 +364,7 @@ namespace GameMessages
     /// <summary>
     /// 喷射生成豆子
     /// </summary>
-    [Serializable, MessageID((ushort)9005), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(9005), Protocal(ProtocalKind.Binary)]
     public class RpcBeanSpawned : LightNet.CmdOrRpc
     {
         public BeanInfo[] beans;
@@ -373,7 +373,7 @@ namespace GameMessages
     /// <summary>
     /// 刷新蛇的碎片
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9006), Discardable]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9006), Discardable]
     public class RpcBeanFromSlitherRefresh : LightNet.CmdOrRpc
     {
         public BeanFromSlitherInfo[] beans;
@@ -382,7 +382,7 @@ namespace GameMessages
     /// <summary>
     /// 生成
     /// </summary>
-    [Serializable, MessageID((ushort)9007), Protocal(ProtocalKind.Binary)]
+    [Serializable, MessageID(9007), Protocal(ProtocalKind.Binary)]
     public class RpcBeanFromSlitherSpawned : LightNet.CmdOrRpc
     {
         public BeanFromSlitherInfo[] beans;
@@ -391,7 +391,7 @@ namespace GameMessages
     /// <summary>
     /// 被吞噬
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9008)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9008)]
     public class RpcBeanDevoured : LightNet.CmdOrRpc
     {
         /// <summary>
@@ -405,7 +405,7 @@ namespace GameMessages
     /// <summary>
     /// 初始化场景
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9009)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9009)]
     public class RpcSceneInitialize : LightNet.CmdOrRpc
     {
         public float sceneRadius;
@@ -420,7 +420,7 @@ namespace GameMessages
     /// <summary>
     ///  同步名字
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9010)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9010)]
     public class RpcNameSync : LightNet.CmdOrRpc
     {
         public NameInfo[] names;
@@ -429,7 +429,7 @@ namespace GameMessages
     /// <summary>
     /// 复活
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9011)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9011)]
     public class RpcReSpawn : LightNet.CmdOrRpc
     {
         public uint playerID;
@@ -441,7 +441,7 @@ namespace GameMessages
     /// <summary>
     /// 同步Top排名
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9012), Discardable]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9012), Discardable]
     public class RpcRankSync : LightNet.CmdOrRpc
     {
         public RankInfo[] topRanks;
@@ -451,7 +451,7 @@ namespace GameMessages
     /// <summary>
     /// 对局结束，发送排名
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9013)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9013)]
     public class RpcGameOverRanks : LightNet.CmdOrRpc
     {
         public PlayerSummaryInfo[] ranks;
@@ -460,7 +460,7 @@ namespace GameMessages
     /// <summary>
     /// 同步小地图
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9014), Discardable]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9014), Discardable]
     public class RpcMiniMapSync : LightNet.CmdOrRpc
     {
         public MiniSlitherInfo[] slithers;
@@ -469,7 +469,7 @@ namespace GameMessages
     /// <summary>
     /// 回应Ping
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9015)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9015)]
     public class RpcPong : LightNet.CmdOrRpc
     {
         public int i;
@@ -478,7 +478,7 @@ namespace GameMessages
     /// <summary>
     /// 游戏结束
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9016)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9016)]
     public class RpcGameOver : LightNet.CmdOrRpc
     {
         public int maxScore;
@@ -488,7 +488,7 @@ namespace GameMessages
     /// <summary>
     /// 目击总数
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9017), Discardable]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9017), Discardable]
     public class RpcWitnessTotal : LightNet.CmdOrRpc
     {
         public int num;
@@ -497,7 +497,7 @@ namespace GameMessages
     /// <summary>
     /// 自己的目击数
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), Discardable, MessageID((ushort)9018)]
+    [Serializable, Protocal(ProtocalKind.Binary), Discardable, MessageID(9018)]
     public class RpcWitnessMy : LightNet.CmdOrRpc
     {
         public int num;
@@ -506,7 +506,7 @@ namespace GameMessages
     /// <summary>
     /// 游戏结束-自己排名 
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9019)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9019)]
     public class RpcGameOverSelfRank : LightNet.CmdOrRpc
     {
         public PlayerSummaryInfo rank;
@@ -515,7 +515,7 @@ namespace GameMessages
     /// <summary>
     /// 游戏进行中新吞噬
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9020)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9020)]
     public class RpcWitnessNewAdd : LightNet.CmdOrRpc
     {
         public uint id;
@@ -525,7 +525,7 @@ namespace GameMessages
     /// <summary>
     /// 说话 
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9021)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9021)]
     public class RpcWitnessWords : LightNet.CmdOrRpc
     {
         public uint type;
@@ -537,7 +537,7 @@ namespace GameMessages
     /// <summary>
     /// 说话
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9022)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9022)]
     public class RpcSysInfoWords : LightNet.CmdOrRpc
     {
         public uint[] playerIDs;
@@ -549,7 +549,7 @@ namespace GameMessages
     /// <summary>
     /// 语音
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9023)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9023)]
     public class RpcVoiceData : CmdVoiceChat
 	{
 	}
@@ -557,7 +557,7 @@ namespace GameMessages
     /// <summary>
     /// 想要语音聊天
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9024)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9024)]
     public class RpcWantVoiceChat : LightNet.CmdOrRpc
     {
         public bool isAllow;
@@ -566,7 +566,7 @@ namespace GameMessages
     /// <summary>
     /// 语音聊天状态
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9025)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9025)]
     public class RpcVoiceChatStatus : LightNet.CmdOrRpc
     {
         /// <summary>
@@ -579,7 +579,7 @@ namespace GameMessages
     /// <summary>
     /// 上线确认
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9026)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9026)]
     public class RpcLoginUdpConfirmed : LightNet.UdpCmdOrRpc
     {
     }
@@ -587,7 +587,7 @@ namespace GameMessages
     /// <summary>
     /// 击杀表现
     /// </summary>
-    [Serializable, Protocal(ProtocalKind.Binary), MessageID((ushort)9027)]
+    [Serializable, Protocal(ProtocalKind.Binary), MessageID(9027)]
     public class RpcKiller : LightNet.CmdOrRpc
     {
         public uint killer;
@@ -602,7 +602,7 @@ namespace GameMessages
     /// <summary>
     /// 密码登录
     /// </summary>
-    [Serializable, MessageID((ushort)50001)]
+    [Serializable, MessageID(50001)]
     public class PlatformRequestPasswordLogin : HttpRequestBase<PlatformResponseLogin>
     {
         /// <summary>
@@ -616,7 +616,7 @@ namespace GameMessages
     /// <summary>
     /// 自动登录
     /// </summary>
-    [Serializable, MessageID((ushort)50002)]
+    [Serializable, MessageID(50002)]
     public class PlatformRequestAutoLogin : HttpRequestBase<PlatformResponseLogin>
     {
         public String accountName;
@@ -626,7 +626,7 @@ namespace GameMessages
     /// <summary>
     /// 手机登录
     /// </summary>
-    [Serializable, MessageID((ushort)50003)]
+    [Serializable, MessageID(50003)]
     public class PlatformRequestPhoneLogin : HttpRequestBase<PlatformResponseLogin>
     {
         public String phone;
@@ -637,7 +637,7 @@ namespace GameMessages
     /// <summary>
     /// 手机账号绑定
     /// </summary>
-    [Serializable, MessageID((ushort)50004)]
+    [Serializable, MessageID(50004)]
     public class PlatformRequestBind : HttpRequestBase<PlatformResponseLogin>
     {
         public string openID;
@@ -650,7 +650,7 @@ namespace GameMessages
     /// <summary>
     /// 游客绑定
     /// </summary>
-    [Serializable, MessageID((ushort)50005)]
+    [Serializable, MessageID(50005)]
     public class PlatformRequestTouristBind : HttpRequestBase<PlatformResponseLogin>
     {
         public string openID;
@@ -675,7 +675,7 @@ namespace GameMessages
     /// <summary>
     /// 发送手机验证码
     /// </summary>
-    [Serializable, MessageID((ushort)50010)]
+    [Serializable, MessageID(50010)]
     public class PlatformRequestPhoneAuthCode : HttpRequestBase<HttpResponseBase>
     {
         public String phone;
@@ -688,7 +688,7 @@ namespace GameMessages
     /// <summary>
     /// 重设密码
     /// </summary>
-    [Serializable, MessageID((ushort)50011)]
+    [Serializable, MessageID(50011)]
     public class PlatformRequestResetPassword : HttpRequestBase<PlatformResponseResetPassword>
     {
         public String newPassword;
