@@ -70,8 +70,8 @@ namespace LightNet
         public virtual void Run()
         {
             var now = systemTime;
-            // With a nonzero interval, messages are delivered only after a random wait of up to
-            // that many milliseconds since the last delivery.
+            // With a nonzero simulated lag, messages are delivered only after a random wait of
+            // up to that many milliseconds since the last delivery.
             if (m_SimulateLag == 0 || now - m_lastUpdateTime > m_Random.Next(m_SimulateLag))
             {
                 m_lastUpdateTime = now;
